@@ -1,0 +1,39 @@
+using EvmeZa.Constant;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace EvmeZa
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class CheckboxViewCell : ViewCell
+    {
+        private bool _isSelected;
+        public bool IsSelected
+        {
+            get { return _isSelected; }
+            set
+            {
+                _isSelected = value;
+                CheckboxImg.Source = value ? selectedImg : deSelectImg;
+            }
+        }
+
+        public static readonly BindableProperty IsSelectedProperty =
+            BindableProperty.Create(
+                propertyName: "IsSelected",
+                returnType: typeof(bool),
+                propertyChanging: (bindable, oldValue, newValue) => ((CheckboxViewCell)bindable).IsSelected = (bool)newValue,
+                defaultValue: false,
+                defaultBindingMode: BindingMode.OneWay,
+                declaringType: typeof(CheckboxViewCell));
+
+        public ImageSource selectedImg = ImageExt.Icon_Select;
+        public ImageSource deSelectImg = ImageExt.Icon_Deselect;
+
+        public CheckboxViewCell()
+        {
+            InitializeComponent();
+            CheckboxImg.Source = deSelectImg;
+        }
+    }
+}

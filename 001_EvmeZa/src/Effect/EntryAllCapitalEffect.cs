@@ -1,0 +1,11 @@
+using Xamarin.Forms;
+
+namespace EvmeZa.Effect
+{
+    public class EntryAllCapitalEffect : RoutingEffect
+    {
+        public EntryAllCapitalEffect() : base("WelbeRix.EntryAllCapitalEffect")
+        {
+        }
+    }
+}

@@ -1,0 +1,16 @@
+/*
+ * Request body for exporting one user group's proforma invoice in a given culture.
+ */
+using System;
+using Newtonsoft.Json;
+using EvmeZa.SystemView;
+
+namespace EvmeZa.Object
+{
+    public class ParseExportProformaGroupInvoiceJSONObject
+    {
+        public string cultureCode;
+        public int userGroupId;
+    }
+
+}

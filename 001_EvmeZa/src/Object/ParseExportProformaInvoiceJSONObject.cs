@@ -1,0 +1,15 @@
+/*
+ * Request body for exporting a proforma invoice: culture code plus the season pass ids to include.
+ */
+using System;
+using System.Collections.Generic;
+using Newtonsoft.Json;
+using EvmeZa.SystemView;
+namespace EvmeZa.Object
+{
+    public class ParseExportProformaInvoiceJSONObject
+    {
+        public string cultureCode;
+        public List<int> seasonPassIds;
+    }
+}

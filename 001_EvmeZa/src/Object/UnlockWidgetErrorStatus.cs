@@ -1,0 +1,23 @@
+/*
+ * Reasons the unlock widget can fail. none is -1 and UserLoggedOut is 1, the following entries
+ * take 2 to 8 implicitly, and ExceptionCaught is 99.
+ */
+using System;
+
+namespace EvmeZa.Object
+{
+    public enum UnlockWidgetErrorStatus
+    {
+        none = -1,
+        UserLoggedOut = 1,
+        FailedRetrieveData,
+        WidgetNotSetup,
+        SeasonPassInactive,
+        EnteredOtherParkingLot,
+        BluetoothDisabled,
+        GateDataEmpty,
+        BluetoothNoPermission,
+
+        ExceptionCaught = 99
+    }
+}

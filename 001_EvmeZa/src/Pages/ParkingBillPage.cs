@@ -1,0 +1,13 @@
+using FFImageLoading.Forms;
+using EvmeZa.Helper;
+using EvmeZa.MibFile;
+using EvmeZa.Model;
+using EvmeZa.Object;
+using EvmeZa.SystemService;
+
+namespace EvmeZa.Pages
+{
+    public partial class ParkingBillPage
+    {
+    }
+}

@@ -1,0 +1,52 @@
+using System;
+using System.IO;
+using iTextSharp.text;
+using iTextSharp.text.pdf;
+using System.Text.RegularExpressions;
+
+namespace EvmeZa.Utils
+{
+    public static class PDFMerger
+    {
+        public static void MergePDF(string File1, string File2, string output)
+        {
+            string[] files = new string[3];
+            files[0] = File1;
+            files[1] = File2;
+
+            PdfReader reader = null;
+            Document sourceDocument = null;
+            PdfCopy pdfCopyProvider = null;
+
+            sourceDocument = new Document();
+            pdfCopyProvider = new PdfCopy(sourceDocument, new System.IO.FileStream(output, System.IO.FileMode.Create));
+
+            sourceDocument.Open();
+
+            for (int f = 0; f < files.Length-1; f++)
+            {
+                int pages = TotalPageCount(files[f]);
+
+                reader = new PdfReader(files[f]);
+                for (int i = 1; i <= pages; i++)
+                {
+                    var importedPage = pdfCopyProvider.GetImportedPage(reader, i);
+                    pdfCopyProvider.AddPage(importedPage);
+                }
+                reader.Close();
+            }
+
+            sourceDocument.Close();
+        }
+
+        private static int TotalPageCount(string file)
+        {
+            using (StreamReader sr = new StreamReader(System.IO.File.OpenRead(file)))
+            {
+                Regex regex = new Regex(@"/Type\s*/Page[^s]");
+                MatchCollection matches = regex.Matches(sr.ReadToEnd());
+                return matches.Count;
+            }
+        }
+    }
+}

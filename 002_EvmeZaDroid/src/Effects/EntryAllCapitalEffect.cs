@@ -1,0 +1,36 @@
+using Android.Widget;
+using Android.Text;
+using Android.Runtime;
+using Xamarin.Forms.Platform.Android;
+using System;
+using System.Collections.Generic;
+
+namespace EvmeZa.Droid.Effects
+{
+    public class EntryAllCapitalEffect : PlatformEffect
+    {
+        protected override void OnAttached()
+        {
+            try
+            {
+                if (!(Control is EditText editText))
+                    return;
+
+                editText.InputType = InputTypes.TextFlagCapCharacters;
+
+                var filters = new List<IInputFilter>(editText.GetFilters());
+                filters.Add(new InputFilterAllCaps());
+                editText.SetFilters(filters.ToArray());
+            }
+            catch (Exception)
+            {
+
+            }
+        }
+
+        protected override void OnDetached()
+        {
+
+        }
+    }
+}
