@@ -1,0 +1,19 @@
+// Stand-in for the Rg.Plugins.Popup package (not served here): the page a popup-stack event is about.
+using System;
+using Rg.Plugins.Popup.Pages;
+
+namespace Rg.Plugins.Popup.Events
+{
+    public class PopupNavigationEventArgs : EventArgs
+    {
+        public PopupNavigationEventArgs(PopupPage page, bool isAnimated)
+        {
+            Page = page;
+            IsAnimated = isAnimated;
+        }
+
+        public PopupPage Page { get; }
+
+        public bool IsAnimated { get; }
+    }
+}
