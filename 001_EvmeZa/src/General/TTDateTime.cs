@@ -12,7 +12,6 @@ using System;
 using System.Globalization;
 using System.Threading.Tasks;
 using EvmeZa.Constant;
-using EvmeZa.Dependency;
 using EvmeZa.SystemService;
 using Xamarin.Forms;
 
