@@ -9,7 +9,6 @@
 using EvmeZa.Constant;
 using EvmeZa.General;
 using EvmeZa.Object;
-using EvmeZa.PageControl.CustomDateTimePicker;
 using System;
 using Xamarin.Forms;
 

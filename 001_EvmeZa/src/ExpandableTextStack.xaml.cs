@@ -15,9 +15,7 @@ using Rg.Plugins.Popup.Extensions;
 
 using EvmeZa.Model;
 using EvmeZa.SystemService;
-using EvmeZa.ValueConverter;
 using EvmeZa.Constant;
-using EvmeZa.MyCustomControl;
 
 
 namespace EvmeZa

@@ -10,10 +10,8 @@
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using EvmeZa.Service;
 using EvmeZa.Constant;
 using System.Threading.Tasks;
-using EvmeZa.Utils.GeneralUtils;
 
 namespace EvmeZa
 {
@@ -47,6 +45,11 @@ namespace EvmeZa
             get => (string)GetValue(TitleProperty);
             set => SetValue(TitleProperty, value);
         }
+
+        /// <summary>
+        /// Another name for Title, kept for pages that set the header text under this name.
+        /// </summary>
+        public string TitleText { get => Title; set => Title = value; }
 
         public Color TitleTextColor { get => _textColor; private set { _textColor = value; OnPropertyChanged(nameof(TitleTextColor)); } }
 
@@ -182,6 +185,17 @@ namespace EvmeZa
                     return ImageExt.Icon_Block_View;
                 case HeaderButtonEnum.GrayBackIcon:
                     return ImageExt.Icon_Header_Gray_Back;
+                case HeaderButtonEnum.AddBtn:
+                    return ImageExt.Icon_Header_Add;
+                case HeaderButtonEnum.EditBtn:
+                    return ImageExt.Icon_Edit_White;
+                case HeaderButtonEnum.CancelImg:
+                case HeaderButtonEnum.EditLblCancel:
+                    return ImageExt.Icon_Header_Close;
+                case HeaderButtonEnum.DoneLbl:
+                    return ImageExt.Icon_Header_Tick;
+                case HeaderButtonEnum.NavHelpIcon:
+                    return ImageExt.Icon_Info;
             }
 
             return null;

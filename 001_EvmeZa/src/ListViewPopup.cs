@@ -7,7 +7,6 @@ using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
 
 using EvmeZa.Effect;
-using EvmeZa.Behavior;
 using EvmeZa.General;
 using EvmeZa.Object;
 using EvmeZa.Utils;

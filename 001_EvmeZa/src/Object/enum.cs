@@ -6,8 +6,11 @@
  */
 using System;
 
+namespace EvmeZa
+{
 /// <summary>
-/// Declared outside any namespace, so every file can use it without a using directive.
+/// Declared in the root namespace EvmeZa, so every file of the app can use it without a using
+/// directive and XAML can name it through clr-namespace:EvmeZa.
 /// </summary>
 public enum HeaderButtonEnum
 {
@@ -28,7 +31,14 @@ public enum HeaderButtonEnum
     InfoIcon = 14,
     BlockIcon = 15,
     TipsIcon = 16,
-    GrayBackIcon = 17
+    GrayBackIcon = 17,
+    AddBtn = 18,
+    EditBtn = 19,
+    CancelImg = 20,
+    DoneLbl = 21,
+    EditLblCancel = 22,
+    NavHelpIcon = 23
+}
 }
 
 namespace EvmeZa.Object

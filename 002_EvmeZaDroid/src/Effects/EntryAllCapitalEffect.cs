@@ -5,6 +5,8 @@ using Xamarin.Forms.Platform.Android;
 using System;
 using System.Collections.Generic;
 
+[assembly: Xamarin.Forms.ResolutionGroupName("WelbeRix")]
+[assembly: Xamarin.Forms.ExportEffect(typeof(EvmeZa.Droid.Effects.EntryAllCapitalEffect), "EntryAllCapitalEffect")]
 namespace EvmeZa.Droid.Effects
 {
     public class EntryAllCapitalEffect : PlatformEffect

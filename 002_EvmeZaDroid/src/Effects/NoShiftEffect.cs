@@ -2,6 +2,7 @@ using Android.Views;
 using Google.Android.Material.BottomNavigation;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ExportEffect(typeof(EvmeZa.Droid.Effects.NoShiftEffect), "NoShiftEffect")]
 namespace EvmeZa.Droid.Effects
 {
     public class NoShiftEffect : PlatformEffect

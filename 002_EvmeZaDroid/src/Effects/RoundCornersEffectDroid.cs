@@ -5,6 +5,7 @@ using Xamarin.Essentials;
 using Xamarin.Forms.Platform.Android;
 using Application = Android.App.Application;
 
+[assembly: Xamarin.Forms.ExportEffect(typeof(EvmeZa.Droid.Effects.RoundCornersEffectDroid), "RoundCornersEffect")]
 namespace EvmeZa.Droid.Effects
 {
     public class RoundCornersEffectDroid : PlatformEffect

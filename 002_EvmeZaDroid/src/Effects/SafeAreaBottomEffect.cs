@@ -1,5 +1,6 @@
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ExportEffect(typeof(EvmeZa.Droid.Effects.SafeAreaBottomEffect), "SafeAreaBottomEffect")]
 namespace EvmeZa.Droid.Effects
 {
     public class SafeAreaBottomEffect : Xamarin.Forms.Platform.Android.PlatformEffect

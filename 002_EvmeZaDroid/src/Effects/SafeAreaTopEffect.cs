@@ -2,6 +2,7 @@ using Android.Graphics;
 using System;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: Xamarin.Forms.ExportEffect(typeof(EvmeZa.Droid.Effects.SafeAreaTopEffect), "SafeAreaTopEffect")]
 namespace EvmeZa.Droid.Effects
 {
     public class SafeAreaTopEffect : Xamarin.Forms.Platform.Android.PlatformEffect

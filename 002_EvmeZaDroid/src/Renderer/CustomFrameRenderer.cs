@@ -12,6 +12,7 @@ using Xamarin.Forms.Platform.Android;
 using Xamarin.Forms.Platform.Android.AppCompat;
 
 
+[assembly: ExportRenderer(typeof(EvmeZa.CustomFrame), typeof(CustomFrameRenderer))]
 namespace EvmeZa.Droid.Renderer
 {
     public class CustomFrameRenderer : Xamarin.Forms.Platform.Android.AppCompat.FrameRenderer

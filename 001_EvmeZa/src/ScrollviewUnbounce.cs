@@ -1,0 +1,11 @@
+/*
+ * A ScrollView that the platform shows without overscroll bounce.
+ */
+using Xamarin.Forms;
+
+namespace EvmeZa
+{
+    public class ScrollviewUnbounce : ScrollView
+    {
+    }
+}
