@@ -1,5 +1,5 @@
 // Stand-in for the Rg.Plugins.Popup package (not served here): the platform entry point. Only the
-// platform-neutral part is here; the Android Init(Context) comes with the Android host stand-in.
+// Android Init takes the activity as a plain object, so this assembly needs no Android types.
 using System;
 using System.Linq;
 using Rg.Plugins.Popup.Services;
@@ -8,6 +8,13 @@ namespace Rg.Plugins.Popup
 {
     public static class Popup
     {
+        /// <summary>
+        /// Android start-up call (MainActivity passes itself); the stack needs no platform set-up here.
+        /// </summary>
+        public static void Init(object context)
+        {
+        }
+
         /// <summary>
         /// Routes the device's back press: an open popup gets it first (its OnBackButtonPressed), and
         /// is closed unless it handled the press itself; returns true then. With no popup open the
