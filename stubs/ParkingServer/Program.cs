@@ -1,6 +1,6 @@
 // Stand-in for the app's backend (not served here): an ASP.NET Core minimal API on 127.0.0.1 only,
 // at the port given by --urls (5080 without it), with its state in memory, seeded from seed.json
-// beside it (or the file named by --seed). Tests start it in-process with StartAsync on port 0.
+// beside it (or the file named by --seed) and the seed.*.json files beside that. Tests start it in-process with StartAsync on port 0.
 namespace ParkingServer;
 
 public static class Program
@@ -26,8 +26,11 @@ public static class Program
         builder.Services.AddSingleton(state);
 
         var app = builder.Build();
-        AccountEndpoints.Map(app, state);
-        CommonEndpoints.Map(app, state);
+        // Each area's endpoints live in a class named *Endpoints with Map(WebApplication, State).
+        foreach (var type in typeof(Program).Assembly.GetTypes().Where(t => t.Name.EndsWith("Endpoints")).OrderBy(t => t.Name))
+        {
+            type.GetMethod("Map", new[] { typeof(WebApplication), typeof(State) })?.Invoke(null, new object[] { app, state });
+        }
         return app;
     }
 

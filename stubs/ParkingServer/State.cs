@@ -7,7 +7,7 @@ using System.Text.Json.Nodes;
 
 namespace ParkingServer;
 
-public class State
+public partial class State
 {
     public object Gate { get; } = new object();
 
@@ -22,7 +22,16 @@ public class State
     public static State Load(string seedPath)
     {
         var options = new JsonSerializerOptions { PropertyNameCaseInsensitive = true };
-        return JsonSerializer.Deserialize<State>(File.ReadAllText(seedPath), options);
+        // Each area may keep its part of the seed in a seed.<area>.json beside the main file.
+        var root = JsonNode.Parse(File.ReadAllText(seedPath)).AsObject();
+        foreach (string part in Directory.GetFiles(Path.GetDirectoryName(Path.GetFullPath(seedPath)), "seed.*.json").OrderBy(f => f))
+        {
+            foreach (var entry in JsonNode.Parse(File.ReadAllText(part)).AsObject().ToList())
+            {
+                root[entry.Key] = entry.Value?.DeepClone();
+            }
+        }
+        return root.Deserialize<State>(options);
     }
 
     public User FindUser(string username) =>
