@@ -1,6 +1,6 @@
 /// <summary>
 /// File picker modes and the picker's outcome codes. MediaTypeAction runs from 1 to 5, with error
-/// set apart at 99.
+/// set apart at 99. The later names are other names of the same values.
 /// </summary>
 public enum EnumFileSelection
 {
@@ -9,7 +9,13 @@ public enum EnumFileSelection
     ImagewithCamera,
     ImageOnly,
     ImageandPDF,
-    Mix
+    Mix,
+    SelectFromOnlyByGallery,
+    SelectFromByGalleryOrRemove,
+
+    // the Android head's names for the two above
+    AppGroup = SelectFromOnlyByGallery,
+    Image = SelectFromByGalleryOrRemove
 }
 
 //Since this related to permission so will put here first
@@ -20,5 +26,11 @@ public enum MediaTypeAction
     takePhoto = 3,
     removePhoto = 4,
     cancel = 5,
-    error = 99
+    error = 99,
+
+    // the Android head's names for a picked photo, a removal, a cancel and a failure
+    Photosaved = choosephoto,
+    Delete = removePhoto,
+    Cancelled = cancel,
+    Other = error
 }

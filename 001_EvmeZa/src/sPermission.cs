@@ -1,6 +1,6 @@
 /// <summary>
 /// Permission kinds and their possible states, both numbered implicitly from 0, used by the
-/// ISystemInfo permission calls.
+/// ISystemInfo permission calls. The names after the first list stand for the same values.
 /// </summary>
 public enum AppPermission
 {
@@ -8,7 +8,12 @@ public enum AppPermission
     Camera,
     Bluetooth,
     Location,
-    Contact
+    Contact,
+
+    // names the Android head uses
+    BlueTooth = Bluetooth,
+    BLE = Bluetooth,
+    Contacts = Contact
 }
 
 public enum sPermissionStatus
@@ -19,5 +24,11 @@ public enum sPermissionStatus
     Restricted,
     NotDetermined,
     NeverAskAgain,
-    Requested
+    Requested,
+
+    // other names of the same states: Granted in the shared code, the rest in the Android head
+    Granted = Allowed,
+    Authorized = Allowed,
+    Notdetermined = NotDetermined,
+    Permanentlydenied = NeverAskAgain
 }

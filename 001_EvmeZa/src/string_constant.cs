@@ -30,14 +30,14 @@ namespace EvmeZa
     }
 
     /// <summary>
-    /// Result codes mix small app-defined values with HTTP status numbers. The list has gaps (9,
-    /// 14, 15, 17 to 19, 26 to 28), so casting a number from a gap gives an unnamed value rather
-    /// than an error.
+    /// Result codes mix small app-defined values with HTTP status numbers. The list has gaps (14,
+    /// 15, 17 to 19), so casting a number from a gap gives an unnamed value rather than an error.
     /// </summary>
     public enum HttpResultCode
     {
         Exception = -1,
         Success = 0,
+        Ok = Success,
         NoRecordFound = 1,
         TokenExpired = 2,
         InvalidToken = 3,
@@ -48,6 +48,7 @@ namespace EvmeZa
         // validation
         InsufficientException = 7,
         CompanySettingExpired = 8,
+        PaymentExisted = 9,          // a payment is already recorded for the parking entry
         OutOfAvailability = 10,
         OutOfRange = 11,
         FeatureUnavailable = 12,
@@ -59,6 +60,9 @@ namespace EvmeZa
         UserSettingPendingPayment = 23,
         UserSettingPendingPaymentVerification = 24,
         NestedParkingViolationPendingPayment = 25,
+        PenaltyInvoiceLocked = 26,
+        PenaltyNoBuilding = 27,      // the selected penalties belong to no building
+        PenaltyMultipleBuilding = 28, // the selected penalties belong to more than one building
         RegisteredPhoneNumberAndEmailExist = 29,
         RegisteredPhoneNumberExist = 30,
         RegisteredEmailExist = 31,
@@ -86,6 +90,7 @@ namespace EvmeZa
     public enum TTAlertButtonType
     {
         Default = 0,
+        normal = Default,
         Orange = 1,
         Gray = 2,
         Custom = 3

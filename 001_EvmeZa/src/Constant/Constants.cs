@@ -21,6 +21,11 @@ namespace EvmeZa.Constant
     public static class Constants
     {
         /// <summary>
+        /// Values of an isEInvoiceEnable setting.
+        /// </summary>
+        public enum ENUM_E_INVOICE_STATUS { DISABLED = 0, ENABLED = 1 }
+
+        /// <summary>
         /// These two keys name the selected parking lot and season pass that a widget reads. The
         /// writer and the widget must share both the key text and the APP_GROUP container, or the
         /// widget reads nothing.

@@ -17,6 +17,7 @@ namespace EvmeZa.Model
     public enum EnumBuyerType
     {
         Personal = 1,
+        Individual = Personal,
         Company = 2
     }
 

@@ -1,5 +1,5 @@
 /*
- * Device type codes. ble2 is the only member and equals 21.
+ * Device type codes. ble2 equals 21; GlobalSiTek is another name for it.
  */
 using System;
 
@@ -7,6 +7,7 @@ namespace EvmeZa.Object
 {
     public enum TTDeviceType
     {
-        ble2 = 21 //only test device are easy to swap device type
+        ble2 = 21, //only test device are easy to swap device type
+        GlobalSiTek = ble2
     }
 }

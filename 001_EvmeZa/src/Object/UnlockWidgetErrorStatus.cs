@@ -1,6 +1,7 @@
 /*
  * Reasons the unlock widget can fail. none is -1 and UserLoggedOut is 1, the following entries
- * take 2 to 8 implicitly, and ExceptionCaught is 99.
+ * take 2 to 8 implicitly, and ExceptionCaught is 99. The Android head's names stand for the same
+ * values, except NoSeasonpass (9).
  */
 using System;
 
@@ -18,6 +19,16 @@ namespace EvmeZa.Object
         GateDataEmpty,
         BluetoothNoPermission,
 
-        ExceptionCaught = 99
+        ExceptionCaught = 99,
+
+        // the Android head's names
+        Success = none,
+        UserNotLogin = UserLoggedOut,
+        NoNetwork = FailedRetrieveData,
+        NoSeasonpass = 9,
+        WrongParkingLot = EnteredOtherParkingLot,
+        NoGate = GateDataEmpty,
+        NoBLEPermission = BluetoothNoPermission,
+        Unknown = ExceptionCaught
     }
 }

@@ -145,6 +145,12 @@ namespace EvmeZa.Object
         public bool isEInvoiceRequestInvalid { get; set; }
         public bool isEInvoiceRequestCancelled { get; set; }
         public int? seasonPassPaymentOption { get; set; }
+
+        // codes the bill fields above hold
+        public enum INVOICE_TYPE { RENTAL = 0, RENEWAL = 1, DAMAGE_CARD = 2, COMPANY_PASS = 3 }
+        public enum EINVOICE_STATUS { ACTIVE = 1 }
+        public enum PAYMENT_METHOD { ONLINE_CARD = 0, OFFLINE_CASH = 1, OFFLINE_EWALLET = 2, ONLINE_FPX = 3, ONLINE_FPX_DD = 4 }
+        public enum OfflinePaymentUploadStatus { PENIDNG_VERIFY = 1 }
     }
 
     /// <summary>

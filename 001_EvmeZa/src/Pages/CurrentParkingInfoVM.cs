@@ -107,7 +107,7 @@ namespace EvmeZa.Pages
             {
 
             }
-            else if (ParkingDetail.parkingEntryStatus == (int)EntryStatus.TIMEOUT_PAY && !ParkingDetail.IsSeasonPassParking())
+            else if (ParkingDetail.parkingEntryStatus == (int)ParkingEntryStatus.Paid && !ParkingDetail.IsSeasonPassParking())
             {
                 HandleBasicManualCheckout();
             }

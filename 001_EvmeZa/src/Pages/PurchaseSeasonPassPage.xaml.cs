@@ -40,9 +40,9 @@ namespace EvmeZa.Pages
             FilterOperatorCompany = operatorCompany;
 
             //Initialize Expander Views
-            parkingSiteModel = new ExpandableHeaderModel(IsExpand: false, contentColor: collapseBgColor, command: new Command(parkingSiteViewToggled));
-            publicPassModel = new ExpandableHeaderModel(IsExpand: false, contentColor: expandedBgColor, command: new Command(publicPassViewToggled));
-            companyPassModel = new ExpandableHeaderModel(IsExpand: false, contentColor: companyPassBgColor, command: new Command(companPassViewToggled));
+            parkingSiteModel = new ExpandableHeaderModel(isExpand: false, contentColor: collapseBgColor, command: new Command(parkingSiteViewToggled));
+            publicPassModel = new ExpandableHeaderModel(isExpand: false, contentColor: expandedBgColor, command: new Command(publicPassViewToggled));
+            companyPassModel = new ExpandableHeaderModel(isExpand: false, contentColor: companyPassBgColor, command: new Command(companPassViewToggled));
 
             InitializeComponent();
             GridMain.InitLoader();

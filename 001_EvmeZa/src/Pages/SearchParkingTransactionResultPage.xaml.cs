@@ -119,10 +119,10 @@ namespace EvmeZa.Pages
             //eInvoice function start
             if (record.isValidatedEInvoiceRequest)
             {
-                sPermissionStatus status = CommonService.GetAppPermission(EvmeZa.Constant.AppPermission.Storage);
+                sPermissionStatus status = CommonService.GetAppPermission(AppPermission.Storage);
                 if (status != sPermissionStatus.Granted && CommonService.IsAndroid)
                 {
-                    CommonService.RequestAppPermission(EvmeZa.Constant.AppPermission.Storage, isAllowed => {
+                    CommonService.RequestAppPermission(AppPermission.Storage, isAllowed => {
                         if (isAllowed)
                         {
                             Device.BeginInvokeOnMainThread(() => {

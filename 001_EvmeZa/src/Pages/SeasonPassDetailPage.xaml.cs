@@ -57,7 +57,7 @@ namespace EvmeZa.Pages
 
             string url = TTHttpURL.urlGetSeasonPassDetail.Replace("{approvalId}", string.Format("{0}", passData.id));
             var response = await TTHttp.Instance.GET(url,true);
-            if (response.Code == ResultCode.OK)
+            if (response.Code == (int)HttpResultCode.Success)
             {
                 try
                 {

@@ -220,13 +220,13 @@ namespace EvmeZa.Pages.Penalty
                     taxId = firstSelectedPenalty.taxId,
                     taxPercentage = firstSelectedPenalty.taxPercentage,
                     penaltyInvoiceType = 1,
-                    recordChannel = firstSelectedPenalty.isAdmin?(int)RecordChannel.Admin:(int)RecordChannel.SmartDriver
+                    recordChannel = firstSelectedPenalty.isAdmin?(int)PenaltyInvoiceRecordChannel.ParkingAppByGroupAdmin:(int)PenaltyInvoiceRecordChannel.ParkingAppByUser
                 };
 
                 string jsonRequest = CommonService.SerializeDict(createPenaltyInvoiceRequest);
                 HttpResponseObj response = await TTHttp.Instance.POST(TTHttpURL.urlCreatePenaltyInvoice, true, jsonRequest);
 
-                if (response.Code == (int)HttpResponseType.SUCCESS)
+                if (response.Code == (int)HttpResultCode.Success)
                 {
                     try
                     {
@@ -239,21 +239,21 @@ namespace EvmeZa.Pages.Penalty
                         TTAlertBox_Dialog.ShowMsgDialog(ResourceLoader.Instance.GetString("error"), ResourceLoader.Instance.GetString("msg_err_update"), TTAlertType.Alert);
                     }
                 }
-                else if (response.Code == (int)HttpResponseType.PENALTY_INVOICE_LOCKED)
+                else if (response.Code == (int)HttpResultCode.PenaltyInvoiceLocked)
                 {
                     TTAlertBox_Dialog.ShowMsgDialog(ResourceLoader.Instance.GetString("error"), ResourceLoader.Instance.GetString("err_penalty_status_locked"), TTAlertType.Alert);
                 }
-                else if (response.Code == (int)HttpResponseType.PENALTY_PAYMENT_COMPLETED)
+                else if (response.Code == (int)HttpResultCode.PaymentCompleted)
                 {
                     TTAlertBox_Dialog.ShowMsgDialog(ResourceLoader.Instance.GetString("error"), ResourceLoader.Instance.GetString("err_penalty_payment_completed"), TTAlertType.Alert);
                 }
                 // for part1 only build can pay. IsNoBuilding will throw this.
-                else if (response.Code == (int)HttpResponseType.PENALTY_NO_BUILDING)
+                else if (response.Code == (int)HttpResultCode.PenaltyNoBuilding)
                 {
                     TTAlertBox_Dialog.ShowMsgDialog(ResourceLoader.Instance.GetString("error"), ResourceLoader.Instance.GetString("msg_penalty_no_building"), TTAlertType.Alert);
                 }
                 // for part1 only build can pay. IsMultipleBuilding will throw this.
-                else if (response.Code == (int)HttpResponseType.PENALTY_MULTIPLE_BUILDING)
+                else if (response.Code == (int)HttpResultCode.PenaltyMultipleBuilding)
                 {
                     TTAlertBox_Dialog.ShowMsgDialog(ResourceLoader.Instance.GetString("error"), ResourceLoader.Instance.GetString("msg_penalty_multiple_building"), TTAlertType.Alert);
                 }
@@ -341,7 +341,7 @@ namespace EvmeZa.Pages.Penalty
             string urlUpdatePenaltyPayment = TTHttpURL.urlUpdatePenaltyPayment.Replace("{penaltyInvoiceId}", $"{penaltyInvoiceData.id}");
             HttpResponseObj response = await TTHttp.Instance.POST(urlUpdatePenaltyPayment, true, "");
 
-            if (response.Code == (int)HttpResponseType.SUCCESS)
+            if (response.Code == (int)HttpResultCode.Success)
             {
                 try
                 {
@@ -363,7 +363,7 @@ namespace EvmeZa.Pages.Penalty
             string urlGetPenaltyPaymentData = TTHttpURL.urlGetPenaltyPaymentData.Replace("{penaltyInvoiceId}", $"{penaltyInvoiceData.id}");
             HttpResponseObj response = await TTHttp.Instance.POST(urlGetPenaltyPaymentData, true, "");
 
-            if (response.Code == (int)HttpResponseType.SUCCESS)
+            if (response.Code == (int)HttpResultCode.Success)
             {
                 try
                 {
