@@ -19,5 +19,10 @@ namespace EvmeZa
         }
 
         public string MAIN_TABBED_PAGE => "MainTabbedPage";
+
+        /// <summary>
+        /// Whether the user holds a season-pass gate usable now; the tab pages open the entry tab for it.
+        /// </summary>
+        protected bool isUsableGate;
     }
 }

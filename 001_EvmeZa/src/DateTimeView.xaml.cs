@@ -48,7 +48,7 @@ namespace EvmeZa
         }
         private TapGestureRecognizer onTap = new TapGestureRecognizer();
 
-        private string _format = TTDateTime.getDateFormat() + " " + TTDateTime.getTimeFormat(isMaxFormat: false);
+        private string _format = TTDateTime.getDateFormat() + " " + TTDateTime.getTimeFormat(withSecond: false);
         private bool isValueSet = false;
         private DateTime dateSelected;
         /// <summary>
@@ -81,7 +81,7 @@ namespace EvmeZa
         void SetupControl()
         {
             datePicker.Format = TTDateTime.getDateFormat();
-            timePicker.Format = TTDateTime.getTimeFormat(isMaxFormat: false);
+            timePicker.Format = TTDateTime.getTimeFormat(withSecond: false);
 
             datePicker.Unfocused += DatePicker_Unfocused;
             timePicker.Unfocused += DatePicker_Unfocused;

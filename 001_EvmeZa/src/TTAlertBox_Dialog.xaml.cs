@@ -4,7 +4,6 @@ using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
 using EvmeZa.Constant;
 using EvmeZa.SystemService;
-using EvmeZa.SystemService.Interface;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

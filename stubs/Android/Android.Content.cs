@@ -22,6 +22,7 @@ namespace Android.Content
         public const string CameraService = "camera";
         public const string DownloadService = "download";
         public const string InputMethodService = "input_method";
+        public const string LocationService = "location";
         public const string NotificationService = "notification";
         public const string VibratorService = "vibrator";
 
@@ -54,6 +55,8 @@ namespace Android.Content
                     return new Android.Views.LayoutInflater(this);
                 case InputMethodService:
                     return Android.Views.InputMethods.InputMethodManager.Instance;
+                case LocationService:
+                    return Android.Locations.LocationManager.Instance;
                 default:
                     return HostDevice.GetSystemService(name);
             }
@@ -170,6 +173,14 @@ namespace Android.Content
             Type = type;
             return this;
         }
+
+        public Intent AddCategory(string category)
+        {
+            Categories.Add(category);
+            return this;
+        }
+
+        public System.Collections.Generic.List<string> Categories { get; } = new System.Collections.Generic.List<string>();
 
         public Intent SetType(string type)
         {

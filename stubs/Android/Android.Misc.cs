@@ -159,6 +159,7 @@ namespace Android.Provider
     public sealed class Settings
     {
         public const string ActionApplicationDetailsSettings = "android.settings.APPLICATION_DETAILS_SETTINGS";
+        public const string ActionLocationSourceSettings = "android.settings.LOCATION_SOURCE_SETTINGS";
 
         public sealed class Secure
         {
@@ -239,7 +240,15 @@ namespace Android.Telephony
 
 namespace Android.Locations
 {
+    /// <summary>The phone's location switch, which the device sets (on by default).</summary>
     public class LocationManager : Java.Lang.Object
     {
+        public const string GpsProvider = "gps";
+
+        internal static readonly LocationManager Instance = new LocationManager();
+
+        public static bool Enabled { get; set; } = true;
+
+        public bool IsProviderEnabled(string provider) => Enabled;
     }
 }

@@ -10,7 +10,6 @@ using EvmeZa.General;
 using EvmeZa.Constant;
 using EvmeZa.Object;
 using EvmeZa.Model;
-using EvmeZa.Service.Payment;
 using EvmeZa.SystemService;
 
 using pBill = EvmeZa.Object.pBill;

@@ -5,7 +5,6 @@ using EvmeZa.General;
 using EvmeZa.Object;
 using EvmeZa.Effect;
 using EvmeZa.SystemService;
-using EvmeZa.View;
 
 namespace EvmeZa.Pages
 {

@@ -4,7 +4,6 @@ using Android.Webkit;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using EvmeZa;
-using EvmeZa.Controls;
 using EvmeZa.Droid.Renderer;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
