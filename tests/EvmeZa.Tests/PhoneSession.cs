@@ -1,0 +1,102 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.DependencyInjection;
+
+namespace EvmeZa.Tests
+{
+    /// <summary>
+    /// A user at the phone: the backend runs in this process on a free loopback port, the app runs on
+    /// the phone stand-in (its own process, as stubs/start runs it) with a fresh storage folder, and
+    /// each command returns the screen the phone printed after it.
+    /// </summary>
+    public sealed class PhoneSession : IAsyncDisposable
+    {
+        readonly WebApplication server;
+        readonly Process phone;
+        readonly StringBuilder output = new StringBuilder();
+
+        public ParkingServer.State State { get; }
+
+        PhoneSession(WebApplication server, Process phone)
+        {
+            this.server = server;
+            this.phone = phone;
+            State = server.Services.GetRequiredService<ParkingServer.State>();
+        }
+
+        public static async Task<PhoneSession> StartAsync()
+        {
+            var (app, address) = await ParkingServer.Program.StartAsync();
+            string root = AppContext.BaseDirectory;
+            while (!File.Exists(Path.Combine(root, "EvmeZa.sln")))
+                root = Path.GetDirectoryName(root);
+            string device = Directory.GetFiles(Path.Combine(root, "stubs", "Device", "bin"), "Device.dll", SearchOption.AllDirectories)
+                .OrderByDescending(File.GetLastWriteTimeUtc).First();
+
+            var start = new ProcessStartInfo("dotnet", $"\"{device}\"")
+            {
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+                UseShellExecute = false,
+            };
+            start.Environment["EVMEZA_SERVER"] = address;
+            start.Environment["EVMEZA_DEVICE_DIR"] = Path.Combine(Path.GetTempPath(), "evmeza-phone-" + Guid.NewGuid().ToString("N"));
+            var session = new PhoneSession(app, Process.Start(start));
+            session.phone.OutputDataReceived += (s, e) => { lock (session.output) session.output.AppendLine(e.Data); };
+            session.phone.ErrorDataReceived += (s, e) => { };
+            session.phone.BeginOutputReadLine();
+            session.phone.BeginErrorReadLine();
+            session.First = session.WaitForScreen(0, TimeSpan.FromSeconds(60));
+            return session;
+        }
+
+        /// <summary>The screen the app opened on.</summary>
+        public string First { get; private set; }
+
+        /// <summary>Types one command and returns the screen printed after it.</summary>
+        public string Do(string command)
+        {
+            int from;
+            lock (output) from = output.Length;
+            phone.StandardInput.WriteLine(command);
+            phone.StandardInput.Flush();
+            return WaitForScreen(from, TimeSpan.FromSeconds(30));
+        }
+
+        /// <summary>What was printed after position from, once the phone has been quiet for a moment.</summary>
+        string WaitForScreen(int from, TimeSpan max)
+        {
+            var deadline = DateTime.UtcNow + max;
+            int seen = -1;
+            while (DateTime.UtcNow < deadline && !phone.HasExited)
+            {
+                Thread.Sleep(400);
+                int now;
+                lock (output) now = output.Length;
+                if (now > from && now == seen)
+                    break;
+                seen = now;
+            }
+            lock (output) return output.ToString(from, output.Length - from);
+        }
+
+        public async ValueTask DisposeAsync()
+        {
+            if (!phone.HasExited)
+            {
+                phone.StandardInput.WriteLine("quit");
+                if (!phone.WaitForExit(10000))
+                    phone.Kill(true);
+            }
+            phone.Dispose();
+            await server.DisposeAsync();
+        }
+    }
+}
