@@ -57,6 +57,7 @@ namespace EvmeZa.Constant
 
         //Parking Transaction
         public static readonly string urlSearchParkingLotByLocation = "/api/parking-lot/search";
+        public static readonly string urlGetSeasonPassGate          = "/api/parking-lot/season-pass-gate";
         public static readonly string urlPayment                    = "/api/payment";
         public static readonly string urlSeasonPassPayment          = "/api/payment/seasonpass";
 
