@@ -30,7 +30,7 @@ namespace EvmeZa.Utils
             {
                 if (s3Client == null)
                 {
-                    s3Client = new AmazonS3Client(Credentials, Amazon.RegionEndpoint.APSoutheast1);
+                    s3Client = new AmazonS3Client(Credentials, new AmazonS3Config { ServiceURL = TTHttp.DOMAIN_S3, ForcePathStyle = true, AuthenticationRegion = "ap-southeast-1" });
                 }
                 return s3Client;
             }
