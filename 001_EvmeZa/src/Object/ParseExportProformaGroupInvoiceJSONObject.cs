@@ -3,7 +3,6 @@
  */
 using System;
 using Newtonsoft.Json;
-using EvmeZa.SystemView;
 
 namespace EvmeZa.Object
 {

@@ -9,7 +9,6 @@ using System.Collections.Generic;
 using Newtonsoft.Json;
 using EvmeZa.Constant;
 using EvmeZa.SystemService;
-using EvmeZa.SystemView;
 
 namespace EvmeZa.Object
 {

@@ -4,7 +4,6 @@
 using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
-using EvmeZa.SystemView;
 
 namespace EvmeZa.Object
 {
