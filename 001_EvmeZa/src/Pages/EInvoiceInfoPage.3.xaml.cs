@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using EvmeZa.Constant;
 using EvmeZa.Model;
-using EvmeZa.CustomView;
 using EvmeZa.Object;
 using EvmeZa.SystemService;
 using EvmeZa.General;

@@ -9,6 +9,21 @@ namespace EvmeZa.Pages
 {
     public partial class EInvoiceInfoPage : ContentPage
     {
+        CustomGridMain GridMain;
+        HeaderBarView HeaderBar;
+        Grid EInvoiceTabLayout;
+        StackLayout CompanyTab, PersonalTab, svPersonalEInvoiceFields, svRequestOption, svCompanyEInoviceFields;
+        Label CompanyText, PersonalText;
+        BoxView CompanyIndicator, PersonalIndicator;
+        Grid GridOptionMyRequest, GridOptionRequestOnBehalf;
+        RadioButton RadioButtonMyRequest, RadioButtonRequestOnBehalf;
+        CustomLabel OptionMyRequest, OptionRequestOnBehalf;
+        CustomEntryView EntName, EntIdentityId, EntEmail, EntContact, EntAddress, EntAddress2, EntAddress3, EntPostcode, EntCity;
+        CustomEntryView EntCompanyName, EntBusinessRegId, EntCompanyTIN, EntCompanyEmail, EntCompanyContact, EntCompanyAddress,
+            EntCompanyAddress2, EntCompanyAddress3, EntCompanyPostcode, EntCompanyCity, EntSSTId;
+        CustomPickerView PickerState, PickerCountry, PickerCompanyState, PickerCompanyCountry;
+        ButtonBorder BtnSubmit, BtnSkip;
+
         private void InitializeComponent()
         {
             Binding Localized(string key) => new Binding("[" + key + "]", source: ResourceLoader.Instance);
@@ -55,7 +70,7 @@ namespace EvmeZa.Pages
                 }
             });
             optionContainerStyle.Setters.Add(new Setter { Property = Grid.ColumnSpacingProperty, Value = 5d });
-            optionContainerStyle.Setters.Add(new Setter { Property = Layout.PaddingProperty, Value = new Thickness(0) });
+            optionContainerStyle.Setters.Add(new Setter { Property = xForms.Layout.PaddingProperty, Value = new Thickness(0) });
             optionContainerStyle.Setters.Add(new Setter { Property = Grid.RowSpacingProperty, Value = 3d });
             optionContainerStyle.Setters.Add(new Setter { Property = View.HorizontalOptionsProperty, Value = LayoutOptions.FillAndExpand });
             optionContainerStyle.Setters.Add(new Setter { Property = View.VerticalOptionsProperty, Value = LayoutOptions.Start });

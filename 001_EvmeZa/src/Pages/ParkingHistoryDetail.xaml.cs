@@ -1,7 +1,6 @@
 using System;
 using System.Globalization;
 using Newtonsoft.Json;
-using EvmeZa.CustomView;
 using EvmeZa.General;
 using EvmeZa.Object;
 using EvmeZa.SystemService;

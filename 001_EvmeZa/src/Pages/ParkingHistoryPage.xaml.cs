@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
-using WelbeRix.iOS.Render;
 using EvmeZa.Constant;
-using EvmeZa.CustomRenderer;
 using EvmeZa.General;
 using EvmeZa.Model;
 using EvmeZa.Object;
@@ -305,11 +303,11 @@ namespace EvmeZa.Pages
 
                         string filename = "FENLALOR_Record_" + startingDate + "_" + endDate + ".pdf";
 
-                        String dlPath = CommonService.systemInfo.GetDownloadPath();
+                        String dlPath = CommonService.systemInfo.GetDownloadPath("", false);
                         String dlPathFile = System.IO.Path.Combine(dlPath, filename);
                         System.IO.File.WriteAllBytes(dlPathFile, response);
 
-                        string contentPath = CommonService.systemInfo.GetFileLocation(filename, Constants.PDF);
+                        string contentPath = CommonService.systemInfo.GetFileLocation(filename, Constants.PDF, false);
 
                         GridMain.IsLoading = false;
                         Device.BeginInvokeOnMainThread(async () =>
