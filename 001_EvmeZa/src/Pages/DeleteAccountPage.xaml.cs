@@ -39,7 +39,7 @@ namespace EvmeZa.Pages
             this.BtnSend.IsSetDisabled = isEmpty;
         }
 
-        async void HeaderBar_OnLeftBtnTapped(Object sender, EventArgs e)
+        async void HeaderBar_OnLeftBtnTapped(object sender, EventArgs e)
         {
             // Popping only while this page is on the stack keeps a repeated tap from popping a
             // different page.
@@ -63,7 +63,7 @@ namespace EvmeZa.Pages
 
             if (Navigation.NavigationStack.Contains(this))
             {
-                var tdr = new MailUtils("FENLALOR - Account Deletion request from " + SettingInfo.UserName, this.EntDescription.Text?.Trim());
+                var tdr = new MailUtils("FENLALOR - Account Deletion request from " + SettingInfo.UserName, this.EntDescription.Text?.Trim(), null);
                 await tdr.SendAccountDeletionMail();
                 // Runs only after the mail task completes, so a throwing send leaves the page
                 // open.

@@ -203,7 +203,7 @@ namespace EvmeZa.Pages
 
         void SetupProfilePhoto(string localImagePath = null)
         {
-            localImagePath = localImagePath ?? CommonService.systemInfo.GetFileLocation(General.SettingInfo.ProfilePhoto, "", isPersistant: false, folderName: Constant.Constants.PROFILE_IMG);
+            localImagePath = localImagePath ?? CommonService.systemInfo.GetFileLocation(General.SettingInfo.ProfilePhoto, "", false, Constant.Constants.PROFILE_IMG);
 
             if (!string.IsNullOrEmpty(localImagePath))
             {

@@ -157,7 +157,7 @@ namespace EvmeZa.Pages
             }
         }
 
-        public void OnDelete(Object sender, EventArgs e)
+        public void OnDelete(object sender, EventArgs e)
         {
             MenuItem selectedItem = (MenuItem)sender;
             NotificationObjv2 item = (NotificationObjv2)selectedItem.CommandParameter;

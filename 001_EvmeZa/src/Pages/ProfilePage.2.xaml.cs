@@ -5,10 +5,8 @@ using FFImageLoading;
 using FFImageLoading.Transformations;
 using Rg.Plugins.Popup.Extensions;
 using EvmeZa.General;
-using EvmeZa.General.v2;
 using EvmeZa.Object;
 using EvmeZa.Pages.Common;
-using EvmeZa.Pages.Profile;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 

@@ -1,8 +1,5 @@
-using EvmeZa.Language;
 using EvmeZa.Model;
 using EvmeZa.Object;
-using EvmeZa.Resources;
-using EvmeZa.Resources.Styles;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -26,7 +26,7 @@ namespace EvmeZa.Pages
                 else
                     photo = await photo.RenameAndResizeFile("", -1, "", NameFormat.ProfilePhoto).ConfigureAwait(false);
 
-                string newFilePath = System.IO.Path.Combine(CommonService.systemInfo.GetDownloadPath(Constants.PROFILE_IMG), photo.FileName);
+                string newFilePath = System.IO.Path.Combine(CommonService.systemInfo.GetDownloadPath(Constants.PROFILE_IMG, false), photo.FileName);
 
                 using (System.IO.Stream stream = ShouldResize ? photo.ResizedFile.GetStream() : photo.GetStream())
                 using (var newStream = System.IO.File.Create(newFilePath))

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
-using EvmeZa.ElementCell;
 using Xamarin.Forms;
 namespace EvmeZa.Pages
 {
@@ -561,7 +560,7 @@ namespace EvmeZa.Pages
                 Task.Run(async () =>
                 {
                     string fileName = Regex.Replace(DateTime.UtcNow.ToString("yyyy-MM-g"), "[^A-Za-z0-9 ]", "") + ".jpg";
-                    await photo.UploadAvatar(fileName);
+                    await ReloadPhotoAsync(photo);
                 });
             }
         }

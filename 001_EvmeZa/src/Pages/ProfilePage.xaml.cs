@@ -3,15 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using EvmeZa.Constant;
 using EvmeZa.General;
-using EvmeZa.Interface;
 using EvmeZa.Object;
-using EvmeZa.View;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using CustomImageCircle;
 using EvmeZa.SystemService;
-using TT.BaseHelper;
-using DeviceTool;
 using System.Globalization;
 using Rg.Plugins.Popup.Services;
 

@@ -16,7 +16,6 @@ using Xamarin.Forms.Xaml;
 
 namespace EvmeZa.Pages
 {
-    [XamlFilePath("Pages/Profile/UpdateUserContactPage.xaml")]
     public partial class UpdateUserContactPage : ContentPage
     {
         #region Variables

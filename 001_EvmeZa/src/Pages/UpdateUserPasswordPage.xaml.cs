@@ -3,12 +3,10 @@ using System.Collections.Generic;
 using System.Text;
 using System.Threading.Tasks;
 using EvmeZa.Constant;
-using EvmeZa.Core;
 using EvmeZa.General;
 using EvmeZa.SystemService;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using static EvmeZa.General.TTGeneralType;
 
 namespace EvmeZa.Pages
 {

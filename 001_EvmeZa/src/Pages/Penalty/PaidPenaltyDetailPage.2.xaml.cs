@@ -7,6 +7,10 @@ namespace EvmeZa.Pages.Penalty
 {
     public partial class PaidPenaltyDetailPage : ContentPage
     {
+        PaidPenaltyDetailPageVM vm;
+        CustomGridMain GridMain;
+        HeaderBarView HeaderBar;
+
         private void InitializeComponent()
         {
             var viewModel = new PaidPenaltyDetailPageVM();
@@ -34,7 +38,7 @@ namespace EvmeZa.Pages.Penalty
 
             var headerContainerStyle = new Style(typeof(StackLayout));
             headerContainerStyle.Setters.Add(new Setter { Property = View.MarginProperty, Value = new Thickness(0d) });
-            headerContainerStyle.Setters.Add(new Setter { Property = Layout.PaddingProperty, Value = new Thickness(20d, 0d) });
+            headerContainerStyle.Setters.Add(new Setter { Property = Xamarin.Forms.Layout.PaddingProperty, Value = new Thickness(20d, 0d) });
             headerContainerStyle.Setters.Add(new Setter { Property = View.HorizontalOptionsProperty, Value = LayoutOptions.FillAndExpand });
             headerContainerStyle.Setters.Add(new Setter { Property = StackLayout.SpacingProperty, Value = 10d });
             headerContainerStyle.Setters.Add(new Setter { Property = View.VerticalOptionsProperty, Value = LayoutOptions.Start });
@@ -49,7 +53,7 @@ namespace EvmeZa.Pages.Penalty
             Resources.Add("LabelBuildingNameStyle", labelBuildingNameStyle);
 
             var parkingLotInfoFrameStyle = new Style(typeof(Frame));
-            parkingLotInfoFrameStyle.Setters.Add(new Setter { Property = Layout.PaddingProperty, Value = new Thickness(10d) });
+            parkingLotInfoFrameStyle.Setters.Add(new Setter { Property = Xamarin.Forms.Layout.PaddingProperty, Value = new Thickness(10d) });
             parkingLotInfoFrameStyle.Setters.Add(new Setter { Property = VisualElement.BackgroundColorProperty, Value = ColorExt.filterRowColor });
             parkingLotInfoFrameStyle.Setters.Add(new Setter { Property = Frame.CornerRadiusProperty, Value = 10f });
             parkingLotInfoFrameStyle.Setters.Add(new Setter { Property = Frame.HasShadowProperty, Value = false });
@@ -58,7 +62,7 @@ namespace EvmeZa.Pages.Penalty
             Resources.Add("ParkingLotInfoFrameStyle", parkingLotInfoFrameStyle);
 
             var parkingLotInfoStackStyle = new Style(typeof(StackLayout));
-            parkingLotInfoStackStyle.Setters.Add(new Setter { Property = Layout.PaddingProperty, Value = new Thickness(0d) });
+            parkingLotInfoStackStyle.Setters.Add(new Setter { Property = Xamarin.Forms.Layout.PaddingProperty, Value = new Thickness(0d) });
             parkingLotInfoStackStyle.Setters.Add(new Setter { Property = View.HorizontalOptionsProperty, Value = LayoutOptions.FillAndExpand });
             parkingLotInfoStackStyle.Setters.Add(new Setter { Property = StackLayout.SpacingProperty, Value = 5d });
             parkingLotInfoStackStyle.Setters.Add(new Setter { Property = View.VerticalOptionsProperty, Value = LayoutOptions.Center });
@@ -97,7 +101,7 @@ namespace EvmeZa.Pages.Penalty
             Resources.Add("LabelValueStyle", labelValueStyle);
 
             var dashLineStyle = new Style(typeof(DashLineView));
-            dashLineStyle.Setters.Add(new Setter { Property = Layout.PaddingProperty, Value = new Thickness(0d) });
+            dashLineStyle.Setters.Add(new Setter { Property = Xamarin.Forms.Layout.PaddingProperty, Value = new Thickness(0d) });
             dashLineStyle.Setters.Add(new Setter { Property = VisualElement.HeightRequestProperty, Value = 1d });
             dashLineStyle.Setters.Add(new Setter { Property = View.VerticalOptionsProperty, Value = LayoutOptions.Center });
             dashLineStyle.Setters.Add(new Setter { Property = View.HorizontalOptionsProperty, Value = LayoutOptions.FillAndExpand });

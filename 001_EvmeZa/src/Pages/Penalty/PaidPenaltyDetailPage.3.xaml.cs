@@ -9,11 +9,9 @@ using EvmeZa.Constant;
 using EvmeZa.General;
 using EvmeZa.Object;
 using EvmeZa.SystemService;
-using EvmeZa.ViewPopup;
 
 namespace EvmeZa.Pages.Penalty
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PaidPenaltyDetailPage : ContentPage
     {
         public PaidPenaltyDetailPage()

@@ -1,4 +1,3 @@
-using EvmeZa.Language;
 using EvmeZa.Object;
 using System;
 using Xamarin.Forms;

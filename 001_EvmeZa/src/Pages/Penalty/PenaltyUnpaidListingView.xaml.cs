@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using EvmeZa.Constant;
-using EvmeZa.CustomControl;
 using EvmeZa.SystemService;
 using Xamarin.CommunityToolkit.Converters;
 using Xamarin.Forms;

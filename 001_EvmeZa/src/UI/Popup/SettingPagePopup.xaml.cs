@@ -5,7 +5,6 @@ using EvmeZa.Constant;
 using EvmeZa.General;
 using EvmeZa.Object;
 using EvmeZa.SystemService;
-using EvmeZa.UI.Base;
 using Xamarin.Forms;
 using Rg.Plugins.Popup.Services;
 using System.Linq;
