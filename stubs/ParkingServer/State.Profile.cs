@@ -1,0 +1,86 @@
+// Stand-in for the app's backend: what the profile area keeps (support offices, the users'
+// notifications, their penalties and the penalty invoices made to pay them), seeded from
+// seed.profile.json.
+namespace ParkingServer;
+
+public partial class State
+{
+    public List<SupportOffice> SupportOffices { get; set; } = new List<SupportOffice>();
+    public List<UserNotification> Notifications { get; set; } = new List<UserNotification>();
+    public List<Penalty> Penalties { get; set; } = new List<Penalty>();
+    public List<PenaltyInvoice> PenaltyInvoices { get; set; } = new List<PenaltyInvoice>();
+
+    /// <summary>
+    /// What the payment gateway reports once a penalty invoice is paid. No endpoint calls it:
+    /// the gateway stand-in never takes a payment, so only a test does.
+    /// </summary>
+    public void MarkPenaltyInvoicePaid(int invoiceId)
+    {
+        lock (Gate)
+            PenaltyInvoices.First(i => i.Id == invoiceId).IsPaidAtGateway = true;
+    }
+}
+
+public class SupportOffice
+{
+    public string Name { get; set; }
+    public string Email { get; set; }
+    public string LogoUrl { get; set; }
+}
+
+public class UserNotification
+{
+    public int Id { get; set; }
+    public int UserId { get; set; }
+    /// <summary>
+    /// 1 resident bill, 2 company bulk bill, 3 to 6 pass applications and their outcomes.
+    /// </summary>
+    public int Type { get; set; }
+    public int EntityTableId { get; set; }
+    public string SeasonPassName { get; set; }
+    public string Title { get; set; }
+    public string Content { get; set; }
+    public string CreatedDate { get; set; }
+    public string ViewDate { get; set; }
+    public bool IsDeleted { get; set; }
+}
+
+/// <summary>
+/// A penalty charged to a user at a building (BuildingId 0: none recorded). Locked while an
+/// invoice (the user's pending one, or one an officer holds) covers it; paid through an invoice.
+/// </summary>
+public class Penalty
+{
+    public int Id { get; set; }
+    public int UserId { get; set; }
+    public int BuildingId { get; set; }
+    public int ParkingLotId { get; set; }
+    public string BuildingName { get; set; }
+    public string LocationName { get; set; }
+    public string OperatorCompanyName { get; set; }
+    public string OperatorCompanyAddress { get; set; }
+    public string Description { get; set; }
+    public double Amount { get; set; }
+    public string TaxId { get; set; }
+    public int TaxPercentage { get; set; }
+    public bool IsLocked { get; set; }
+    public int? InvoiceId { get; set; }
+    public bool IsPaid { get; set; }
+}
+
+public class PenaltyInvoice
+{
+    public int Id { get; set; }
+    public int UserId { get; set; }
+    public List<int> PenaltyIds { get; set; } = new List<int>();
+    public string CurrencySymbol { get; set; }
+    public double Amount { get; set; }
+    public string CreatedDate { get; set; }
+    public bool IsPaidAtGateway { get; set; }
+    /// <summary>
+    /// Pending until the app reports the payment's outcome: then paid or cancelled.
+    /// </summary>
+    public string Status { get; set; } = "pending";
+    public string PaidBy { get; set; }
+    public string PaymentDate { get; set; }
+}
