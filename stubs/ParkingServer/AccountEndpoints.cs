@@ -233,7 +233,7 @@ public static class AccountEndpoints
                         registrationNumber = v.RegistrationNumber,
                         type = v.Type
                     }),
-                    cardInfo = Array.Empty<object>()
+                    cardInfo = state.PaymentCards.Where(c => c.UserId == user.Id).Select(c => new { cardNo = c.CardNo, type = c.Type })
                 });
             }
         });

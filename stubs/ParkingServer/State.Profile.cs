@@ -1,11 +1,12 @@
-// Stand-in for the app's backend: what the profile area keeps (support offices, the users'
-// notifications, their penalties and the penalty invoices made to pay them), seeded from
+// Stand-in for the app's backend: what the profile area keeps (support offices, the users' saved
+// payment cards, notifications, penalties and the penalty invoices made to pay them), seeded from
 // seed.profile.json.
 namespace ParkingServer;
 
 public partial class State
 {
     public List<SupportOffice> SupportOffices { get; set; } = new List<SupportOffice>();
+    public List<PaymentCard> PaymentCards { get; set; } = new List<PaymentCard>();
     public List<UserNotification> Notifications { get; set; } = new List<UserNotification>();
     public List<Penalty> Penalties { get; set; } = new List<Penalty>();
     public List<PenaltyInvoice> PenaltyInvoices { get; set; } = new List<PenaltyInvoice>();
@@ -26,6 +27,16 @@ public class SupportOffice
     public string Name { get; set; }
     public string Email { get; set; }
     public string LogoUrl { get; set; }
+}
+
+/// <summary>
+/// A card the user paid with. Type: 1 Touch 'n Go, 2 Visa, 3 Mastercard, 4 MyDebit.
+/// </summary>
+public class PaymentCard
+{
+    public int UserId { get; set; }
+    public string CardNo { get; set; }
+    public int Type { get; set; }
 }
 
 public class UserNotification
