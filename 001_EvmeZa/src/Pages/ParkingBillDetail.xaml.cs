@@ -7,8 +7,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using EvmeZa.Model;
 using EvmeZa.UI.Popup;
-using EvmeZa.CustomView;
-using EvmeZa.CustomUI;
 using EvmeZa.General;
 using Rg.Plugins.Popup.Services;
 using EvmeZa.SystemService;

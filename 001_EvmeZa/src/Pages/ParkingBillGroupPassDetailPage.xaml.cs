@@ -4,7 +4,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using EvmeZa.Constant;
 using EvmeZa.Object;
-using EvmeZa.Validation;
 using System.Collections.Generic;
 using EvmeZa.General;
 using EvmeZa.SystemService;

@@ -6,17 +6,13 @@ using EvmeZa.Constant;
 using EvmeZa.Model;
 using EvmeZa.UI.Popup;
 using EvmeZa.UI.Popup.Bills;
-using EvmeZa.UI.Views;
 using Rg.Plugins.Popup.Services;
 using EvmeZa.UI;
-using EvmeZa.CommonClasses;
 using EvmeZa.Object;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.CommunityToolkit.UI.Views;
 using EvmeZa.SystemService;
-using EvmeZa.Handler;
-using EvmeZa.Offline;
 
 namespace EvmeZa.Pages
 {

@@ -2,7 +2,6 @@ using System;
 using System.Net.Http;
 using EvmeZa.Constant;
 using Rg.Plugins.Popup.Services;
-using EvmeZa.API.parking.user.vehicle.v2.pass;
 using EvmeZa.Model;
 using EvmeZa.Object;
 using EvmeZa.SystemService;

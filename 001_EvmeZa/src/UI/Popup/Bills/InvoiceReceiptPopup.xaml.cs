@@ -7,8 +7,6 @@ using EvmeZa.SystemService;
 using EvmeZa.Constant;
 using System.IO;
 using System.Threading.Tasks;
-using EvmeZa.Services;
-using EvmeZa.UI.Common;
 using EvmeZa.General;
 using EvmeZa.Utils;
 using EvmeZa.Object;
