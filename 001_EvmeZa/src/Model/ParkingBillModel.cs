@@ -466,7 +466,7 @@ namespace EvmeZa.Model
                     else
                     {
                         desc = desc + " - " + SeasonPassModel.GetRenewalTypeString(obj.approvalType);
-                        string paybefore = obj.expiryDate == null ? "-" : TTDateTime.getFullDate(obj.expiryDate);
+                        string paybefore = obj.expiryDate == null ? "-" : TTDateTime.getFullDate(obj.expiryDate, false);
 
                         // A bill awaiting offline payment verification shows that status in place
                         // of its pay-before date.
@@ -532,7 +532,7 @@ namespace EvmeZa.Model
                     // companyGroupInfo; UpdateRenewablePass and GetBillBySeasonPassId recognise it
                     // by that field.
                     pBill bill = new pBill() { companyGroupInfo = obj};
-                    string paybefore = obj.userGroupSetting.expiryDate.HasValue ? TTDateTime.getFullDate(obj.userGroupSetting.expiryDate.ToString()) : "-";
+                    string paybefore = obj.userGroupSetting.expiryDate.HasValue ? TTDateTime.getFullDate(obj.userGroupSetting.expiryDate.ToString(), false) : "-";
                     int totalRenewablePass = 0;
                     // Drops rates with no passes to renew, so both the total and the display list
                     // skip them; for example, rates with 3, 0 and 2 passes give a total of "5".

@@ -130,7 +130,7 @@ namespace EvmeZa.Pages
 
             Divider2 = new DashLineView();
             Divider2.Margin = new Thickness(25, 0, 25, 0);
-            Divider2.SetValue(Layout.PaddingProperty, new Thickness(0, 5, 0, 0));
+            Divider2.SetValue(Xamarin.Forms.Layout.PaddingProperty, new Thickness(0, 5, 0, 0));
             Divider2.HeightRequest = 5;
             Divider2.HorizontalOptions = LayoutOptions.Fill;
             Divider2.IsVisible = true;
@@ -309,7 +309,7 @@ namespace EvmeZa.Pages
             lvCompanyGroupPass.SeparatorVisibility = SeparatorVisibility.None;
             lvCompanyGroupPass.SetValue(CustomListView.VerticalScrollBarVisibilityProperty, false);
 
-            UserGroupRateTemplate templateLoader = new UserGroupRateTemplate();
+            fh templateLoader = new fh();
             templateLoader.root = this;
             lvCompanyGroupPass.ItemTemplate = new DataTemplate(templateLoader.LoadDataTemplate);
 

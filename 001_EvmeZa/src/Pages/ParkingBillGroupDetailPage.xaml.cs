@@ -73,8 +73,8 @@ namespace EvmeZa.Pages
 
         private void setupData()
         {
-            string renewStartDate = Convert.ToDateTime(CompanyGroupPass.companyGroupInfo.renewStartDate).ToString(TTDateTime.getDateFormat(convert: -1));
-            string renewEndDate = Convert.ToDateTime(CompanyGroupPass.companyGroupInfo.renewEndDate).ToString(TTDateTime.getDateFormat(convert: -1));
+            string renewStartDate = Convert.ToDateTime(CompanyGroupPass.companyGroupInfo.renewStartDate).ToString(TTDateTime.getDateFormat(-1));
+            string renewEndDate = Convert.ToDateTime(CompanyGroupPass.companyGroupInfo.renewEndDate).ToString(TTDateTime.getDateFormat(-1));
             this.descDescription.Text = ResourceLoader.Instance.GetString("group_pass_renewal") + " \n" + $" ({renewStartDate} - {renewEndDate})";
 
             string strExpireOn = TTDateTime.getFullDate(CompanyGroupPass.companyGroupInfo.userGroupSetting.expiryDate.ToString(), false);
@@ -185,7 +185,7 @@ namespace EvmeZa.Pages
                         {
                             if (!Navigation.NavigationStack.Any(x => x.GetType() == typeof(EInvoiceInfoPage)))
                             {
-                                _ = Navigation.PushAsync(new EInvoiceInfoPage(invoiceId, requestOnlyEInvoice: true));
+                                _ = Navigation.PushAsync(new EInvoiceInfoPage(invoiceId, isFromRenew: true));
                             }
                         }
                     }));
@@ -204,7 +204,7 @@ namespace EvmeZa.Pages
                 }
                 else if (!Navigation.NavigationStack.Any(x => x.GetType() == typeof(EInvoiceInfoPage)))
                 {
-                    _ = Navigation.PushAsync(new EInvoiceInfoPage(invoiceId, requestOnlyEInvoice: true));
+                    _ = Navigation.PushAsync(new EInvoiceInfoPage(invoiceId, isFromRenew: true));
                 }
             }
             else if (setting == null)

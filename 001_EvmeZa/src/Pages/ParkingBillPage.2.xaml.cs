@@ -182,7 +182,7 @@ namespace EvmeZa.Pages
         {
             startDate = startingDate;
             endDate = endingDate;
-            getPaidBillList(startDate, endDate);
+            getPaidBillList(startDate, endDate, false);
         }
 
         void billList_Refreshing(object sender, System.EventArgs e)
@@ -198,7 +198,7 @@ namespace EvmeZa.Pages
             else
             {
                 lvParkingBillPaid.IsRefreshing = false;
-                getPaidBillList(startDate, endDate);
+                getPaidBillList(startDate, endDate, false);
             }
         }
 
@@ -232,7 +232,7 @@ namespace EvmeZa.Pages
                 startDate = "";
                 endDate = "";
                 earliestDate = "";
-                getPaidBillList(startDate, endDate);
+                getPaidBillList(startDate, endDate, false);
                 if (isRenewMode)
                 {
                     SetRenewMode(false);
@@ -261,7 +261,7 @@ namespace EvmeZa.Pages
                 }
                 else
                 {
-                    getPaidBillList(startDate, endDate);
+                    getPaidBillList(startDate, endDate, false);
                 }
             }
         }

@@ -1,6 +1,4 @@
 using FFImageLoading.Forms;
-using EvmeZa.Helper;
-using EvmeZa.MibFile;
 using EvmeZa.Model;
 using EvmeZa.Object;
 using EvmeZa.SystemService;

@@ -10,7 +10,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace EvmeZa.UI.Popup.Bills {
-    [XamlFilePath("UI/Popup/Bills/RenewalInvoiceOrPaymentPopup.xaml")]
     public partial class RenewalInvoiceOrPaymentPopup : Rg.Plugins.Popup.Pages.PopupPage {
 
         List<pBill> _selectedData;
