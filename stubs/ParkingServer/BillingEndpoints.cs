@@ -1,10 +1,10 @@
 // Stand-in for the app's backend: bills and their renewal, receipts, e-invoices, parking history
 // and the PDFs made from them. Unpaid bills come as the user's own bills and the company group
 // bills the user pays for; a renewal makes an invoice that is paid through the gateway (whose
-// stand-in never pays) or offline with a proof. Receipts are the user's paid casual parkings; a
-// search finds any casual parking by car plate, card number or receipt number. PDFs (proforma
-// invoice, invoices and receipts of paid bills, parking receipts, e-invoices) are written from the
-// records' data, one page a record.
+// stand-in never pays) or offline with a proof. Receipts are the user's paid casual parkings and
+// paid parking-fee invoices; a search finds any casual parking by car plate, card number or
+// receipt number. PDFs (proforma invoice, invoices and receipts of paid bills, parking receipts,
+// e-invoices) are written from the records' data, one page a record.
 using System.Globalization;
 using System.Text;
 using System.Text.Encodings.Web;
@@ -211,7 +211,8 @@ public static class BillingEndpoints
     {
         app.MapGet("/api/Receipt", (HttpRequest request) => WithUser(request, state, userId =>
         {
-            var receipts = state.HistoryRecords.Where(r => r.UserId == userId && IsReceipted(r)).Select(ReceiptNode).ToList();
+            var receipts = state.HistoryRecords.Where(r => r.UserId == userId && IsReceipted(r)).Select(ReceiptNode)
+                .Concat(state.Bills.Where(b => b.UserId == userId && b.PaymentDate != null && b.InvoiceType == null).Select(BillReceiptNode)).ToList();
             return receipts.Count == 0 ? Api.Fail(ResultCode.NoRecordFound, "No receipt") : Api.Ok(receipts);
         }));
 
@@ -333,6 +334,14 @@ public static class BillingEndpoints
             return WithUser(request, state, userId =>
             {
                 int.TryParse(fields.Field("parkingEntriesId"), out int entryId);
+                if (fields.Field("parkingRateType") == "2")
+                {
+                    var bill = state.Bills.FirstOrDefault(b => b.Id == entryId && b.UserId == userId && b.PaymentDate != null && b.InvoiceType == null);
+                    if (bill == null)
+                        return Api.Fail(ResultCode.NoRecordFound, "Paid invoice not found");
+                    return Request(fields, bill.IsEInvoiceEnable, bill.EInvoiceStatus, bill.PaymentDate, bill.EInvoiceRequestMaxDays, bill.Total,
+                        buyer => { bill.EInvoice = buyer; bill.EInvoiceStatus = 2; });
+                }
                 var record = state.HistoryRecords.FirstOrDefault(r => r.Id == entryId && IsReceipted(r));
                 if (record == null)
                     return Api.Fail(ResultCode.NoRecordFound, "Parking receipt not found");
@@ -576,6 +585,31 @@ public static class BillingEndpoints
         status = r.ParkingEntryStatus,
         buildingName = r.BuildingName,
         isAllowRequestEInvoice = r.IsEInvoiceEnable != 0 && r.EInvoiceStatus == 1 && r.Total > 0 && IsWithinRequestPeriod(r.PaymentDate, r.EInvoiceRequestMaxDays),
+        isAllowDownloadReceipt = true
+    };
+
+    /// <summary>
+    /// A paid parking-fee invoice as a receipt (type 2), timed by its first entry and last exit.
+    /// </summary>
+    static object BillReceiptNode(Bill b) => new
+    {
+        id = b.Id,
+        receiptType = 2,
+        timeZone = b.PaymentTimezone,
+        invoiceNo = "INV-" + b.Id,
+        documentId = b.DocumentId,
+        eInvoiceStatus = b.EInvoiceStatus,
+        isEInvoiceEnable = b.IsEInvoiceEnable,
+        eInvoiceRequestMaxDays = b.EInvoiceRequestMaxDays,
+        currencySymbol = b.CurrencySymbol,
+        companyName = b.CompanyName,
+        paymentDate = b.PaymentDate,
+        timeIn = (string)b.NestedParking?["driveIn"]?["driveIn_EntryTime"],
+        timeOut = (string)b.NestedParking?["driveOut"]?["driveOut_ExitTime"],
+        total = b.Total,
+        status = 3,
+        buildingName = b.BuildingName,
+        isAllowRequestEInvoice = b.IsEInvoiceEnable != 0 && b.EInvoiceStatus == 1 && b.Total > 0 && IsWithinRequestPeriod(b.PaymentDate, b.EInvoiceRequestMaxDays),
         isAllowDownloadReceipt = true
     };
 
