@@ -253,7 +253,13 @@ public static class BillingEndpoints
                 var ids = ReadList<int>(fields.Field("invoiceList")) ?? new List<int>();
                 string title = fields.Field("exportType") == "2" ? "OFFICIAL RECEIPT" : "TAX INVOICE";
                 var bills = state.Bills.Where(b => ids.Contains(b.Id) && b.UserId == userId && b.PaymentDate != null).ToList();
-                return bills.Count == 0 ? Results.NotFound() : PdfResult(bills.Select(b => BillPage(title, b, UserName(state, userId))));
+                if (bills.Count == 0)
+                {
+                    // The same export serves the invoices of pass purchases.
+                    var invoices = state.PassInvoices.Where(i => ids.Contains(i.Id) && i.UserId == userId).OrderBy(i => i.Id).ToList();
+                    return invoices.Count == 0 ? Results.NotFound() : Results.File(SeasonPassManageEndpoints.InvoicePdf(state, invoices), "application/pdf", "invoice.pdf");
+                }
+                return PdfResult(bills.Select(b => BillPage(title, b, UserName(state, userId))));
             });
         });
     }

@@ -223,15 +223,9 @@ public static class SeasonPassEndpoints
             {
                 isEInvoiceEnable = 1,
                 module = 1,
-                eInvoiceConsentDate = state.EInvoiceConsents.TryGetValue(user.Id, out var date) ? Api.ServerTime(date) : null,
+                eInvoiceConsentDate = state.EInvoiceConsentDates.GetValueOrDefault(user.Id),
                 operatorListing = operatorName == null ? new List<string>() : new List<string> { operatorName }
             });
-        }));
-
-        app.MapPut("/api/e-invoice/update-consent-date", (HttpRequest request) => WithUser(request, state, user =>
-        {
-            state.EInvoiceConsents[user.Id] = DateTime.UtcNow;
-            return Api.Ok();
         }));
     }
 

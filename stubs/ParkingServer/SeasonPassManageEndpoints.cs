@@ -173,22 +173,6 @@ public static class SeasonPassManageEndpoints
                 return Api.Ok(true);
             });
         });
-
-        app.MapPost("/api/Receipt/season-pass", async (HttpRequest request) =>
-        {
-            var body = await SeasonPassEndpoints.ReadJson(request);
-            lock (state.Gate)
-            {
-                var session = Api.Authorize(request, state, out var refusal);
-                if (session == null)
-                    return refusal;
-                var ids = (body?["invoiceList"] as JsonArray)?.Select(SeasonPassEndpoints.ToInt).ToList() ?? new List<int>();
-                var invoices = state.PassInvoices.Where(i => ids.Contains(i.Id) && i.UserId == session.UserId).OrderBy(i => i.Id).ToList();
-                if (invoices.Count == 0)
-                    return Results.NotFound();
-                return Results.File(InvoicePdf(state, invoices), "application/pdf", "invoice.pdf");
-            }
-        });
     }
 
     /// <summary>
@@ -334,7 +318,7 @@ public static class SeasonPassManageEndpoints
     /// <summary>
     /// The invoices as one PDF, a page each: the operator, the buyer, the pass and its charges.
     /// </summary>
-    static byte[] InvoicePdf(State state, List<PassInvoice> invoices)
+    internal static byte[] InvoicePdf(State state, List<PassInvoice> invoices)
     {
         using var output = new MemoryStream();
         var document = new Document(PageSize.A4, 48, 48, 48, 48);

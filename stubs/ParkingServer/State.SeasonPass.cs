@@ -21,7 +21,6 @@ public partial class State
     /// <summary>
     /// User id → when the user agreed to e-invoices being issued.
     /// </summary>
-    public Dictionary<int, DateTime> EInvoiceConsents { get; set; } = new Dictionary<int, DateTime>();
     /// <summary>
     /// Uploaded files by "bucket/key".
     /// </summary>
