@@ -14,9 +14,7 @@ using Plugin.BLE;
 using Plugin.BLE.Abstractions.Contracts;
 using Plugin.BLE.Abstractions.EventArgs;
 using Plugin.BLE.Abstractions;
-using EvmeZa.Controls;
 using EvmeZa.Object;
-using EvmeZa.Translations;
 using EvmeZa.Utils;
 using Xamarin.Essentials;
 using Xamarin.Forms;
@@ -171,7 +169,7 @@ namespace EvmeZa.General
             {
                 CompletionHandler?.Invoke(false, ConnectStatus.bleBusy);
             }
-            else if (!SkipPermissionChecking && CommonService.GetAppPermission(AppPermission.Bluetooth) != PermissionHelper.PermissionObjectStatus.Granted)
+            else if (!SkipPermissionChecking && CommonService.GetAppPermission(AppPermission.Bluetooth) != sPermissionStatus.Granted)
             {
                 CompletionHandler?.Invoke(false, ConnectStatus.noPermission);
             }

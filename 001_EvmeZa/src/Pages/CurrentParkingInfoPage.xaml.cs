@@ -7,12 +7,8 @@ using EvmeZa.General;
 using Rg.Plugins.Popup.Services;
 using EvmeZa.Constant;
 using EvmeZa.SystemService;
-using EvmeZa.Configuration;
 using Plugin.BLE;
 using EvmeZa.Pages;
-using EvmeZa.Pages.HistoryParking;
-using EvmeZa.CustomView;
-using EvmeZa.i18n;
 
 namespace EvmeZa.Pages
 {

@@ -4,12 +4,9 @@ using System.Linq;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Rg.Plugins.Popup.Services;
-using EvmeZa.Animation;
 using EvmeZa.Constant;
-using EvmeZa.CustomClass;
 using EvmeZa.General;
 using EvmeZa.Object;
-using EvmeZa.Renderers;
 using EvmeZa.SystemService;
 using Xamarin.Forms;
 

@@ -5,7 +5,6 @@ using Xamarin.CommunityToolkit.Extensions;
 using EvmeZa.Object;
 using EvmeZa.General;
 using EvmeZa.SystemService;
-using EvmeZa.APIs;
 using EvmeZa.Constant;
 using Xamarin.Essentials;
 using Rg.Plugins.Popup.Extensions;

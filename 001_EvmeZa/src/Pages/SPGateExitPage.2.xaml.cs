@@ -1,9 +1,5 @@
 using EvmeZa.Constant;
-using EvmeZa.Helper;
-using EvmeZa.Manager.DataManager;
 using EvmeZa.Object;
-using EvmeZa.View;
-using EvmeZa.WebService;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

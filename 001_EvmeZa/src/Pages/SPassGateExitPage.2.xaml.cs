@@ -4,15 +4,10 @@ using Xamarin.Essentials;
 
 using EvmeZa.Object;
 using EvmeZa.Constant;
-using EvmeZa.Service;
-using static EvmeZa.Constant.GateAccessControl;
-using EvmeZa.BlePlugin;
-using static EvmeZa.BlePlugin.BleMgr;
 
 
 namespace EvmeZa.Pages
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SPassGateExitPage : ContentPage
     {
         public SPassGateExitPage()

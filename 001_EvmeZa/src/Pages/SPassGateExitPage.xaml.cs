@@ -13,13 +13,12 @@ namespace EvmeZa.Pages
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SPassGateExitPage : ContentPage
     {
-        public SPassGateExitPage(UserParkingDataObj parkingDetail,SPassLotGateData sParkingLotData, Action<string> onQRScanned, Action<EntranceExitObj> onSPGateExitAction)
+        public SPassGateExitPage(UserParkingDataObj parkingDetail,SPassLotGateData sParkingLotData, Action<string> onQRScanned, Action<EntranceExitObj> onSPGateExitAction) : this()
         {
             ParkingDetail = parkingDetail;
             OnQRScanned = onQRScanned;
             OnSPGateExitAction = onSPGateExitAction;
             sParkingLot = sParkingLotData;
-            InitializeComponent();
             GridMain.InitLoader();
             SetupUI();
         }

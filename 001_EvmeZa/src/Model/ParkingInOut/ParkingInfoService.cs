@@ -341,7 +341,7 @@ namespace EvmeZa.Model.ParkingInOut
         /// parkingDetail.company is dereferenced while the parameters are built, so it must not be
         /// null.
         /// </summary>
-        public async Task<bool> VerifyPaymentSuccess(UserParkingDataObj parkingDetail, PaymentReturnObj paymentDetail, bool isSeasonPass)
+        public async Task<bool> VerifyPaymentSuccess(UserParkingDataObj parkingDetail, PaymentReturnObj paymentDetail, bool isSeasonPass = false)
         {
             // Duration is sent in seconds, for example 15 minutes becomes 900. A season pass sends
             // parkingGroupType "1" and status "4", and a regular payment sends "0" and "2". Nested

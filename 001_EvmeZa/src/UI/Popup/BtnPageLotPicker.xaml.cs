@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Rg.Plugins.Popup.Contracts;
 using Rg.Plugins.Popup.Pages;
 using EvmeZa.Constant;
-using EvmeZa.Extensions;
 using EvmeZa.Object;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
