@@ -129,7 +129,7 @@ namespace EvmeZa.Pages
                         userScanAction = ScanActionType.ExitLevel1;
 
                         GridMain.IsLoading = true;
-                        TTBleHelper.Instance.UnlockBleDevice(TTDeviceType.ble2, QRObj.MacAddress, OnExitAction, isBackground: false);
+                        TTBleHelper.Instance.UnlockBleDevice(TTDeviceType.ble2, QRObj.MacAddress, OnExitAction, false);
                     }
                     else
                         ShowWrongExitDialog();
@@ -151,7 +151,7 @@ namespace EvmeZa.Pages
                                     userScanAction = ScanActionType.ExitLevel1;
 
                                     GridMain.IsLoading = true;
-                                    TTBleHelper.Instance.UnlockBleDevice(TTDeviceType.ble2, QRObj.MacAddress, OnExitAction, isBackground: false);
+                                    TTBleHelper.Instance.UnlockBleDevice(TTDeviceType.ble2, QRObj.MacAddress, OnExitAction, false);
                                 }
                                 else
                                     ShowWrongExitDialog();
@@ -167,7 +167,7 @@ namespace EvmeZa.Pages
                                     userScanAction = ScanActionType.ExitLevel2;
 
                                     GridMain.IsLoading = true;
-                                    TTBleHelper.Instance.UnlockBleDevice(TTDeviceType.ble2, QRObj.MacAddress, OnExitAction, isBackground: false);
+                                    TTBleHelper.Instance.UnlockBleDevice(TTDeviceType.ble2, QRObj.MacAddress, OnExitAction, false);
                                 }
                                 else if (!isInNestedParking &&
                                    entranceExitLevel2.type == 1 && !doesNestedRecordExist)
@@ -176,7 +176,7 @@ namespace EvmeZa.Pages
                                     userScanAction = ScanActionType.EntryLevel2;
 
                                     GridMain.IsLoading = true;
-                                    TTBleHelper.Instance.UnlockBleDevice(TTDeviceType.ble2, QRObj.MacAddress, OnExitAction, isBackground: false);
+                                    TTBleHelper.Instance.UnlockBleDevice(TTDeviceType.ble2, QRObj.MacAddress, OnExitAction, false);
                                 }
                                 else if (doesNestedRecordExist)
                                 {
@@ -201,7 +201,7 @@ namespace EvmeZa.Pages
             {
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    PopupNavigation.Instance.PushAsync(new WebViewPopupPage(ResourceLoader.Instance.GetString("payment"), resultText, canAccessBackground: false));
+                    PopupNavigation.Instance.PushAsync(new WebViewPopupPage(ResourceLoader.Instance.GetString("payment"), resultText));
                 });
             }
             else

@@ -142,7 +142,7 @@ namespace EvmeZa.Pages
                     //Need check GPS here
                     if (CommonService.GetAppPermission(AppPermission.Location) != sPermissionStatus.Granted || !TTLocationService.Instance.IsGPSEnable)
                     {
-                        TTAlertBox_Dialog.ShowMsgDialog(ResourceLoader.Instance.GetString("location_access"), ResourceLoader.Instance.GetString("loc_desc_accessrequired"), TTAlertType.Alert, null);
+                        TTAlertBox_Dialog.ShowMsgDialog(ResourceLoader.Instance.GetString("location_access"), ResourceLoader.Instance.GetString("loc_desc_accessrequired"), TTAlertType.Alert);
                         return;
                     }
                 }
@@ -180,7 +180,7 @@ namespace EvmeZa.Pages
             else
             {
                 //BLE IS OFF
-                TTAlertBox_Dialog.ShowMsgDialog(ResourceLoader.Instance.GetString("alert"), ResourceLoader.Instance.GetString("ble_disabled"), TTAlertType.Alert, null);
+                TTAlertBox_Dialog.ShowMsgDialog(ResourceLoader.Instance.GetString("alert"), ResourceLoader.Instance.GetString("ble_disabled"), TTAlertType.Alert);
                 return;
             }
             
@@ -211,7 +211,7 @@ namespace EvmeZa.Pages
                     string errMsg = sParkingLot.userSeasonPass.isBleAccess == 0 ? ResourceLoader.Instance.GetString("msg_bleaccess_disabled") : ResourceLoader.Instance.GetString("msg_renew_expired_spass");
                     Device.BeginInvokeOnMainThread(() =>
                     {
-                        TTAlertBox_Dialog.ShowMsgDialog(ResourceLoader.Instance.GetString("alert"), errMsg, TTAlertType.Alert, null);
+                        TTAlertBox_Dialog.ShowMsgDialog(ResourceLoader.Instance.GetString("alert"), errMsg, TTAlertType.Alert);
                     });
                     GridMain.IsLoading = false;
                     return;
@@ -390,12 +390,12 @@ namespace EvmeZa.Pages
                     }
                     else
                     {
-                        TTAlertBox_Dialog.ShowMsgDialog(ResourceLoader.Instance.GetString("alert"), ResourceLoader.Instance.GetString("no_results_found"), TTAlertType.Alert, null);
+                        TTAlertBox_Dialog.ShowMsgDialog(ResourceLoader.Instance.GetString("alert"), ResourceLoader.Instance.GetString("no_results_found"), TTAlertType.Alert);
                     }
                 }
                 else
                 {
-                    TTAlertBox_Dialog.ShowMsgDialog(ResourceLoader.Instance.GetString("alert"), ResourceLoader.Instance.GetString("no_results_found"), TTAlertType.Alert, null);
+                    TTAlertBox_Dialog.ShowMsgDialog(ResourceLoader.Instance.GetString("alert"), ResourceLoader.Instance.GetString("no_results_found"), TTAlertType.Alert);
                 }
             }
         }
