@@ -93,10 +93,18 @@ namespace EvmeZa.General
 
         /// <summary>
         /// Asks the server for the active parking and keeps it; no record found ends the session.
-        /// On any other failure the record held stays and is returned.
+        /// On any other failure the record held stays and is returned. Season-pass transactions
+        /// made offline are sent first.
         /// </summary>
         public async Task<UserParkingDataObj> GetParkingStatus()
         {
+            if (InOutRequests.Count > 0 && !IsOffline)
+            {
+                await SendOfflineRequests().ConfigureAwait(false);
+                if (InOutRequests.Count > 0)
+                    return CurrentParkingDetail;
+            }
+
             var (parkingData, code) = await APIService.GetParkingStatus().ConfigureAwait(false);
 
             if (code == HttpResultCode.Success)
@@ -238,6 +246,10 @@ namespace EvmeZa.General
                 }
                 pending.exitLv1 = exit;
                 Store(OfflineRequestsKey, InOutRequests);
+                if (!IsOffline)
+                {
+                    await SendOfflineRequests().ConfigureAwait(false);
+                }
                 return true;
             }
 
@@ -346,6 +358,15 @@ namespace EvmeZa.General
         /// </summary>
         public async Task SyncOfflineSeasonPassTransactionAsync()
         {
+            await SendOfflineRequests().ConfigureAwait(false);
+            if (InOutRequests.Count == 0)
+            {
+                await GetParkingStatus().ConfigureAwait(false);
+            }
+        }
+
+        async Task SendOfflineRequests()
+        {
             while (InOutRequests.Count > 0)
             {
                 TXParkingObj request = InOutRequests[0];
@@ -371,11 +392,6 @@ namespace EvmeZa.General
 
                 InOutRequests.RemoveAt(0);
                 Store(OfflineRequestsKey, InOutRequests);
-            }
-
-            if (InOutRequests.Count == 0)
-            {
-                await GetParkingStatus().ConfigureAwait(false);
             }
         }
 
