@@ -3,16 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using EvmeZa.Constant;
-using EvmeZa.Cryptography;
-using EvmeZa.ExtendedControl;
 using EvmeZa.General;
-using EvmeZa.HelperService;
 using EvmeZa.Object;
-using EvmeZa.Resources;
 using EvmeZa.SystemService;
 using Newtonsoft.Json;
 using Rg.Plugins.Popup.Services;
-using EvmeZa.Popup;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -147,7 +142,7 @@ namespace EvmeZa.Pages
                     //Need check GPS here
                     if (CommonService.GetAppPermission(AppPermission.Location) != sPermissionStatus.Granted || !TTLocationService.Instance.IsGPSEnable)
                     {
-                        TTAlertBox_Dialog.ShowMsgDialog(ResourceLoader.Instance.GetString("location_access"), ResourceLoader.Instance.GetString("loc_desc_accessrequired"), TTAlertType.Alert, null);
+                        TTAlertBox_Dialog.ShowMsgDialog(ResourceLoader.Instance.GetString("location_access"), ResourceLoader.Instance.GetString("loc_desc_accessrequired"), TTAlertType.Alert);
                         return;
                     }
                 }
@@ -185,7 +180,7 @@ namespace EvmeZa.Pages
             else
             {
                 //BLE IS OFF
-                TTAlertBox_Dialog.ShowMsgDialog(ResourceLoader.Instance.GetString("alert"), ResourceLoader.Instance.GetString("ble_disabled"), TTAlertType.Alert, null);
+                TTAlertBox_Dialog.ShowMsgDialog(ResourceLoader.Instance.GetString("alert"), ResourceLoader.Instance.GetString("ble_disabled"), TTAlertType.Alert);
                 return;
             }
             
@@ -216,7 +211,7 @@ namespace EvmeZa.Pages
                     string errMsg = sParkingLot.userSeasonPass.isBleAccess == 0 ? ResourceLoader.Instance.GetString("msg_bleaccess_disabled") : ResourceLoader.Instance.GetString("msg_renew_expired_spass");
                     Device.BeginInvokeOnMainThread(() =>
                     {
-                        TTAlertBox_Dialog.ShowMsgDialog(ResourceLoader.Instance.GetString("alert"), errMsg, TTAlertType.Alert, null);
+                        TTAlertBox_Dialog.ShowMsgDialog(ResourceLoader.Instance.GetString("alert"), errMsg, TTAlertType.Alert);
                     });
                     GridMain.IsLoading = false;
                     return;
@@ -395,12 +390,12 @@ namespace EvmeZa.Pages
                     }
                     else
                     {
-                        TTAlertBox_Dialog.ShowMsgDialog(ResourceLoader.Instance.GetString("alert"), ResourceLoader.Instance.GetString("no_results_found"), TTAlertType.Alert, null);
+                        TTAlertBox_Dialog.ShowMsgDialog(ResourceLoader.Instance.GetString("alert"), ResourceLoader.Instance.GetString("no_results_found"), TTAlertType.Alert);
                     }
                 }
                 else
                 {
-                    TTAlertBox_Dialog.ShowMsgDialog(ResourceLoader.Instance.GetString("alert"), ResourceLoader.Instance.GetString("no_results_found"), TTAlertType.Alert, null);
+                    TTAlertBox_Dialog.ShowMsgDialog(ResourceLoader.Instance.GetString("alert"), ResourceLoader.Instance.GetString("no_results_found"), TTAlertType.Alert);
                 }
             }
         }
