@@ -4,8 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using EvmeZa.Model;
 using EvmeZa.Object;
-using EvmeZa.Service.AWS;
-using EvmeZa.StaticClass;
 using EvmeZa.SystemService;
 using EvmeZa.UI.Popup;
 using Xamarin.Forms;

@@ -1,5 +1,4 @@
 using EvmeZa.Constant;
-using EvmeZa.Manager;
 using EvmeZa.Object;
 using EvmeZa.Pages.SeasonPass;
 using EvmeZa.SystemService;

@@ -1,7 +1,4 @@
 using EvmeZa.Constant;
-using EvmeZa.Controls;
-using EvmeZa.Pages.InputSearch;
-using EvmeZa.Pages.Profile;
 using EvmeZa.Pages.SeasonPass;
 using EvmeZa.SystemService;
 using Xamarin.Forms;

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using EvmeZa.Controls;
 using EvmeZa.Object;
 using EvmeZa.SystemService;
 using Xamarin.Forms;

@@ -5,7 +5,6 @@ using Xamarin.Essentials;
 using EvmeZa.General;
 using Xamarin.Forms;
 using EvmeZa;
-using Utils;
 using System.Text;
 using System.Runtime.CompilerServices;
 

@@ -3,7 +3,6 @@ using EvmeZa.SystemService;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using static EvmeZa.Entities.Entities;
 
 namespace EvmeZa.Pages.SeasonPass
 {
