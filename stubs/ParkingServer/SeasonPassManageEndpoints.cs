@@ -35,8 +35,12 @@ public static class SeasonPassManageEndpoints
             var body = await SeasonPassEndpoints.ReadJson(request);
             return SeasonPassEndpoints.WithUser(request, state, user =>
             {
-                var approval = state.PassApprovals.FirstOrDefault(a => a.Id == SeasonPassEndpoints.ToInt(body?["approvalId"]) && a.UserId == user.Id);
-                var pass = state.HeldPasses.FirstOrDefault(p => p.Id == SeasonPassEndpoints.ToInt(body?["seasonPassId"]) && p.ApprovalId == approval?.Id);
+                // The pass page names the application; My Pass names only the pass.
+                var pass = state.HeldPasses.FirstOrDefault(p => p.Id == SeasonPassEndpoints.ToInt(body?["seasonPassId"]) && (p.OwnerUserId == user.Id || p.UsedById == user.Id));
+                var approval = pass == null ? null : state.PassApprovals.First(a => a.Id == pass.ApprovalId);
+                int approvalId = SeasonPassEndpoints.ToInt(body?["approvalId"]);
+                if (approvalId != 0 && approval?.Id != approvalId)
+                    pass = null;
                 var rate = approval == null ? null : state.FindRate(approval.RateId);
                 if (pass == null || pass.Status != 1 || rate.LostPassSettingId == 0)
                     return Api.Fail(ResultCode.InvalidRequest, "The pass can't be reported lost");

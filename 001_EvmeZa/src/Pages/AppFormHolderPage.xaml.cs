@@ -226,7 +226,7 @@ namespace EvmeZa.Pages
                         GridMain.IsLoading = true;
                         attachmentData = await attachmentData.RenameAndResizeFile("", -1, "", NameFormat.Attachment).ConfigureAwait(false);
 
-                        string newFilePath = Path.Combine(CommonService.systemInfo.GetDownloadPath(Constants.ATTACHMENT_FOLDER), attachmentData.FileName);
+                        string newFilePath = Path.Combine(CommonService.systemInfo.GetDownloadPath(Constants.ATTACHMENT_FOLDER, false), attachmentData.FileName);
                         using (Stream stream = attachmentData.GetStream())
                         using (var newStream = File.Create(newFilePath))
                         {

@@ -287,7 +287,7 @@ namespace EvmeZa.Pages
 
                 Device.BeginInvokeOnMainThread(async () =>
                 {
-                    await Navigation.PushAsync(new PurchaseCompanyPassPage(locationId: -1, parkingSessionId: -1, companyId: companyId));
+                    await Navigation.PushAsync(new PurchaseCompanyPassPage(-1, -1, companyid: companyId));
                     HeaderBar.DismissSearchBar();
                 });
             }

@@ -45,6 +45,8 @@ namespace EvmeZa.Pages
             companyPassModel = new ExpandableHeaderModel(isExpand: false, contentColor: companyPassBgColor, command: new Command(companPassViewToggled));
 
             InitializeComponent();
+            ApplyExpanderBindings();
+            lvSeasonPass.ItemTemplate = CreateLocationPassTemplate();
             GridMain.InitLoader();
             SetupControl();
         }

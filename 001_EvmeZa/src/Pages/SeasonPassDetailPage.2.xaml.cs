@@ -59,7 +59,7 @@ namespace EvmeZa.Pages
                 GridLayout.Children.Add(lblMessage3, 0, 2);
 
                 // Add button
-                lostCompondDialog.AddButton(new TTAlertButton(ResourceLoader.Instance.GetString("pay_now"), TTAlertButtonType.Orange, action: () => { lostCompondDialog.Dismiss(); ReportLostCard(); }));
+                lostCompondDialog.AddButton(new TTAlertButton(ResourceLoader.Instance.GetString("pay_now"), TTAlertButtonType.Orange, () => { lostCompondDialog.Dismiss(); ReportLostCard(); }));
             }
             else
             {
@@ -77,11 +77,11 @@ namespace EvmeZa.Pages
                 GridLayout.Children.Add(lblMessage3, 0, 1);
 
                 // Add button
-                lostCompondDialog.AddButton(new TTAlertButton(ResourceLoader.Instance.GetString("confirm"), TTAlertButtonType.Orange, action: () => { lostCompondDialog.Dismiss();  ReportLostCard(); }));
+                lostCompondDialog.AddButton(new TTAlertButton(ResourceLoader.Instance.GetString("confirm"), TTAlertButtonType.Orange, () => { lostCompondDialog.Dismiss();  ReportLostCard(); }));
             }
 
             lostCompondDialog.AddCustomView(GridLayout);
-            await lostCompondDialog.ShowAsync(addToParent: false);
+            await lostCompondDialog.ShowAsync(false);
         }
 
         private async void ReportLostCard()
@@ -357,7 +357,7 @@ namespace EvmeZa.Pages
                     string message = paragraph1 + "\n\n" + paragraph2;
 
                     TTAlertBox_Dialog dialog = new TTAlertBox_Dialog(ResourceLoader.Instance.GetString("e_invoice_consent"), message, false, true, TTAlertType.Alert);
-                    dialog.AddButton(new TTAlertButton(ResourceLoader.Instance.GetString("agree"), TTAlertButtonType.Default, action: async () =>
+                    dialog.AddButton(new TTAlertButton(ResourceLoader.Instance.GetString("agree"), TTAlertButtonType.Default, async () =>
                     {
                         dialog.Dismiss();
 
@@ -370,7 +370,7 @@ namespace EvmeZa.Pages
                             }
                         }
                     }));
-                    dialog.AddButton(new TTAlertButton(ResourceLoader.Instance.GetString("disagree"), TTAlertButtonType.Gray, action: async () =>
+                    dialog.AddButton(new TTAlertButton(ResourceLoader.Instance.GetString("disagree"), TTAlertButtonType.Gray, async () =>
                     {
                         dialog.Dismiss();
 
@@ -382,7 +382,7 @@ namespace EvmeZa.Pages
                         TTAlertBox_Dialog.ShowMsgDialog(title, disagreeMessage, TTAlertType.Alert);
                     }));
 
-                    dialog.Show(addToParent: false);
+                    dialog.Show(false);
                 }
                 else
                 {
@@ -410,7 +410,7 @@ namespace EvmeZa.Pages
             {
                 PopupNavigation.Instance.PushAsync(new OfflinePaymentAttchmentPopup
                 (
-                    attchmentPath: async (IsConfirmed, attchmentPath) =>
+                    async (IsConfirmed, attchmentPath) =>
                     {
                         if (IsConfirmed)
                         {
@@ -424,7 +424,7 @@ namespace EvmeZa.Pages
 
                             var offlineConfirmationPopup = new TTAlertBox_Dialog(ResourceLoader.Instance.GetString("offline_payment"), message, false, false, TTAlertType.Alert);
 
-                            offlineConfirmationPopup.AddButton(new TTAlertButton(ResourceLoader.Instance.GetString("confirm"), TTAlertButtonType.Default, action: () =>
+                            offlineConfirmationPopup.AddButton(new TTAlertButton(ResourceLoader.Instance.GetString("confirm"), TTAlertButtonType.Default, () =>
                             {
                                 offlineConfirmationPopup.Dismiss();
                                 UpdatePaymentStatusOffline(attchmentPath);
@@ -434,7 +434,7 @@ namespace EvmeZa.Pages
                         }
                     },
                     invoiceId: passData.invoiceId,
-                    viewImage: false
+                    false
                 ), true);
             }
         }
@@ -537,7 +537,7 @@ namespace EvmeZa.Pages
             var dialog = new TTAlertBox_Dialog(ResourceLoader.Instance.GetString("new_application"), "", false, true, TTAlertType.Alert);
             dialog.AddCustomView(layout);
 
-            await dialog.ShowAsync(addToParent: false);
+            await dialog.ShowAsync(false);
         }
 
         private async void ShowTerminatePopup()
@@ -599,14 +599,14 @@ namespace EvmeZa.Pages
             var cancelPassDialog = new TTAlertBox_Dialog(ResourceLoader.Instance.GetString("alert")
                 , ResourceLoader.Instance.GetString("msg_cancel_purchase_pass"), false, true, TTAlertType.Alert);
 
-            cancelPassDialog.AddButton(new TTAlertButton(ResourceLoader.Instance.GetString("confirm"), TTAlertButtonType.Default, action: () =>
+            cancelPassDialog.AddButton(new TTAlertButton(ResourceLoader.Instance.GetString("confirm"), TTAlertButtonType.Default, () =>
             {
                 cancelPassDialog.Dismiss();
 
                 Task.Run(() => CancelPass());
             }));
 
-            await cancelPassDialog.ShowAsync(addToParent: false);
+            await cancelPassDialog.ShowAsync(false);
         }
 
         private async void LblContactParkingOffice_Clicked(object sender, EventArgs e)

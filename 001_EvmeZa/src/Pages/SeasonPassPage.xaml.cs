@@ -223,7 +223,7 @@ namespace EvmeZa.Pages
             });
             content.Children.Add(filterType);
             FilterDialog.AddCustomView(content);
-            FilterDialog.Show(needHideParent: false);
+            FilterDialog.Show(false);
         }
 
         void BtnAddSeasonPass_Clicked(System.Object sender, System.EventArgs e)

@@ -59,7 +59,7 @@ namespace EvmeZa.Pages
         private async void GetPassData()
         {
             GridMain.IsLoading = true;
-            if (await lvModel.GetPassList(passData.id))
+            if (await lvModel.GetPassList(passData.id, false))
             {
                 StackContentView.IsVisible = true;
                 GridMain.IsLoading = false;
