@@ -5,11 +5,9 @@ using System.Linq;
 using EvmeZa.Constant;
 using EvmeZa.Effect;
 using EvmeZa.Model;
-using EvmeZa.Network;
 using EvmeZa.Object;
 using EvmeZa.SystemService;
 using EvmeZa.UI;
-using EvmeZa.UI.Popup.Notification;
 using EvmeZa.UI.Popup.TerminateSeasonPass;
 using EvmeZa.Utils;
 using Xamarin.Essentials;
@@ -61,7 +59,7 @@ namespace EvmeZa.Pages
         private async void GetPassData()
         {
             GridMain.IsLoading = true;
-            if (await lvModel.GetPassList(passData.id))
+            if (await lvModel.GetPassList(passData.id, false))
             {
                 StackContentView.IsVisible = true;
                 GridMain.IsLoading = false;
