@@ -253,7 +253,7 @@ namespace EvmeZa
             return status;
         }
 
-        public static void RequestAppPermission(AppPermission type, Action<bool> CompletionHandler)
+        public static void RequestAppPermission(AppPermission type, Action<bool> CompletionHandler = null)
         {
             if (IsAndroid)
             {

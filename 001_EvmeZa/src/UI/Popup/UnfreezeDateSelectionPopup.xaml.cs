@@ -1,7 +1,6 @@
 using System;
 using EvmeZa.Constant;
 using EvmeZa.General;
-using EvmeZa.Handler;
 using EvmeZa.Object;
 using EvmeZa.SystemService;
 using Rg.Plugins.Popup.Services;
