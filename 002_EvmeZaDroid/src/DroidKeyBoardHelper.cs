@@ -2,6 +2,7 @@ using Android.Views.InputMethods;
 using EvmeZa.SystemService;
 using Xamarin.Essentials;
 
+[assembly: Xamarin.Forms.Dependency(typeof(EvmeZa.Droid.DroidKeyboardHelper))]
 namespace EvmeZa.Droid
 {
     public class DroidKeyboardHelper : IKeyboardHelper

@@ -37,6 +37,7 @@ using Android.InputMethodServices;
 using Android.Appwidget;
 using Map = Xamarin.Forms.GoogleMaps.Map;
 
+[assembly: Xamarin.Forms.Dependency(typeof(EvmeZa.Droid.SystemInfo))]
 namespace EvmeZa.Droid
 {
     class SystemInfo : ISystemInfo
