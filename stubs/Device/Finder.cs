@@ -34,6 +34,8 @@ namespace Phone
 
         /// <summary>Types into an entry found by its name or placeholder, or by the name or label of the
         /// field around it (tapping the field first when its entry is not showing yet).</summary>
+        private static InputView focused;
+
         public static string Type(string target, string text)
         {
             var (input, tapFirst) = Program.OnUi(() => FindInput(target));
@@ -45,9 +47,13 @@ namespace Phone
             }
             if (Program.OnUi(() => !input.IsEnabled || input.IsReadOnly))
                 throw new InvalidOperationException($"'{target}' can't be typed into.");
+            // As with a keyboard: the entry typed into keeps the focus until another one takes it.
+            var previous = focused;
+            if (previous != null && previous != input)
+                Do(() => previous.Unfocus());
             Do(() => input.Focus());
             Do(() => input.Text = text.Length > input.MaxLength ? text.Substring(0, input.MaxLength) : text);
-            Do(() => input.Unfocus());
+            focused = input;
             return null;
         }
 
