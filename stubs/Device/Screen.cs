@@ -498,7 +498,10 @@ namespace Phone
             foreach (var request in Since(HostDevice.PermissionRequests, ref permissionsSeen))
                 lines.Add("(permission asked) " + string.Join(", ", request.Permissions) + (HostDevice.GrantPermissionRequests ? ": allowed" : ": denied"));
             foreach (var crash in Since(HostDevice.Crashes, ref crashesSeen))
+            {
                 lines.Add($"(crash) {crash.GetType().Name}: {crash.Message}");
+                Console.Error.WriteLine(crash);
+            }
         }
 
         private static IEnumerable<T> Since<T>(IReadOnlyList<T> all, ref int seen)

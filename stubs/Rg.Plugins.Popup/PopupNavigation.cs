@@ -22,7 +22,7 @@ namespace Rg.Plugins.Popup.Services
 
     /// <summary>
     /// The stack itself. The app calls it from any thread, often without awaiting, so every change
-    /// is made under a lock and finishes before the returned task. A pushed page is parented to the
+    /// is made under a lock; a popped page disappears in a later turn of the main thread. A pushed page is parented to the
     /// application (so its resources and bindings resolve) and gets Appearing; a page leaving the
     /// stack gets Disappearing and raises Popped. Popping an empty stack or removing a page that is
     /// not on it does nothing.
@@ -68,8 +68,7 @@ namespace Rg.Plugins.Popup.Services
                 page = stack[stack.Count - 1];
                 stack.RemoveAt(stack.Count - 1);
             }
-            Removed(page, animate);
-            return Task.CompletedTask;
+            return Removed(page, animate);
         }
 
         public Task PopAllAsync(bool animate = true)
@@ -80,9 +79,10 @@ namespace Rg.Plugins.Popup.Services
                 pages = stack.ToArray();
                 stack.Clear();
             }
+            var done = new List<Task>();
             for (int i = pages.Length - 1; i >= 0; i--)
-                Removed(pages[i], animate);
-            return Task.CompletedTask;
+                done.Add(Removed(pages[i], animate));
+            return Task.WhenAll(done);
         }
 
         public Task RemovePageAsync(PopupPage page, bool animate = true)
@@ -94,11 +94,25 @@ namespace Rg.Plugins.Popup.Services
                 if (!stack.Remove(page))
                     return Task.CompletedTask;
             }
-            Removed(page, animate);
-            return Task.CompletedTask;
+            return Removed(page, animate);
         }
 
-        private void Removed(PopupPage page, bool animate)
+        /// <summary>
+        /// The page goes away once the platform has taken its view down: after the code that closed it
+        /// has run on, in a later turn of the main thread.
+        /// </summary>
+        private Task Removed(PopupPage page, bool animate)
+        {
+            var done = new TaskCompletionSource<bool>();
+            Device.BeginInvokeOnMainThread(() =>
+            {
+                Gone(page, animate);
+                done.SetResult(true);
+            });
+            return done.Task;
+        }
+
+        private void Gone(PopupPage page, bool animate)
         {
             page.SendDisappearing();
             page.Parent = null;
