@@ -1,0 +1,87 @@
+using System.Linq;
+using System.Threading.Tasks;
+using Xunit;
+
+namespace EvmeZa.Tests
+{
+    // The account jobs as a user does them on the phone, from the app's start.
+    public class AccountJobTests
+    {
+        static string TextedPin(PhoneSession phone, string number)
+        {
+            lock (phone.State.Gate)
+                return phone.State.Verifications.Values.Last(v => v.PhoneNo == number).Pin;
+        }
+
+        static void TypePin(PhoneSession phone, string pin)
+        {
+            for (int i = 0; i < 6; i++)
+                phone.Do($"type Entry{i + 1}={pin[i]}");
+            phone.Do("wait 1");
+        }
+
+        [Fact]
+        public async Task The_app_opens_on_the_welcome_page_when_nobody_is_signed_in()
+        {
+            await using var phone = await PhoneSession.StartAsync();
+            Assert.Contains("== WelcomePage ==", phone.First);
+            Assert.Contains("[Log In]", phone.First);
+            Assert.Contains("Sign Up", phone.First);
+        }
+
+        [Fact]
+        public async Task Signing_up_with_the_texted_pin_opens_the_tabs_and_logging_out_returns_to_welcome()
+        {
+            await using var phone = await PhoneSession.StartAsync();
+            phone.Do("tap Sign Up");
+            phone.Do("type Contact=187654321");
+            Assert.Contains("Resend Activation Code", phone.Do("tap Send Activation Code"));
+            TypePin(phone, TextedPin(phone, "60187654321"));
+            Assert.Contains("== SignUpDetailPage ==", phone.Do("screen"));
+
+            phone.Do("type First Name=Mei");
+            phone.Do("type Last Name=Lim");
+            phone.Do("type Email=mei.lim@mail.example");
+            phone.Do("type Car Plate Number=VBN3344");
+            phone.Do("type Password=NewPass1");
+            phone.Do("type Retype Password=NewPass1");
+            Assert.Contains("*Season Pass*", phone.Do("tap Sign Up"));
+            lock (phone.State.Gate)
+                Assert.Contains(phone.State.Users, u => u.Username == "60187654321" && u.FullName == "Mei Lim");
+
+            phone.Do("tap More");
+            phone.Do("tap Settings");
+            Assert.Contains("Are you sure you want to log out?", phone.Do("tap LOG OUT"));
+            Assert.Contains("== WelcomePage ==", phone.Do("tap Yes"));
+            lock (phone.State.Gate)
+                Assert.All(phone.State.Sessions.Values, s => Assert.True(s.Ended));
+        }
+
+        [Fact]
+        public async Task A_wrong_password_is_refused_and_a_reset_password_is_the_one_that_logs_in()
+        {
+            await using var phone = await PhoneSession.StartAsync();
+            phone.Do("tap Log In");
+            phone.Do("type Contact=123456789");
+            phone.Do("type Password=Wrong999");
+            Assert.Contains("The contact number or password is incorrect.", phone.Do("tap Log In"));
+            phone.Do("tap CloseButton");
+
+            phone.Do("tap Forgot password");
+            phone.Do("type EntryPhoneNum=123456789");
+            phone.Do("tap Request OTP");
+            TypePin(phone, TextedPin(phone, "60123456789"));
+            phone.Do("type New Password=Fresh2026");
+            phone.Do("type Retype Password=Fresh2026");
+            Assert.Contains("Your password has been reset successfully.", phone.Do("tap Submit"));
+
+            phone.Do("tap Done");
+            phone.Do("type Contact=123456789");
+            phone.Do("type Password=Parking123");
+            Assert.Contains("The contact number or password is incorrect.", phone.Do("tap Log In"));
+            phone.Do("tap CloseButton");
+            phone.Do("type Password=Fresh2026");
+            Assert.Contains("*Season Pass*", phone.Do("tap Log In"));
+        }
+    }
+}
