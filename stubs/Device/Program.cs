@@ -57,6 +57,8 @@ namespace Phone
             }
             Directory.CreateDirectory(folder);
             HostDevice.StorageRoot = Path.Combine(folder, "sdcard");
+            // The phone stands in the city centre, between the two car parks of the backend's seed.
+            Xamarin.Essentials.Geolocation.SetDeviceLocation(new Xamarin.Essentials.Location(3.1390, 101.6869));
             Console.Error.WriteLine($"Phone storage: {folder}");
             Console.Error.WriteLine($"Server: {Environment.GetEnvironmentVariable("EVMEZA_SERVER") ?? "(EVMEZA_SERVER is not set: the app's own hosts)"}");
 
