@@ -15,7 +15,6 @@ public static class AccountEndpoints
     const string ForgotPassword = "3";
     const string ChangeContact = "4";
 
-    const int PinMinutes = 5;
     const int VerificationMinutes = 30;
 
     public static void Map(WebApplication app, State state)
@@ -124,8 +123,8 @@ public static class AccountEndpoints
                     tokenId = verification.Id,
                     SecureCode = verification.Code,
                     SecurePin = verification.Pin,
-                    expiredDuration = PinMinutes,
-                    expiredDate = verification.IssuedUtc.AddMinutes(PinMinutes).ToString("M/d/yyyy h:mm:ss tt", CultureInfo.InvariantCulture)
+                    expiredDuration = state.PinLifetimeMinutes,
+                    expiredDate = verification.IssuedUtc.AddMinutes(state.PinLifetimeMinutes).ToString("M/d/yyyy h:mm:ss tt", CultureInfo.InvariantCulture)
                 });
             }
         });

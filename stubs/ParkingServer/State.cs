@@ -12,6 +12,7 @@ public partial class State
     public object Gate { get; } = new object();
 
     public int TokenLifetimeSeconds { get; set; } = 3600;
+    public int PinLifetimeMinutes { get; set; } = 5;
     public List<User> Users { get; set; } = new List<User>();
     public JsonNode CountryList { get; set; }
     public JsonNode VersionControl { get; set; }

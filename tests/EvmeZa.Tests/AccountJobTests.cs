@@ -83,5 +83,35 @@ namespace EvmeZa.Tests
             phone.Do("type Password=Fresh2026");
             Assert.Contains("*Season Pass*", phone.Do("tap Log In"));
         }
+
+        [Fact]
+        public async Task An_expired_pin_gets_the_pages_message()
+        {
+            await using var phone = await PhoneSession.StartAsync();
+            lock (phone.State.Gate)
+                phone.State.PinLifetimeMinutes = 0;
+            phone.Do("tap Sign Up");
+            phone.Do("type Contact=187654321");
+            phone.Do("tap Send Activation Code");
+            TypePin(phone, TextedPin(phone, "60187654321"));
+            Assert.Contains("The verification code has expired.", phone.Do("screen"));
+        }
+
+        [Fact]
+        public async Task Signing_up_with_a_registered_email_gets_the_pages_message()
+        {
+            await using var phone = await PhoneSession.StartAsync();
+            phone.Do("tap Sign Up");
+            phone.Do("type Contact=187654321");
+            phone.Do("tap Send Activation Code");
+            TypePin(phone, TextedPin(phone, "60187654321"));
+            phone.Do("type First Name=Mei");
+            phone.Do("type Last Name=Lim");
+            phone.Do("type Email=aina.rahman@mail.example");
+            phone.Do("type Car Plate Number=VBN3344");
+            phone.Do("type Password=NewPass1");
+            phone.Do("type Retype Password=NewPass1");
+            Assert.Contains("This email address is already registered.", phone.Do("tap Sign Up"));
+        }
     }
 }
