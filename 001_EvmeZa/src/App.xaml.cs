@@ -10,6 +10,9 @@ using EvmeZa.General;
 using EvmeZa.Pages;
 using Xamarin.Forms;
 
+// Every page's XAML is compiled: loaded at run time, CustomListView's bool scroll-bar properties would be
+// ambiguous with ListView's own.
+[assembly: Xamarin.Forms.Xaml.XamlCompilation(Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
 namespace EvmeZa
 {
     public partial class App : Application

@@ -113,5 +113,26 @@ namespace EvmeZa.Tests
             phone.Do("type Retype Password=NewPass1");
             Assert.Contains("This email address is already registered.", phone.Do("tap Sign Up"));
         }
+
+        [Fact]
+        public async Task A_saved_login_opens_in_one_tap_until_the_account_is_removed_from_the_phone()
+        {
+            await using var phone = await PhoneSession.StartAsync();
+            phone.Do("tap Log In");
+            phone.Do("type Contact=123456789");
+            phone.Do("type Password=Parking123");
+            phone.Do("tap Log In");
+            phone.Do("tap More");
+            phone.Do("tap Settings");
+            phone.Do("tap LOG OUT");
+            phone.Do("tap Yes");
+
+            string saved = phone.Do("tap Log In");
+            Assert.Contains("Aina Rahman", saved);
+            Assert.Contains("Remove account from this device", phone.Do("tap BtnOption"));
+            string cleared = phone.Do("tap Remove account from this device");
+            Assert.DoesNotContain("Aina Rahman", cleared);
+            Assert.Contains("Forgot password", cleared);
+        }
     }
 }
