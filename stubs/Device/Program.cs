@@ -24,7 +24,8 @@ namespace Phone
         public const string AppAssemblyName = "EvmeZa.Droid";
 
         private const string Help = @"Commands (one a line; # starts a note):
-  tap <text or name>        tap a button, text, row, tab, pin or toolbar item; 'tap outside' closes the popup
+  tap <text or name>        tap a button, text, row, tab, pin or toolbar item; 'tap outside' closes the popup;
+                            'tap <name> x6' taps six times quickly
   type <field>=<text>       type into an entry (by its name, placeholder or the label over it)
   pick <picker>=<item>      choose in a picker (a date as yyyy-MM-dd, a time as HH:mm)
   answer <button or text>   answer the open alert, action sheet, prompt or dialog
@@ -158,6 +159,14 @@ namespace Phone
             switch (verb)
             {
                 case "tap":
+                    var repeat = System.Text.RegularExpressions.Regex.Match(rest, @"^(.+) x(\d+)$");
+                    if (repeat.Success)
+                    {
+                        // Quick taps in a row, as a finger taps again before the screen settles.
+                        for (int i = int.Parse(repeat.Groups[2].Value); i > 0; i--)
+                            Finder.Tap(repeat.Groups[1].Value.Trim());
+                        return null;
+                    }
                     return Finder.Tap(Need(rest, "tap <text or name>"));
                 case "type":
                     return Finder.Type(Key(rest, "type <field>=<text>"), Value(rest));

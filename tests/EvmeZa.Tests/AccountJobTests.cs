@@ -134,5 +134,18 @@ namespace EvmeZa.Tests
             Assert.DoesNotContain("Aina Rahman", cleared);
             Assert.Contains("Forgot password", cleared);
         }
+
+        [Fact]
+        public async Task Six_quick_taps_on_the_login_page_switch_to_the_test_server_which_shows_the_pin()
+        {
+            await using var phone = await PhoneSession.StartAsync();
+            phone.Do("tap Log In");
+            phone.Do("tap BackdoorBox x6");
+            phone.Do("back");
+            phone.Do("tap Sign Up");
+            phone.Do("type Contact=187654321");
+            string test = phone.Do("tap Send Activation Code");
+            Assert.Contains("\n  " + TextedPin(phone, "60187654321") + "\n", test.Replace("\r", ""));
+        }
     }
 }
