@@ -1,9 +1,9 @@
 /*
- * The bills page's layout, built in code: its XAML is missing. Taken once from the piece written
- * for another version of the app (ParkingBillPage.3, kept out of the build): the tabs, the paid
- * and unpaid lists with their empty views, the export and renew buttons and the offline view. The
- * unpaid row is LoadDataTemplate (ParkingBillPage.5); the paid row, with its e-invoice button, is
- * PaidBillCell here.
+ * The bills page's layout, built in code: its XAML is missing. Moved here, with the mends this
+ * version needs, from the piece written for another version of the app (ParkingBillPage.3, whose
+ * rest stays out of the build): the tabs, the paid and unpaid lists with their empty views, the
+ * export and renew buttons and the offline view. The unpaid row is LoadDataTemplate
+ * (ParkingBillPage.5); the paid row, with its e-invoice button, is PaidBillCell here.
  */
 using System;
 using Xamarin.Forms;
