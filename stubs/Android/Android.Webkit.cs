@@ -1,6 +1,7 @@
 // Stand-in for Mono.Android's Android.Webkit (the Android host, not available here): a web view that
-// fetches nothing. Loading a URL tells its client the page started and finished; the device follows
-// a link with ClickLink, which the client may take over.
+// fetches its page's HTML (GET, or POST with the form data given) and runs no script. Loading a URL
+// tells its client the page started and finished; the device shows the page and follows a link with
+// ClickLink (a link relative to the page is resolved against it), which the client may take over.
 using Android.Content;
 using Android.Graphics;
 using Android.OS;
@@ -28,23 +29,55 @@ namespace Android.Webkit
         /// <summary>The device follows a link on the page: unless the client takes it over, the page loads.</summary>
         public void ClickLink(string url)
         {
+            if (System.Uri.TryCreate(Url, System.UriKind.Absolute, out var page) && System.Uri.TryCreate(page, url, out var link))
+                url = link.ToString();
             if (!(client?.ShouldOverrideUrlLoading(this, new WebResourceRequest(url)) ?? false))
                 LoadUrl(url);
         }
 
-        public void LoadUrl(string url)
+        /// <summary>The HTML of the page last loaded, or null (not loaded, not a web address, no answer).</summary>
+        public string Html { get; private set; }
+
+        public void LoadUrl(string url) => Load(url, null);
+
+        public void PostUrl(string url, byte[] postData) => Load(url, postData);
+
+        private void Load(string url, byte[] postData)
         {
             Url = url;
+            Html = null;
             stopped = false;
             Looper.MainLooper.Post(() =>
             {
                 client?.OnPageStarted(this, url, null);
-                if (!stopped)
-                    client?.OnPageFinished(this, url);
+                if (stopped)
+                    return;
+                Html = Fetch(url, postData);
+                client?.OnPageFinished(this, url);
             });
         }
 
-        public void PostUrl(string url, byte[] postData) => LoadUrl(url);
+        private static readonly System.Net.Http.HttpClient http = new System.Net.Http.HttpClient();
+
+        private static string Fetch(string url, byte[] postData)
+        {
+            if (!System.Uri.TryCreate(url, System.UriKind.Absolute, out var uri) || (uri.Scheme != "http" && uri.Scheme != "https"))
+                return null;
+            try
+            {
+                var request = new System.Net.Http.HttpRequestMessage(postData == null ? System.Net.Http.HttpMethod.Get : System.Net.Http.HttpMethod.Post, uri);
+                if (postData != null)
+                {
+                    request.Content = new System.Net.Http.ByteArrayContent(postData);
+                    request.Content.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue("application/x-www-form-urlencoded");
+                }
+                return http.SendAsync(request).GetAwaiter().GetResult().Content.ReadAsStringAsync().GetAwaiter().GetResult();
+            }
+            catch (System.Net.Http.HttpRequestException)
+            {
+                return null;
+            }
+        }
 
         public void SetWebChromeClient(WebChromeClient client) => WebChromeClient = client;
 

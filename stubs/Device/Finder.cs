@@ -1,7 +1,8 @@
 // Stand-in for the user's finger (part of the device stand-in): finds what the user means on the screen,
 // by the text it shows or its x:Name, and touches it as the platform would: a button is clicked, a tap
-// gesture fires, a list row is tapped, an entry is focused and typed into, a picker or date is chosen, an
-// alert or dialog is answered. A tap on a text goes to the nearest element around it that takes taps.
+// gesture fires, a web page's link is followed, a list row is tapped, an entry is focused and typed into,
+// a picker or date is chosen, an alert or dialog is answered. A tap on a text goes to the nearest element
+// around it that takes taps.
 // Only what is visible and reachable counts: the open popup covers the page, an open alert everything.
 using System;
 using System.Collections.Generic;
@@ -65,6 +66,7 @@ namespace Phone
             {
                 var elements = Screen.Walk(Root()).ToList();
                 return elements.FirstOrDefault(e => (e is Picker || e is DatePicker || e is TimePicker) && Keys(e).Any(k => Same(k, target)))
+                    ?? Match(elements, target).Select(HeldPicker).FirstOrDefault(p => p != null)
                     ?? Match(elements, target).FirstOrDefault()
                     ?? throw NotOnScreen(target);
             });
@@ -111,6 +113,20 @@ namespace Phone
                     Program.Settle(TimeSpan.FromSeconds(5));
                     return Tap(value);
             }
+        }
+
+        /// <summary>The one picker held by the nearest field around a text (its caption), or null.</summary>
+        private static View HeldPicker(Element element)
+        {
+            for (var container = element; container != null && !(container is Page); container = container.Parent)
+            {
+                var held = Screen.Walk(container, true).Prepend(container).Where(e => e is Picker || e is DatePicker || e is TimePicker).ToList();
+                if (held.Count > 1)
+                    return null;
+                if (held.Count == 1)
+                    return (View)held[0];
+            }
+            return null;
         }
 
         /// <summary>Answers the open dialog or alert with one of its buttons; a prompt takes any text.</summary>
@@ -200,6 +216,12 @@ namespace Phone
                 var pin = map.Pins.FirstOrDefault(p => Same(p.Label, target));
                 if (pin != null)
                     return () => map.SendPinClicked(pin);
+            }
+            foreach (var web in elements.OfType<WebView>())
+            {
+                var link = Screen.WebLinks(web).FirstOrDefault(l => Same(l.Text, target));
+                if (link.Href != null)
+                    return () => Screen.NativeWeb(web).ClickLink(link.Href);
             }
             foreach (var label in elements.OfType<Label>().Where(l => l.FormattedText != null))
             {

@@ -2,8 +2,8 @@
 // shown page (navigation top, current tab or modal page) and the open popup are walked, one visible
 // element a line: labels, [buttons], "entries": text, pickers, switches, list rows (- ...), map pins.
 // Below come the open alert or dialog, the other app the app waits on, notifications, home-screen
-// widgets, and what happened since the last screen: toasts, links/mails/dials opened, gate unlocks,
-// permission requests and crashes.
+// widgets, and what happened since the last screen: toasts, links/mails/dials opened (a PDF opened shows
+// its pages, as a viewer would), gate unlocks, permission requests and crashes.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -353,12 +353,31 @@ namespace Phone
                 case ActivityIndicator busy:
                     return busy.IsRunning ? "(busy)" : null;
                 case WebView web:
-                    return "(web) " + ((web.Source as UrlWebViewSource)?.Url ?? "page");
+                    return "(web) " + ((web.Source as UrlWebViewSource)?.Url ?? "page") + WebPage(web);
                 case Image image when image.GestureRecognizers.OfType<TapGestureRecognizer>().Any():
                     return "[" + (NameOf(image) ?? SourceName(image.Source) ?? "image") + "]";
                 default:
                     return null;
             }
+        }
+
+        /// <summary>The native web view showing a Forms web view, or null.</summary>
+        internal static Android.Webkit.WebView NativeWeb(WebView web) => (Xamarin.Forms.Platform.Android.Platform.GetRenderer(web) as WebViewRenderer)?.Control;
+
+        /// <summary>The links of the page a web view shows: their text and address.</summary>
+        internal static IEnumerable<(string Text, string Href)> WebLinks(WebView web) =>
+            System.Text.RegularExpressions.Regex.Matches(NativeWeb(web)?.Html ?? "", "<a\\s[^>]*href=\"([^\"]*)\"[^>]*>(.*?)</a>", System.Text.RegularExpressions.RegexOptions.Singleline)
+                .Select(m => (System.Net.WebUtility.HtmlDecode(m.Groups[2].Value.Trim()), System.Net.WebUtility.HtmlDecode(m.Groups[1].Value)));
+
+        /// <summary>The page's address and text as the user reads it, links as [text].</summary>
+        private static string WebPage(WebView web)
+        {
+            var native = NativeWeb(web);
+            if (native?.Html == null)
+                return "";
+            var text = System.Text.RegularExpressions.Regex.Replace(native.Html, "<a\\s[^>]*>(.*?)</a>", "[$1]", System.Text.RegularExpressions.RegexOptions.Singleline);
+            text = System.Text.RegularExpressions.Regex.Replace(text, "<[^>]*>", " ");
+            return ": " + native.Url + " | " + System.Text.RegularExpressions.Regex.Replace(System.Net.WebUtility.HtmlDecode(text), "\\s+", " ").Trim();
         }
 
         /// <summary>A label's text as shown (its spans joined, its text transform applied).</summary>
@@ -492,7 +511,11 @@ namespace Phone
             foreach (var request in Since(DeviceRequests.History, ref requestsSeen))
                 lines.Add("(opened) " + request);
             foreach (var intent in Since(HostDevice.OutsideIntents, ref intentsSeen).Where(i => i.RequestCode < 0))
+            {
                 lines.Add("(opened) " + Describe(intent.Intent));
+                if (intent.Intent.Type == "application/pdf")
+                    lines.Add("(pdf viewer) " + PdfPages(intent.Intent.Data));
+            }
             foreach (var unlock in Since(SimulatedRadio.Unlocks, ref unlocksSeen))
                 lines.Add("(gate) " + unlock);
             foreach (var request in Since(HostDevice.PermissionRequests, ref permissionsSeen))
@@ -501,6 +524,27 @@ namespace Phone
             {
                 lines.Add($"(crash) {crash.GetType().Name}: {crash.Message}");
                 Console.Error.WriteLine(crash);
+            }
+        }
+
+        /// <summary>What a PDF viewer shows of the file: its pages, each by its first lines of text.</summary>
+        private static string PdfPages(Android.Net.Uri uri)
+        {
+            try
+            {
+                var reader = new iTextSharp.text.pdf.PdfReader(uri.Path);
+                var pages = Enumerable.Range(1, reader.NumberOfPages).Select(n =>
+                {
+                    var lines = System.Text.RegularExpressions.Regex.Matches(System.Text.Encoding.Latin1.GetString(reader.GetPageContent(n)), @"\((.*?)\)\s*Tj")
+                        .Select(m => System.Text.RegularExpressions.Regex.Replace(m.Groups[1].Value, @"\\(.)", "$1")).Where(t => t.Trim().Length > 0).Take(4);
+                    return $"page {n}: " + string.Join(", ", lines);
+                }).ToList();
+                reader.Close();
+                return System.IO.Path.GetFileName(uri.Path) + ", " + pages.Count + " page(s) | " + string.Join(" | ", pages);
+            }
+            catch (Exception e) when (e is System.IO.IOException || e is UnauthorizedAccessException || e is ArgumentException)
+            {
+                return "can't open the file: " + e.Message;
             }
         }
 

@@ -116,10 +116,17 @@ namespace Xamarin.Forms.Platform.Android
             }
         }
 
+        /// <summary>As Forms does, the element is let go without an element change (OnElementChanged is not called).</summary>
         protected override void Dispose(bool disposing)
         {
             if (disposing && Element != null)
-                SetElement(null);
+            {
+                Element.PropertyChanged -= OnElementPropertyChanged;
+                Element.FocusChangeRequested -= OnFocusChangeRequested;
+                Element.SizeChanged -= OnElementSizeChanged;
+                Element.EffectControlProvider = null;
+                Element = null;
+            }
             base.Dispose(disposing);
         }
 
