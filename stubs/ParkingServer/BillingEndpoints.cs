@@ -521,11 +521,40 @@ public static class BillingEndpoints
             return list == null ? Results.NotFound() : Results.Text(list.ToJsonString(Api.Json), "application/json");
     }
 
+    // The season-pass payment endpoints (payment status, payment update, e-invoice setting) take any
+    // invoice id the app holds; these answer them for a bill renewal's invoice.
+
+    /// <summary>Whether the user's renewal invoice is paid; null when the user has no such invoice.</summary>
+    public static bool? RenewalPaid(State state, int userId, int invoiceId) =>
+        state.BillInvoices.FirstOrDefault(i => i.Id == invoiceId && i.UserId == userId) is BillInvoice invoice ? invoice.PaidUtc != null : null;
+
+    /// <summary>
+    /// The e-invoice setting of the user's renewal invoice: the operators of its bills (or its
+    /// group's), with the user's consent date; null when the user has no such invoice.
+    /// </summary>
+    public static object RenewalEInvoiceSetting(State state, int userId, int invoiceId)
+    {
+        var invoice = state.BillInvoices.FirstOrDefault(i => i.Id == invoiceId && i.UserId == userId);
+        if (invoice == null)
+            return null;
+        var operators = state.Bills.Where(b => invoice.BillIds.Contains(b.Id)).Select(b => b.CompanyName)
+            .Concat(state.GroupBills.Where(g => g.UserGroupId == invoice.UserGroupId).Select(g => (string)g.ParkingOperatorCompany?["name"]))
+            .Where(n => n != null).Distinct().ToList();
+        return new
+        {
+            isEInvoiceEnable = 1,
+            module = 1,
+            eInvoiceConsentDate = state.EInvoiceConsentDates.GetValueOrDefault(userId),
+            operatorListing = operators
+        };
+    }
+
     static BillInvoice NewInvoice(State state, int userId, double total)
     {
         var invoice = new BillInvoice
         {
-            Id = state.BillInvoices.Count == 0 ? 9001 : state.BillInvoices.Max(i => i.Id) + 1,
+            // Apart from the pass purchases' invoice numbers, which the same endpoints look up first.
+            Id = Math.Max(9000, state.BillInvoices.Select(i => i.Id).Concat(state.PassInvoices.Select(i => i.Id)).DefaultIfEmpty().Max()) + 1,
             UserId = userId,
             Total = Math.Round(total, 2),
             CreatedUtc = DateTime.UtcNow

@@ -159,6 +159,8 @@ public static class SeasonPassEndpoints
         app.MapGet("/api/purchase/check-payment-status/{invoiceId:int}", (HttpRequest request, int invoiceId) => WithUser(request, state, user =>
         {
             var invoice = state.PassInvoices.FirstOrDefault(i => i.Id == invoiceId && i.UserId == user.Id);
+            if (invoice == null && BillingEndpoints.RenewalPaid(state, user.Id, invoiceId) is bool renewalPaid)
+                return Api.Ok(renewalPaid);
             return invoice == null ? Api.Fail(ResultCode.NoRecordFound, "No such invoice") : Api.Ok(invoice.Status == SeasonPassRules.Paid);
         }));
 
@@ -179,6 +181,8 @@ public static class SeasonPassEndpoints
             return WithUser(request, state, user =>
             {
                 var invoice = state.PassInvoices.FirstOrDefault(i => i.Id == invoiceId && i.UserId == user.Id);
+                if (invoice == null && BillingEndpoints.RenewalPaid(state, user.Id, invoiceId) is bool renewalPaid)
+                    return renewalPaid ? Api.Ok(new { isSuccess = true }) : Api.Fail(ResultCode.InvalidRequest, "Payment not completed");
                 if (invoice == null || invoice.Status == SeasonPassRules.Cancelled)
                     return Api.Fail(ResultCode.NoRecordFound, "No such invoice");
                 var approval = state.PassApprovals.First(a => a.Id == invoice.ApprovalId);
@@ -214,6 +218,8 @@ public static class SeasonPassEndpoints
         app.MapGet("/api/e-invoice/get-request-setting/{invoiceId:int}", (HttpRequest request, int invoiceId) => WithUser(request, state, user =>
         {
             var invoice = state.PassInvoices.FirstOrDefault(i => i.Id == invoiceId && i.UserId == user.Id);
+            if (invoice == null && BillingEndpoints.RenewalEInvoiceSetting(state, user.Id, invoiceId) is object renewalSetting)
+                return Api.Ok(renewalSetting);
             if (invoice == null)
                 return Api.Fail(ResultCode.NoRecordFound, "No such invoice");
             var approval = state.PassApprovals.First(a => a.Id == invoice.ApprovalId);
