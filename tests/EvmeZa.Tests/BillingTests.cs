@@ -190,6 +190,65 @@ namespace EvmeZa.Tests
             Assert.True(model.pReceiptData.Single(r => r.id == 501).isEInvoiceRequested);
         }
 
+        [Fact]
+        public async Task Renew_mode_lets_only_pass_bills_of_one_rate_go_together_and_a_group_bill_alone()
+        {
+            await using var server = await StartServerAndLogin();
+            var model = new ParkingBillModel();
+            Assert.True(await model.getUnpaidBill());
+            model.ToggleRenewMode(true);
+            pBill Bill(int id) => model.billUnpaidObjects.Single(b => b.id == id && b.companyGroupInfo == null);
+            var group = model.billUnpaidObjects.Single(b => b.companyGroupInfo != null);
+            Assert.All(model.billUnpaidObjects, b => Assert.True(b.isEnable));
+
+            Bill(101).isChecked = true;
+            model.UpdateRenewablePass(Bill(101));
+            Assert.True(Bill(102).isEnable);
+            Assert.False(Bill(110).isEnable);
+            Assert.False(group.isEnable);
+
+            Bill(101).isChecked = false;
+            model.UpdateRenewablePass(null);
+            group.isChecked = true;
+            model.UpdateRenewablePass(group);
+            Assert.All(model.billUnpaidObjects.Where(b => b != group), b => Assert.False(b.isEnable || b.isChecked));
+
+            // Bills whose offline payment waits for the office stay listed, marked, and can't be picked.
+            int invoiceId = JsonConvert.DeserializeObject<PaymentDataReturnObj>((await Renew(101, 102)).JsonData.ToString()).invoiceId.Value;
+            Assert.True(await model.UpdateOfflineRenewPassStatus(invoiceId, 1, 1, null));
+            model.ToggleRenewMode(false);
+            Assert.True(await model.getUnpaidBill());
+            model.ToggleRenewMode(true);
+            Assert.Equal("Pending Payment Verification", Bill(101).strDate);
+            Assert.False(Bill(101).isEnable);
+            Assert.True(Bill(110).isEnable);
+        }
+
+        [Fact]
+        public async Task A_renewal_invoice_is_known_to_the_payment_status_and_e_invoice_endpoints()
+        {
+            await using var server = await StartServerAndLogin();
+            var unpaid = JsonConvert.DeserializeObject<prBillv2>((await TTHttp.Instance.POST(TTHttpURL.urlUnpaidBill, true)).JsonData.ToString());
+            var group = await TTHttp.Instance.POST(TTHttpURL.urlRenewSeasonPassGroup, true,
+                JsonConvert.SerializeObject(new GroupBillRenewalRequestObj { seasonPassGroup = unpaid.companyBills.Single() }));
+            int invoiceId = JsonConvert.DeserializeObject<PaymentDataReturnObj>(group.JsonData.ToString()).invoiceId.Value;
+
+            // The gateway has not paid it: the payment can't be confirmed.
+            Assert.False(await SeasonPassModel.Instance.CheckPaymentStatusWithInvoiceID(invoiceId));
+            Assert.False(await new ParkingBillModel().UpdateRenewPassStatus(invoiceId));
+
+            var state = server.Services.GetRequiredService<ParkingServer.State>();
+            lock (state.Gate)
+                state.PayBillInvoice(invoiceId, DateTime.UtcNow);
+            Assert.True(await SeasonPassModel.Instance.CheckPaymentStatusWithInvoiceID(invoiceId));
+            Assert.True(await new ParkingBillModel().UpdateRenewPassStatus(invoiceId));
+
+            var setting = await SeasonPassModel.Instance.GetSPEInvoiceRequestSetting(invoiceId);
+            Assert.Equal(1, setting.isEInvoiceEnable);
+            Assert.Equal(new[] { unpaid.companyBills.Single().parkingOperatorCompany.name }, setting.operatorListing);
+            Assert.Null(await SeasonPassModel.Instance.GetSPEInvoiceRequestSetting(invoiceId + 100));
+        }
+
         static Task<HttpResponseObj> Renew(params int[] ids) =>
             TTHttp.Instance.POST(TTHttpURL.urlRenewSeasonPass, true, JsonConvert.SerializeObject(new RenewalRequestObj { seasonPassIds = ids.ToList() }));
 
