@@ -97,7 +97,7 @@ namespace EvmeZa.Tests
         }
 
         [Fact]
-        public async Task Two_bills_renewed_with_an_offline_proof_wait_for_verification_and_online_ends_unpaid()
+        public async Task Two_bills_renewed_with_an_offline_proof_leave_the_unpaid_list_once_verified_and_online_ends_unpaid()
         {
             await using var phone = await PhoneSession.StartAsync();
             string proof = Path.Combine(Directory.CreateTempSubdirectory("evmeza-proof-").FullName, "transfer-slip.pdf");
@@ -137,9 +137,19 @@ namespace EvmeZa.Tests
 
             // Waiting for the office, they can't be chosen to renew again.
             phone.Do("tap OK");
-            string renew = phone.Do("tap Renew");
-            Assert.Contains("[ ]  | Central Tower Car Park | Season Pass ID: 101", renew);
+            phone.Do("tap Renew");
             Assert.Contains("[ ]  | Central Tower Car Park | Season Pass ID: 101", phone.Do("tap Season Pass ID: 101"));
+            phone.Do("tap LeftHeaderIcon");
+
+            // Once the parking office has verified the proof, they leave the unpaid list for the paid one.
+            lock (phone.State.Gate)
+                phone.State.PayBillInvoice(phone.State.BillInvoices.Last().Id, DateTime.UtcNow);
+            string paid = phone.Do("tap Paid");
+            Assert.Equal(5, paid.Split('\n').Count(l => l.Contains("Received")));
+            string unpaid = phone.Do("tap Unpaid");
+            Assert.DoesNotContain("Season Pass ID: 101", unpaid);
+            Assert.DoesNotContain("Season Pass ID: 102", unpaid);
+            Assert.Contains("Season Pass ID: 110", unpaid);
         }
 
         [Fact]
