@@ -41,6 +41,8 @@ namespace Phone
   notification tap <n>      tap notification n
   link <uri>                open a link (e.g. a deep link into the app)
   open                      start the app from the launcher
+  page <class name>         a test driver's entry (like a test activity): opens a new app page of that class
+                            on the current navigation, for pages no menu of the app reaches
   wait <seconds>            let time pass (timers, server calls)
   screen                    print the screen again
   help                      this list
@@ -201,6 +203,8 @@ namespace Phone
                 case "open":
                     HostDevice.Launch(app);
                     return null;
+                case "page":
+                    return OpenPage(Need(rest, "page <class name>"));
                 case "wait":
                     if (!double.TryParse(rest, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var seconds) || seconds < 0)
                         throw new ArgumentException("wait <seconds>");
@@ -285,6 +289,17 @@ namespace Phone
                 throw new FileNotFoundException($"No file {full}.");
             waiting.Answer(Result.Ok, new Intent().SetData(Android.Net.Uri.FromFile(new Java.IO.File(full))));
             return $"Picked {full}";
+        }
+
+        /// <summary>Pushes a new instance of the app's page class (by its name) onto the shown page's navigation.</summary>
+        private static string OpenPage(string name)
+        {
+            var type = app.GetReferencedAssemblies().Select(Assembly.Load).Append(app)
+                .SelectMany(a => a.GetExportedTypes())
+                .FirstOrDefault(t => (t.Name == name || t.FullName == name) && typeof(Xamarin.Forms.Page).IsAssignableFrom(t) && !t.IsAbstract)
+                ?? throw new ArgumentException($"The app has no page class {name}.");
+            OnUi(() => Screen.CurrentPage().Navigation.PushAsync((Xamarin.Forms.Page)Activator.CreateInstance(type)));
+            return $"Opened {type.Name}";
         }
 
         private static string Gate(string rest)

@@ -1,6 +1,7 @@
 // Stand-in for the phone's screen (part of the device stand-in): what the user sees, as plain text. The
 // shown page (navigation top, current tab or modal page) and the open popup are walked, one visible
-// element a line: labels, [buttons], "entries": text, pickers, switches, list rows (- ...), map pins.
+// element a line: labels, [buttons], "entries": text, pickers, switches, list rows (- ...), map pins,
+// photos shown from a file ((photo) name).
 // Below come the open alert or dialog, the other app the app waits on, notifications, home-screen
 // widgets, and what happened since the last screen: toasts, links/mails/dials opened, gate unlocks,
 // permission requests and crashes.
@@ -356,6 +357,8 @@ namespace Phone
                     return "(web) " + ((web.Source as UrlWebViewSource)?.Url ?? "page");
                 case Image image when image.GestureRecognizers.OfType<TapGestureRecognizer>().Any():
                     return "[" + (NameOf(image) ?? SourceName(image.Source) ?? "image") + "]";
+                case Image photo when SourceName(photo.Source) is string file && System.IO.Path.IsPathRooted(file):
+                    return "(photo) " + System.IO.Path.GetFileName(file);
                 default:
                     return null;
             }

@@ -1,6 +1,6 @@
 // Stand-in for the app's backend: what the profile area keeps (support offices, the users' saved
-// payment cards, notifications, penalties and the penalty invoices made to pay them), seeded from
-// seed.profile.json.
+// payment cards, notifications, penalties and the penalty invoices made to pay them, the app's
+// texts in other languages), seeded from seed.profile.json.
 namespace ParkingServer;
 
 public partial class State
@@ -10,6 +10,9 @@ public partial class State
     public List<UserNotification> Notifications { get; set; } = new List<UserNotification>();
     public List<Penalty> Penalties { get; set; } = new List<Penalty>();
     public List<PenaltyInvoice> PenaltyInvoices { get; set; } = new List<PenaltyInvoice>();
+
+    /// <summary>Language files as the app reads them: { languageCode, version, data: [{ textkey, description }] }.</summary>
+    public List<System.Text.Json.Nodes.JsonObject> Languages { get; set; } = new List<System.Text.Json.Nodes.JsonObject>();
 
     /// <summary>
     /// What the payment gateway reports once a penalty invoice is paid. No endpoint calls it:
