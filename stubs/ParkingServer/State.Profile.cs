@@ -23,6 +23,21 @@ public partial class State
         lock (Gate)
             PenaltyInvoices.First(i => i.Id == invoiceId).IsPaidAtGateway = true;
     }
+
+    /// <summary>
+    /// The support office deleting an account the user asked to delete (the app only mails the
+    /// request): the user is gone and their sessions end. No endpoint calls it.
+    /// </summary>
+    public void DeleteAccount(string username)
+    {
+        lock (Gate)
+        {
+            var user = FindUser(username);
+            Users.Remove(user);
+            foreach (var session in Sessions.Values.Where(s => s.UserId == user.Id))
+                session.Ended = true;
+        }
+    }
 }
 
 public class SupportOffice
