@@ -77,6 +77,28 @@ namespace EvmeZa.Tests
             Assert.Contains("MYR 30.00", pdf);
         }
 
+        [Fact]
+        public async Task Payment_data_is_only_for_a_pending_invoice_and_receipts_only_for_the_users_paid_ones()
+        {
+            await using var server = await ProfileTests.StartServerAndLogin();
+
+            Assert.Equal((int)HttpResultCode.PaymentCompleted, (await PaymentData(1001)).Code);
+            Assert.Equal((int)HttpResultCode.NoRecordFound, (await PaymentData(9999)).Code);
+            int invoice = ((JObject)(await CreateInvoice(1)).JsonData).Value<int>("id");
+            await UpdatePayment(invoice);
+            Assert.Equal((int)HttpResultCode.PaymentCompleted, (await PaymentData(invoice)).Code);   // cancelled
+
+            Assert.Null(await Receipt(invoice));
+            Assert.Null(await Receipt(9999));
+            Assert.StartsWith("%PDF-", Encoding.Latin1.GetString(await Receipt(1001)));
+        }
+
+        static Task<HttpResponseObj> PaymentData(int invoiceId) =>
+            TTHttp.Instance.POST(Path(TTHttpURL.urlGetPenaltyPaymentData, invoiceId), true, "");
+
+        static Task<byte[]> Receipt(int invoiceId) =>
+            TTHttp.Instance.POSTDOWNLOAD(TTHttpURL.urlExportPenaltyInvoiceList, true, JsonConvert.SerializeObject(new { invoiceList = new[] { invoiceId } }));
+
         static Task<HttpResponseObj> CreateInvoice(params int[] ids) =>
             TTHttp.Instance.POST(TTHttpURL.urlCreatePenaltyInvoice, true, JsonConvert.SerializeObject(new CreatePenaltyInvoiceRequestObj
             {

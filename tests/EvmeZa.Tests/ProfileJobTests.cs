@@ -41,7 +41,7 @@ namespace EvmeZa.Tests
             phone.Do("tap View Profile");
             phone.Do("tap imgEditPersonal");
             phone.Do("type First Name=Nur");
-            Assert.Contains("NR", phone.Do("tap Save"));
+            Assert.Contains("Nur Rahman", phone.Do("tap Save"));
             Assert.Equal("Nur", Aina(phone).FirstName);
 
             phone.Do("tap imgEditAccount");
@@ -54,7 +54,7 @@ namespace EvmeZa.Tests
             Assert.Contains("== ProfilePage ==", phone.Do("tap BtnSubmit"));
             Assert.Equal(ProfileTests.Md5("Better2026"), Aina(phone).Password);
 
-            phone.Do("back");
+            Assert.Contains("Nur Rahman", phone.Do("back"));
             phone.Do("tap Settings");
             phone.Do("tap LOG OUT");
             phone.Do("tap Yes");

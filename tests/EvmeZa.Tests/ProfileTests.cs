@@ -9,7 +9,10 @@ using EvmeZa.Constant;
 using EvmeZa.General;
 using EvmeZa.Model;
 using EvmeZa.Object;
+using EvmeZa.Pages;
+using EvmeZa.SystemService;
 using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xamarin.Forms;
@@ -18,8 +21,9 @@ using Xunit;
 namespace EvmeZa.Tests
 {
     /// <summary>
-    /// The rules of the profile updates, the notification list and the bell, against the server
-    /// started in-process, through the app's own TTHttp and NotificationModel.
+    /// The rules of the profile updates, the notification list and the bell, the language files,
+    /// the support offices and account deletion, against the server started in-process, through
+    /// the app's own TTHttp, NotificationModel, LanguageHelper and ContactParkingOfficeService.
     /// </summary>
     public class ProfileTests
     {
@@ -182,6 +186,60 @@ namespace EvmeZa.Tests
             {
                 MessagingCenter.Unsubscribe<NotificationModel, NotificationObjv2>(subscriber, Constants.APP_NOTIFICATION_APPLICATIONDETAIL);
             }
+        }
+
+        [Fact]
+        public async Task A_language_the_server_holds_replaces_the_texts_and_one_it_lacks_keeps_English()
+        {
+            await using var server = await StartServerAndLogin();
+            try
+            {
+                Assert.Equal("Tetapan", await TextIn("ms-my", "settings"));
+                Assert.Equal("LOG KELUAR", ResourceLoader.AllCapsInstance["logout"]);
+                Assert.Equal("Password", ResourceLoader.Instance["password"]);   // not in the download
+                Assert.Equal("Settings", await TextIn("th-th", "settings"));
+                Assert.Equal("Tetapan", await TextIn("ms-my", "settings"));
+            }
+            finally
+            {
+                Assert.Equal("Settings", await TextIn("en-gb", "settings"));
+            }
+        }
+
+        /// <summary>The key's text once the app has switched to the language (the switch runs on its own).</summary>
+        static async Task<string> TextIn(string code, string key)
+        {
+            SettingInfo.Language = code;
+            string before = ResourceLoader.Instance[key];
+            LanguageHelper.UpdateLanguage();
+            for (int i = 0; i < 20 && ResourceLoader.Instance[key] == before; i++)
+                await Task.Delay(100);
+            return ResourceLoader.Instance[key];
+        }
+
+        [Fact]
+        public async Task The_support_offices_are_listed_with_their_mail_and_none_gives_an_empty_list()
+        {
+            await using var server = await StartServerAndLogin();
+            var service = new ContactParkingOfficeService();
+
+            var offices = await service.GetCompanySitesSupportList();
+            Assert.Equal(new[] { "office@centraltower.example", "parking@riversidemall.example" }, offices.Select(o => o.companySiteEmail));
+
+            var state = server.Services.GetRequiredService<ParkingServer.State>();
+            lock (state.Gate)
+                state.SupportOffices.Clear();
+            Assert.Empty(await service.GetCompanySitesSupportList());
+        }
+
+        [Fact]
+        public async Task A_deleted_account_loses_its_session_and_cannot_log_in()
+        {
+            await using var server = await StartServerAndLogin();
+            server.Services.GetRequiredService<ParkingServer.State>().DeleteAccount(SeededPhone);
+
+            Assert.Equal((int)HttpResultCode.InvalidToken, (await TTHttp.Instance.GET(TTHttpURL.urlGetProfile)).Code);
+            Assert.False(await TTAuthentication.Instance.LoginAuth(SeededPhone, Md5("Parking123")));
         }
 
         UserProfileReturnObj profile;

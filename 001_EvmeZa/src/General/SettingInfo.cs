@@ -33,7 +33,16 @@ namespace EvmeZa.General
         public static string Password { get; set; }
         public static string FirstName { get; set; }
         public static string LastName { get; set; }
-        public static string UserFullName { get; set; }
+        /// <summary>
+        /// The first and last name together (the profile pages change those two alone); the stored
+        /// full name until they are known.
+        /// </summary>
+        public static string UserFullName
+        {
+            get => string.IsNullOrEmpty(FirstName + LastName) ? userFullName : (FirstName + " " + LastName).Trim();
+            set => userFullName = value;
+        }
+        static string userFullName;
         public static string Email { get; set; }
         public static string Gender { get; set; }
         public static string ProfilePhoto { get; set; }
