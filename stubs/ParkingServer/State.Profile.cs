@@ -1,6 +1,6 @@
 // Stand-in for the app's backend: what the profile area keeps (support offices, the users' saved
-// payment cards, notifications, penalties and the penalty invoices made to pay them), seeded from
-// seed.profile.json.
+// payment cards, notifications, penalties and the penalty invoices made to pay them, the app's
+// texts in other languages), seeded from seed.profile.json.
 namespace ParkingServer;
 
 public partial class State
@@ -11,6 +11,9 @@ public partial class State
     public List<Penalty> Penalties { get; set; } = new List<Penalty>();
     public List<PenaltyInvoice> PenaltyInvoices { get; set; } = new List<PenaltyInvoice>();
 
+    /// <summary>Language files as the app reads them: { languageCode, version, data: [{ textkey, description }] }.</summary>
+    public List<System.Text.Json.Nodes.JsonObject> Languages { get; set; } = new List<System.Text.Json.Nodes.JsonObject>();
+
     /// <summary>
     /// What the payment gateway reports once a penalty invoice is paid. No endpoint calls it:
     /// the gateway stand-in never takes a payment, so only a test does.
@@ -19,6 +22,21 @@ public partial class State
     {
         lock (Gate)
             PenaltyInvoices.First(i => i.Id == invoiceId).IsPaidAtGateway = true;
+    }
+
+    /// <summary>
+    /// The support office deleting an account the user asked to delete (the app only mails the
+    /// request): the user is gone and their sessions end. No endpoint calls it.
+    /// </summary>
+    public void DeleteAccount(string username)
+    {
+        lock (Gate)
+        {
+            var user = FindUser(username);
+            Users.Remove(user);
+            foreach (var session in Sessions.Values.Where(s => s.UserId == user.Id))
+                session.Ended = true;
+        }
     }
 }
 
