@@ -25,7 +25,7 @@ namespace Phone
 
         private const string Help = @"Commands (one a line; # starts a note):
   tap <text or name>        tap a button, text, row, tab, pin or toolbar item; 'tap outside' closes the popup;
-                            'tap <name> x6' taps six times quickly
+                            'tap <name> x6' taps six times quickly; 'tap <name> #2' the second of that name
   type <field>=<text>       type into an entry (by its name, placeholder or the label over it)
   pick <picker>=<item>      choose in a picker (a date as yyyy-MM-dd, a time as HH:mm)
   answer <button or text>   answer the open alert, action sheet, prompt or dialog
@@ -167,6 +167,9 @@ namespace Phone
                             Finder.Tap(repeat.Groups[1].Value.Trim());
                         return null;
                     }
+                    var nth = System.Text.RegularExpressions.Regex.Match(rest, @"^(.+) #(\d+)$");
+                    if (nth.Success)
+                        return Finder.Tap(nth.Groups[1].Value.Trim(), int.Parse(nth.Groups[2].Value));
                     return Finder.Tap(Need(rest, "tap <text or name>"));
                 case "type":
                     return Finder.Type(Key(rest, "type <field>=<text>"), Value(rest));

@@ -1,6 +1,7 @@
 // Stand-in for the phone's screen (part of the device stand-in): what the user sees, as plain text. The
 // shown page (navigation top, current tab or modal page) and the open popup are walked, one visible
-// element a line: labels, [buttons], "entries": text, pickers, switches, list rows (- ...), map pins.
+// element a line: labels, [buttons], "entries": text, pickers, switches, list rows (- ...), map pins,
+// the start of a web page's text.
 // Below come the open alert or dialog, the other app the app waits on, notifications, home-screen
 // widgets, and what happened since the last screen: toasts, links/mails/dials opened, gate unlocks,
 // permission requests and crashes.
@@ -353,12 +354,21 @@ namespace Phone
                 case ActivityIndicator busy:
                     return busy.IsRunning ? "(busy)" : null;
                 case WebView web:
-                    return "(web) " + ((web.Source as UrlWebViewSource)?.Url ?? "page");
+                    return "(web) " + ((web.Source as UrlWebViewSource)?.Url ?? PlainText((web.Source as HtmlWebViewSource)?.Html) ?? "page");
                 case Image image when image.GestureRecognizers.OfType<TapGestureRecognizer>().Any():
                     return "[" + (NameOf(image) ?? SourceName(image.Source) ?? "image") + "]";
                 default:
                     return null;
             }
+        }
+
+        /// <summary>The start of a page's HTML as read: tags dropped, spaces joined.</summary>
+        private static string PlainText(string html)
+        {
+            if (string.IsNullOrWhiteSpace(html))
+                return null;
+            string text = string.Join(" ", System.Text.RegularExpressions.Regex.Replace(html, "<[^>]*>", " ").Split((char[])null, StringSplitOptions.RemoveEmptyEntries));
+            return text.Length > 100 ? text.Substring(0, 100) + "…" : text;
         }
 
         /// <summary>A label's text as shown (its spans joined, its text transform applied).</summary>

@@ -141,7 +141,9 @@ public static class SeasonPassEndpoints
             return WithUser(request, state, user =>
             {
                 var plates = body?["vehicleNos"]?.AsArray().Select(v => v?.GetValue<string>()).ToList() ?? new List<string>();
-                return Api.Ok(!IsPlateHeld(state, ToInt(body?["parkingLotId"]), plates, ToInt(body?["seasonPassId"])));
+                if (IsPlateHeld(state, ToInt(body?["parkingLotId"]), plates, ToInt(body?["seasonPassId"])))
+                    return Api.Fail(ResultCode.RecordExist, "A pass of the lot already holds the plate");
+                return Api.Ok(true);
             });
         });
 
@@ -330,7 +332,7 @@ public static class SeasonPassEndpoints
     }
 
     /// <summary>
-    /// The pass holders' phone (field 1) and plates (fields of the plate kind) from the form sent
+    /// The pass holders' phone (field 1) and plates (field 20001 or fields of the plate kind) from the form sent
     /// with the purchase.
     /// </summary>
     static List<Holder> Holders(State state, PassApproval approval)
@@ -354,7 +356,7 @@ public static class SeasonPassEndpoints
                     continue;
                 if (id == 1)
                     holder.Phone = value.Trim();
-                else if (plateFieldIds.Contains(id))
+                else if (id == 20001 || plateFieldIds.Contains(id))
                     holder.Plates.AddRange(value.Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries));
             }
             holders.Add(holder);
@@ -490,7 +492,7 @@ public static class SeasonPassEndpoints
         {
             approvalDetails = new { effectiveDate = (string)null, lastUpdate = (string)null, parkingRateName = rate.Name, status = SeasonPassRules.PendingPayment },
             currencySymbol = state.CurrencySymbol,
-            seasonPassDetails = PassDetails(rate, order.IsIndividual),
+            seasonPassDetails = PassDetails(rate, order.IsIndividual, price),
             parkingDetails = ParkingDetails(state, location, lot, order.FloorId, group),
             paymentDetails = PaymentDetails(rate, price),
             userGroupSetting = group == null ? null : GroupSetting(state, group, price.Cycles),
@@ -498,13 +500,17 @@ public static class SeasonPassEndpoints
         };
     }
 
-    internal static object PassDetails(PassRate rate, bool isIndividual) => new
+    /// <summary>
+    /// The pass's fees; advancedContractFee is one pass's contract fee for the cycles paid (the
+    /// priced tier's, when priced).
+    /// </summary>
+    internal static object PassDetails(PassRate rate, bool isIndividual, PassPrice price = null) => new
     {
         isIndividual,
         contractCycle = rate.ContractCycle,
         deposit = rate.Deposit,
         contractFee = rate.ContractFee,
-        advancedContractFee = rate.ContractFee,
+        advancedContractFee = price == null ? rate.ContractFee : price.UnitPrice * price.Cycles,
         adminFee = rate.AdminFee,
         tax = rate.TaxPercentage,
         seasonCardFee = rate.SeasonCardFee,
@@ -587,7 +593,10 @@ public static class SeasonPassEndpoints
         };
     }
 
-    static object Tiers(PassRate rate) =>
+    /// <summary>
+    /// A rate's charge tiers, or null when one contract fee prices every quantity.
+    /// </summary>
+    static object Tiers(PassRate rate) => rate.ChargeTiers.Count == 0 ? null :
         rate.ChargeTiers.Select(t => new { quantityStart = t.QuantityStart, quantityEnd = t.QuantityEnd, price = t.Price }).ToList();
 
     static object Floors(State state, PassLot lot) =>
