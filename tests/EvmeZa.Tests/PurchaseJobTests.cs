@@ -95,6 +95,8 @@ namespace EvmeZa.Tests
             Assert.Contains("Company letter | company-letter.pdf", Do(phone, "screen"));
 
             Assert.Contains("SEASON PASS HOLDER INFORMATION", Do(phone, "tap Next"));
+            Assert.Contains("/web/App_Mobile/ParkingBay/View.aspx?key=", Do(phone, "tap Floor Plan"));
+            Do(phone, "back");
             Do(phone, "tap icn_org_down.png");
             Do(phone, "tap +60");
             Do(phone, "type User Mobile Number=123456789");
