@@ -1,7 +1,7 @@
 // Stand-in for the phone's screen (part of the device stand-in): what the user sees, as plain text. The
 // shown page (navigation top, current tab or modal page) and the open popup are walked, one visible
 // element a line: labels, [buttons], "entries": text, pickers, switches, list rows (- ...), map pins,
-// photos shown from a file ((photo) name).
+// photos shown from a file ((photo) name), a web page's address and text.
 // Below come the open alert or dialog, the other app the app waits on, notifications, home-screen
 // widgets, and what happened since the last screen: toasts, links/mails/dials opened (a PDF opened shows
 // its pages, as a viewer would), gate unlocks, permission requests and crashes.
@@ -354,7 +354,7 @@ namespace Phone
                 case ActivityIndicator busy:
                     return busy.IsRunning ? "(busy)" : null;
                 case WebView web:
-                    return "(web) " + ((web.Source as UrlWebViewSource)?.Url ?? "page") + WebPage(web);
+                    return "(web) " + ((web.Source as UrlWebViewSource)?.Url ?? PlainText((web.Source as HtmlWebViewSource)?.Html) ?? "page") + WebPage(web);
                 case Image image when image.GestureRecognizers.OfType<TapGestureRecognizer>().Any():
                     return "[" + (NameOf(image) ?? SourceName(image.Source) ?? "image") + "]";
                 case Image photo when SourceName(photo.Source) is string file && System.IO.Path.IsPathRooted(file):
@@ -381,6 +381,15 @@ namespace Phone
             var text = System.Text.RegularExpressions.Regex.Replace(native.Html, "<a\\s[^>]*>(.*?)</a>", "[$1]", System.Text.RegularExpressions.RegexOptions.Singleline);
             text = System.Text.RegularExpressions.Regex.Replace(text, "<[^>]*>", " ");
             return ": " + native.Url + " | " + System.Text.RegularExpressions.Regex.Replace(System.Net.WebUtility.HtmlDecode(text), "\\s+", " ").Trim();
+        }
+
+        /// <summary>The start of a page's HTML as read: tags dropped, spaces joined.</summary>
+        private static string PlainText(string html)
+        {
+            if (string.IsNullOrWhiteSpace(html))
+                return null;
+            string text = string.Join(" ", System.Text.RegularExpressions.Regex.Replace(html, "<[^>]*>", " ").Split((char[])null, StringSplitOptions.RemoveEmptyEntries));
+            return text.Length > 100 ? text.Substring(0, 100) + "…" : text;
         }
 
         /// <summary>A label's text as shown (its spans joined, its text transform applied).</summary>

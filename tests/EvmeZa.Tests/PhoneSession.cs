@@ -70,7 +70,7 @@ namespace EvmeZa.Tests
             return WaitForScreen(from, TimeSpan.FromSeconds(30));
         }
 
-        /// <summary>What was printed after position from, once the phone has been quiet for a moment.</summary>
+        /// <summary>What was printed after position from, once a screen has come and the phone has been quiet for a moment.</summary>
         string WaitForScreen(int from, TimeSpan max)
         {
             var deadline = DateTime.UtcNow + max;
@@ -79,8 +79,14 @@ namespace EvmeZa.Tests
             {
                 Thread.Sleep(400);
                 int now;
-                lock (output) now = output.Length;
-                if (now > from && now == seen)
+                bool shown;
+                lock (output)
+                {
+                    now = output.Length;
+                    // Every screen has a heading line ("== page =="); the echo of the command comes before it.
+                    shown = ("\n" + output.ToString(from, now - from)).Contains("\n== ");
+                }
+                if (shown && now == seen)
                     break;
                 seen = now;
             }
