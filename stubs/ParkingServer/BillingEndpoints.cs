@@ -266,8 +266,8 @@ public static class BillingEndpoints
 
     /// <summary>
     /// Casual parkings matching exactly one of the three keys: a car plate (spaces and case
-    /// ignored), a payment card number of 10 or 16 digits, or a receipt number. Null with the
-    /// reason when the keys break those rules.
+    /// ignored), a payment card number of 10 or 16 digits, or a receipt number (dashes ignored).
+    /// Null with the reason when the keys break those rules.
     /// </summary>
     public static List<HistoryRecord> SearchReceipts(State state, string vehicleNo, string cardNumber, string invoiceNo, out string refusal)
     {
@@ -287,15 +287,18 @@ public static class BillingEndpoints
         }
         if (!string.IsNullOrWhiteSpace(cardNumber))
         {
+            // The app sends a 16-digit card masked as its first 6 and last 4 digits.
             string card = cardNumber.Trim();
-            if (!Regex.IsMatch(card, "^([0-9]{10}|[0-9]{16})$"))
+            if (!Regex.IsMatch(card, "^([0-9]{10}|[0-9]{16}|[0-9]{6}[*]{6}[0-9]{4})$"))
             {
                 refusal = "A card number has 10 or 16 digits";
                 return null;
             }
-            return receipts.Where(r => r.CardNumber == card).ToList();
+            return receipts.Where(r => r.CardNumber != null && (r.CardNumber == card || SearchMask(r.CardNumber) == card)).ToList();
         }
-        return receipts.Where(r => string.Equals(r.InvoiceNo, invoiceNo.Trim(), StringComparison.OrdinalIgnoreCase)).ToList();
+        // The app's entry takes letters and digits only, so a receipt number's dashes are not typed.
+        string number = Plate(invoiceNo).Replace("-", "");
+        return receipts.Where(r => Plate(r.InvoiceNo).Replace("-", "") == number).ToList();
     }
 
     static void MapEInvoices(WebApplication app, State state)
@@ -464,14 +467,14 @@ public static class BillingEndpoints
                 parkingLotName = r.ParkingLotName,
                 entranceDeviceName = r.EntranceDeviceName,
                 exitDeviceName = r.ExitDeviceName,
-                timeIn = r.TimeIn,
-                timeOut = r.TimeOut,
-                duration = timeIn != null && timeOut != null ? Math.Round((timeOut.Value - timeIn.Value).TotalMinutes) : 0,
+                timeIn = DetailTime(timeIn),
+                timeOut = DetailTime(timeOut),
+                duration = timeIn != null && timeOut != null ? Math.Round((timeOut.Value - timeIn.Value).TotalSeconds) : 0,
                 currency = r.Currency,
                 total = r.Total,
                 discount = r.Discount,
                 taxAmount = r.TaxAmount.ToString("0.00", CultureInfo.InvariantCulture),
-                paymentDate = r.PaymentDate,
+                paymentDate = DetailTime(ParseTime(r.PaymentDate)),
                 paymentMethod = r.PaymentMethod,
                 cardNumber = MaskCard(r.CardNumber),
                 parkingRateType = r.ParkingRateType,
@@ -621,7 +624,14 @@ public static class BillingEndpoints
 
     static string UserName(State state, int userId) => state.Users.FirstOrDefault(u => u.Id == userId)?.FullName;
 
+    static string SearchMask(string card) =>
+        card.Length == 16 ? card.Substring(0, 6) + "******" + card.Substring(12) : card;
+
     static string Plate(string plate) => (plate ?? "").Replace(" ", "").ToUpperInvariant();
+
+    /// <summary>A record's detail gives its times as "yyyy-MM-dd HH:mm:ss", the form its page reads.</summary>
+    static string DetailTime(DateTime? time) =>
+        time?.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture);
 
     static string MaskCard(string card) =>
         string.IsNullOrEmpty(card) || card.Length < 8 ? card : card.Substring(0, 4) + new string('*', card.Length - 8) + card.Substring(card.Length - 4);
