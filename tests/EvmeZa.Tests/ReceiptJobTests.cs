@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -23,6 +24,12 @@ namespace EvmeZa.Tests
         /// <summary>The file behind the content link the app opened, by a part of its name.</summary>
         static string OpenedFile(string screen, string name) =>
             Regex.Match(screen, @"fileprovider(/\S*" + Regex.Escape(name) + @"\S*)").Groups[1].Value;
+
+        /// <summary>A command whose screen may come late (a file made and opened): its output and a moment after.</summary>
+        static string Slow(PhoneSession phone, string command) => phone.Do(command) + phone.Do("wait 1");
+
+        static int Rows(string screen) =>
+            screen.Split('\n').Count(l => l.StartsWith("    - ") && l.Contains("Car Park |"));
 
         static void SearchAfterConsent(PhoneSession phone)
         {
@@ -88,10 +95,10 @@ namespace EvmeZa.Tests
             phone.Do("type Postcode=50450");
             phone.Do("type City=Kuala Lumpur");
             phone.Do("pick State=Selangor");
-            Assert.Contains("Invalid tax identification number (TIN).", phone.Do("tap Submit"));
+            Assert.Contains("Invalid tax identification number (TIN).", Slow(phone, "tap Submit"));
 
             phone.Do("type TIN=C12345678901");
-            string done = phone.Do("tap Submit");
+            string done = Slow(phone, "tap Submit");
             Assert.Contains("Success", done);
             Assert.Contains("== TransactionReceiptPage ==", done);
             lock (phone.State.Gate)
@@ -108,7 +115,7 @@ namespace EvmeZa.Tests
         {
             await using var phone = await SignedIn();
             phone.Do("tap E-Invoice");
-            string opened = phone.Do("tap fenlalor_icn_downloadinv.png");
+            string opened = Slow(phone, "tap fenlalor_icn_downloadinv.png");
             Assert.Contains("(opened) android.intent.action.VIEW application/pdf", opened);
             var reader = new PdfReader(OpenedFile(opened, "FENLALOR_eInvoice_EINV3M8P1Z502.pdf"));
             Assert.Contains("EINV3M8P1Z502", Encoding.Latin1.GetString(reader.GetPageContent(1)));
@@ -120,7 +127,11 @@ namespace EvmeZa.Tests
         {
             await using var phone = await SignedIn();
             string all = phone.Do("tap History");
-            Assert.Equal(4, all.Split('\n').Count(l => l.Contains(" - ") && l.Contains("Car Park |")));
+            Assert.Equal(4, Rows(all));
+
+            phone.Do("tap RightHeaderIcon");
+            phone.Do("pick datePicker=" + DateTime.UtcNow.Date.AddDays(-7).ToString("yyyy-MM-dd"));
+            Assert.Equal(3, Rows(phone.Do("tap Submit")));
 
             phone.Do("tap RightHeaderIcon");
             phone.Do("pick Location=Riverside Mall Car Park");
@@ -158,7 +169,7 @@ namespace EvmeZa.Tests
             Assert.Contains("Select All", phone.Do("tap Export"));
             phone.Do("tap 8:05 AM");
             Assert.Contains("[x] cbSelectAll", phone.Do("tap 7:10 PM"));
-            string opened = phone.Do("tap RightHeaderIcon");
+            string opened = Slow(phone, "tap RightHeaderIcon");
             Assert.Contains("(opened) android.intent.action.VIEW application/pdf", opened);
             var reader = new PdfReader(OpenedFile(opened, "FENLALOR_Record_"));
             Assert.Equal(2, reader.NumberOfPages);
