@@ -28,8 +28,9 @@ namespace EvmeZa.Tests
         /// <summary>A command whose screen may come late (a file made and opened): its output and a moment after.</summary>
         static string Slow(PhoneSession phone, string command) => phone.Do(command) + phone.Do("wait 1");
 
-        static int Rows(string screen) =>
-            screen.Split('\n').Count(l => l.StartsWith("    - ") && l.Contains("Car Park |"));
+        /// <summary>The rows of the last history screen printed.</summary>
+        static int Rows(string screens) =>
+            screens.Substring(screens.LastIndexOf("== ParkingHistoryPage ==")).Split('\n').Count(l => l.StartsWith("    - ") && l.Contains("Car Park |"));
 
         static void SearchAfterConsent(PhoneSession phone)
         {
@@ -146,6 +147,27 @@ namespace EvmeZa.Tests
             Assert.Contains("8:05 AM", casual);
             Assert.Contains("7:10 PM", casual);
             Assert.DoesNotContain("8:00 AM", casual);
+        }
+
+        [Fact]
+        public async Task The_history_loads_its_next_page_when_its_last_row_shows()
+        {
+            await using var phone = await SignedIn();
+            lock (phone.State.Gate)
+            {
+                for (int i = 0; i < 60; i++)
+                {
+                    string timeIn = DateTime.UtcNow.Date.AddDays(-30 - i).AddHours(9).ToString("yyyy-MM-ddTHH:mm:ss");
+                    phone.State.HistoryRecords.Add(new ParkingServer.HistoryRecord
+                    {
+                        Id = 1000 + i, UserId = 1, BuildingId = 2, BuildingName = "Riverside Mall Car Park", ParkingLotId = 21,
+                        TimeIn = timeIn, TimeOut = timeIn, ParkingRateType = 2
+                    });
+                }
+            }
+            phone.Do("tap History");
+            phone.Do("wait 2");
+            Assert.Equal(64, Rows(phone.Do("screen")));
         }
 
         [Fact]
