@@ -25,10 +25,11 @@ namespace Phone
         private static readonly MethodInfo sendTapped = typeof(TapGestureRecognizer).GetMethod("SendTapped", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new[] { typeof(View) }, null);
         private static readonly FieldInfo nativeClick = typeof(AView).GetField("Click", BindingFlags.Instance | BindingFlags.NonPublic);
 
-        /// <summary>Taps what shows the text or has the name (or "outside" the open popup).</summary>
-        public static string Tap(string target)
+        /// <summary>Taps what shows the text or has the name (or "outside" the open popup); nth picks
+        /// among several that do, in screen order.</summary>
+        public static string Tap(string target, int nth = 1)
         {
-            Do(Program.OnUi(() => FindTap(target)));
+            Do(Program.OnUi(() => FindTap(target, nth)));
             return null;
         }
 
@@ -171,7 +172,7 @@ namespace Phone
             return (Element)Screen.TopPopup() ?? Screen.CurrentPage() ?? throw new InvalidOperationException("No page is shown.");
         }
 
-        private static Action FindTap(string target)
+        private static Action FindTap(string target, int nth = 1)
         {
             if (HostDevice.CurrentActivity is Activity activity && !(activity is FormsAppCompatActivity) && HostDevice.Dialogs.Count == 0)
                 return NativeTap(activity, target);
@@ -209,7 +210,7 @@ namespace Phone
             }
             var found = Match(elements, target);
             var blocked = false;
-            foreach (var element in found)
+            foreach (var element in found.Skip(nth - 1))
             {
                 var action = TapAction(element, out var isBlocked);
                 if (action != null)

@@ -25,7 +25,7 @@ namespace Phone
 
         private const string Help = @"Commands (one a line; # starts a note):
   tap <text or name>        tap a button, text, row, tab, pin or toolbar item; 'tap outside' closes the popup;
-                            'tap <name> x6' taps six times quickly
+                            'tap <name> x6' taps six times quickly; 'tap <name> #2' the second of that name
   type <field>=<text>       type into an entry (by its name, placeholder or the label over it)
   pick <picker>=<item>      choose in a picker (a date as yyyy-MM-dd, a time as HH:mm)
   answer <button or text>   answer the open alert, action sheet, prompt or dialog
@@ -40,6 +40,7 @@ namespace Phone
   push <title>|<body>[|key=value...]  a push message arrives
   notification tap <n>      tap notification n
   link <uri>                open a link (e.g. a deep link into the app)
+  contact <name>|<phone>    add a contact to the phone's address book
   open                      start the app from the launcher
   wait <seconds>            let time pass (timers, server calls)
   screen                    print the screen again
@@ -150,6 +151,17 @@ namespace Phone
                 ? e.Message
                 : $"{e.GetType().Name}: {e.Message}";
 
+        private static string AddContact(string text)
+        {
+            var parts = text.Split('|');
+            if (parts.Length != 2 || parts.Any(p => p.Trim().Length == 0))
+                throw new ArgumentException("contact <name>|<phone>");
+            var book = Xamarin.Essentials.Contacts.GetAllAsync().Result.ToList();
+            book.Add(new Xamarin.Essentials.Contact(parts[0].Trim(), new[] { new Xamarin.Essentials.ContactPhone(parts[1].Trim()) }));
+            Xamarin.Essentials.Contacts.SetDeviceContacts(book);
+            return $"Contact added: {parts[0].Trim()} {parts[1].Trim()}";
+        }
+
         /// <summary>Does one command; returns a line to show before the screen, or null.</summary>
         public static string Execute(string line)
         {
@@ -167,6 +179,9 @@ namespace Phone
                             Finder.Tap(repeat.Groups[1].Value.Trim());
                         return null;
                     }
+                    var nth = System.Text.RegularExpressions.Regex.Match(rest, @"^(.+) #(\d+)$");
+                    if (nth.Success)
+                        return Finder.Tap(nth.Groups[1].Value.Trim(), int.Parse(nth.Groups[2].Value));
                     return Finder.Tap(Need(rest, "tap <text or name>"));
                 case "type":
                     return Finder.Type(Key(rest, "type <field>=<text>"), Value(rest));
@@ -198,6 +213,8 @@ namespace Phone
                 case "link":
                     HostDevice.Deliver(new Intent(Intent.ActionView).SetData(Android.Net.Uri.Parse(Need(rest, "link <uri>"))));
                     return null;
+                case "contact":
+                    return AddContact(Need(rest, "contact <name>|<phone>"));
                 case "open":
                     HostDevice.Launch(app);
                     return null;

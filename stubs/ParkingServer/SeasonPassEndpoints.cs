@@ -141,7 +141,9 @@ public static class SeasonPassEndpoints
             return WithUser(request, state, user =>
             {
                 var plates = body?["vehicleNos"]?.AsArray().Select(v => v?.GetValue<string>()).ToList() ?? new List<string>();
-                return Api.Ok(!IsPlateHeld(state, ToInt(body?["parkingLotId"]), plates, ToInt(body?["seasonPassId"])));
+                if (IsPlateHeld(state, ToInt(body?["parkingLotId"]), plates, ToInt(body?["seasonPassId"])))
+                    return Api.Fail(ResultCode.RecordExist, "A pass of the lot already holds the plate");
+                return Api.Ok(true);
             });
         });
 

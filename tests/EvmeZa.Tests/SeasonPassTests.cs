@@ -181,7 +181,7 @@ namespace EvmeZa.Tests
         {
             var body = new CheckDuplicatePlateCarObj { parkingLotId = lotId, vehicleNos = plates.ToList(), seasonPassId = seasonPassId };
             var response = await TTHttp.Instance.POST(TTHttpURL.urlCheckDuplicateVehicle, true, JsonConvert.SerializeObject(body));
-            return (bool)response.JsonData;
+            return response.JsonData is bool free && free;
         }
 
         static PurchaseInvoicePOSTObj PublicPass(int quantity) =>

@@ -503,7 +503,7 @@ namespace EvmeZa.Pages
         {
             string msgContent;
 
-            if (passDetail.parkingDetails.userGroupId != null)
+            if (passDetail.parkingDetails.userGroupId == null)
             {
                 msgContent = string.Format(ResourceLoader.Instance.GetString("msg_publicpass_application"), "+" + passDetail.parkingDetails.parkingBuilding + "+");
             }

@@ -1,12 +1,12 @@
 /*
- * How a season pass is held (SeasonPassObj.approvalType): shared within a company group, or bought
- * by one person.
+ * How a season pass is held (SeasonPassObj.approvalType, as PassApprovalType numbers it): bought for
+ * a company group to share (or a public pass), or an individual company pass for one person.
  */
 namespace EvmeZa.Object.SeasonPass
 {
     public enum SPIndividual
     {
-        SHARED = 1,
-        INDIVIDUAL = 2
+        SHARED = 2,
+        INDIVIDUAL = 3
     }
 }
