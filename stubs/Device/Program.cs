@@ -40,6 +40,7 @@ namespace Phone
   push <title>|<body>[|key=value...]  a push message arrives
   notification tap <n>      tap notification n
   link <uri>                open a link (e.g. a deep link into the app)
+  contact <name>|<phone>    add a contact to the phone's address book
   open                      start the app from the launcher
   page <class name>         a test driver's entry (like a test activity): opens a new app page of that class
                             on the current navigation, for pages no menu of the app reaches
@@ -152,6 +153,17 @@ namespace Phone
                 ? e.Message
                 : $"{e.GetType().Name}: {e.Message}";
 
+        private static string AddContact(string text)
+        {
+            var parts = text.Split('|');
+            if (parts.Length != 2 || parts.Any(p => p.Trim().Length == 0))
+                throw new ArgumentException("contact <name>|<phone>");
+            var book = Xamarin.Essentials.Contacts.GetAllAsync().Result.ToList();
+            book.Add(new Xamarin.Essentials.Contact(parts[0].Trim(), new[] { new Xamarin.Essentials.ContactPhone(parts[1].Trim()) }));
+            Xamarin.Essentials.Contacts.SetDeviceContacts(book);
+            return $"Contact added: {parts[0].Trim()} {parts[1].Trim()}";
+        }
+
         /// <summary>Does one command; returns a line to show before the screen, or null.</summary>
         public static string Execute(string line)
         {
@@ -203,6 +215,8 @@ namespace Phone
                 case "link":
                     HostDevice.Deliver(new Intent(Intent.ActionView).SetData(Android.Net.Uri.Parse(Need(rest, "link <uri>"))));
                     return null;
+                case "contact":
+                    return AddContact(Need(rest, "contact <name>|<phone>"));
                 case "open":
                     HostDevice.Launch(app);
                     return null;
