@@ -43,7 +43,7 @@ namespace EvmeZa.Tests
 
             Do(phone, "tap ImgDropDownLeft");
             var pending = Do(phone, "tap Pending Payment");
-            Assert.Contains("Tap the add button to add a season pass.", pending);
+            Assert.Contains("- Pending Payment | Central Tower Car Park", pending);
             Assert.DoesNotContain("- Active |", pending);
         }
 

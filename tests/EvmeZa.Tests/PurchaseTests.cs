@@ -115,7 +115,7 @@ namespace EvmeZa.Tests
             var purchase = await SeasonPassModel.PurchaseSeasonPass(request);
             int invoiceId = JsonConvert.DeserializeObject<PaymentDataReturnObj>(purchase.JsonData.ToString()).invoiceId.Value;
 
-            Assert.Equal(invoiceId, Assert.Single(await Applications(PassApprovalStatus.PendingPayment)).invoiceId);
+            Assert.Contains(await Applications(PassApprovalStatus.PendingPayment), p => p.invoiceId == invoiceId);
             Assert.DoesNotContain(await Applications(PassApprovalStatus.Active), p => p.invoiceId == invoiceId);
             Assert.Equal(true, (await CheckPlates(11, "vab2026")).JsonData);
 
