@@ -1,5 +1,5 @@
 // Stand-in for the app's backend: what the profile area keeps (support offices, the users' saved
-// payment cards, notifications, penalties and the penalty invoices made to pay them, the app's
+// payment cards, e-invoice buyer details, notifications, penalties and the penalty invoices made to pay them, the app's
 // texts in other languages), seeded from seed.profile.json.
 namespace ParkingServer;
 
@@ -10,6 +10,9 @@ public partial class State
     public List<UserNotification> Notifications { get; set; } = new List<UserNotification>();
     public List<Penalty> Penalties { get; set; } = new List<Penalty>();
     public List<PenaltyInvoice> PenaltyInvoices { get; set; } = new List<PenaltyInvoice>();
+
+    /// <summary>The users' saved e-invoice buyer details.</summary>
+    public List<EInvoiceBuyer> EInvoiceBuyers { get; set; } = new List<EInvoiceBuyer>();
 
     /// <summary>Language files as the app reads them: { languageCode, version, data: [{ textkey, description }] }.</summary>
     public List<System.Text.Json.Nodes.JsonObject> Languages { get; set; } = new List<System.Text.Json.Nodes.JsonObject>();
@@ -38,6 +41,13 @@ public partial class State
                 session.Ended = true;
         }
     }
+}
+
+public class EInvoiceBuyer
+{
+    public int UserId { get; set; }
+    /// <summary>The details as the app reads them (UserEInvoiceInfo's fields).</summary>
+    public System.Text.Json.Nodes.JsonObject Info { get; set; }
 }
 
 public class SupportOffice

@@ -69,6 +69,26 @@ namespace EvmeZa.Tests
         }
 
         [Fact]
+        public async Task Saved_company_e_invoice_details_need_a_valid_TIN_and_then_show_on_the_profile()
+        {
+            await using var phone = await SignedIn();
+            phone.Do("tap View Profile");
+            phone.Do("tap imgEditEInvoice");
+            Assert.Contains("== EInvoiceInfoPage ==", phone.Do("tap Agree"));
+            foreach (string field in new[] { "Company Name=Rahman Trading Sdn Bhd", "Business Registration No.=202301012345", "TIN=IG12345678901",
+                "Email=accounts@rahman.example", "Contact No.=0123456789", "Address=12 Jalan Ampang", "Postcode=50450", "City=Kuala Lumpur" })
+                phone.Do("type " + field);
+            phone.Do("pick State=Selangor");
+            Assert.Contains("== EInvoiceInfoPage ==", phone.Do("tap Submit"));
+
+            phone.Do("type TIN=C12345678901");
+            string profile = phone.Do("tap Submit");
+            Assert.Contains("== ProfilePage ==", profile);
+            Assert.Contains("Rahman Trading Sdn Bhd", profile);
+            Assert.Contains("12 Jalan Ampang, 50450 Kuala Lumpur, Selangor, Malaysia", profile);
+        }
+
+        [Fact]
         public async Task A_picked_photo_is_uploaded_and_shows_in_the_More_header_after_the_app_starts_again()
         {
             string root = Directory.GetCurrentDirectory();
