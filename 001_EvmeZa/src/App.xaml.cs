@@ -2,11 +2,13 @@
  * The application. It opens on the page the stored login calls for: the welcome page when nobody
  * is signed in, the current-parking page when a parking record is held, the tabs otherwise. A
  * stored login is renewed in the background, and APP_DONELOGIN_MSG tells the pages that waited for
- * a token. It also holds the app-wide flags and the root pages the other pages switch between, and
- * announces going to sleep and resuming.
+ * a token; then a push notification tapped to start the app opens the notifications. It also holds
+ * the app-wide flags and the root pages the other pages switch between, and announces going to
+ * sleep and resuming.
  */
 using EvmeZa.Constant;
 using EvmeZa.General;
+using EvmeZa.Model;
 using EvmeZa.Pages;
 using Xamarin.Forms;
 
@@ -122,7 +124,13 @@ namespace EvmeZa
         async void LoginInBackground()
         {
             bool isLoggedIn = await TTAuthentication.Instance.LoginAuth(SettingInfo.UserName, SettingInfo.Password);
-            Device.BeginInvokeOnMainThread(() => MessagingCenter.Send(this, Constants.APP_DONELOGIN_MSG, isLoggedIn));
+            Device.BeginInvokeOnMainThread(() =>
+            {
+                MessagingCenter.Send(this, Constants.APP_DONELOGIN_MSG, isLoggedIn);
+                // A tapped push notification started the app: its page opens over the tabs.
+                if (isLoggedIn && NotificationModel.Instance.IsNotificationTapped && MainPage == mainTabbedPage)
+                    NotificationPage.ShowNotificationPage();
+            });
         }
     }
 }

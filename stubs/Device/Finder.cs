@@ -1,8 +1,9 @@
 // Stand-in for the user's finger (part of the device stand-in): finds what the user means on the screen,
 // by the text it shows or its x:Name, and touches it as the platform would: a button is clicked, a tap
-// gesture fires, a list row is tapped, an entry is focused and typed into, a picker or date is chosen, an
-// alert or dialog is answered. A tap on a text goes to the nearest element around it that takes taps.
-// Only what is visible and reachable counts: the open popup covers the page, an open alert everything.
+// gesture fires, a held view gets a long press, a list row is tapped, an entry is focused and typed into,
+// a picker or date is chosen, an alert or dialog is answered. A tap on a text goes to the nearest element
+// around it that takes taps. Only what is visible and reachable counts: the open popup covers the page, an
+// open alert everything.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -24,11 +25,37 @@ namespace Phone
     {
         private static readonly MethodInfo sendTapped = typeof(TapGestureRecognizer).GetMethod("SendTapped", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new[] { typeof(View) }, null);
         private static readonly FieldInfo nativeClick = typeof(AView).GetField("Click", BindingFlags.Instance | BindingFlags.NonPublic);
+        private static readonly FieldInfo nativeLongClick = typeof(AView).GetField("LongClick", BindingFlags.Instance | BindingFlags.NonPublic);
 
         /// <summary>Taps what shows the text or has the name (or "outside" the open popup).</summary>
         public static string Tap(string target)
         {
             Do(Program.OnUi(() => FindTap(target)));
+            return null;
+        }
+
+        /// <summary>Touches and holds what shows the text or has the name: the nearest view around it
+        /// that takes a long press gets it.</summary>
+        public static string Hold(string target)
+        {
+            Do(Program.OnUi(() =>
+            {
+                foreach (var element in Match(Screen.Walk(Root()).ToList(), target))
+                {
+                    for (var parent = element.Parent; parent != null; parent = parent.Parent)
+                    {
+                        if (parent is ViewCell row)
+                            HostDevice.RenderRow(row);
+                    }
+                    for (var current = element; current != null && !(current is Page); current = current.Parent)
+                    {
+                        var native = current is View view ? Platform.GetRenderer(view)?.View : null;
+                        if (native != null && nativeLongClick?.GetValue(native) != null)
+                            return IsBlocked(current) ? throw Disabled(target) : (Action)(() => native.PerformLongClick());
+                    }
+                }
+                throw new InvalidOperationException($"Nothing takes a long press on '{target}'.");
+            }));
             return null;
         }
 

@@ -26,6 +26,7 @@ namespace Phone
         private const string Help = @"Commands (one a line; # starts a note):
   tap <text or name>        tap a button, text, row, tab, pin or toolbar item; 'tap outside' closes the popup;
                             'tap <name> x6' taps six times quickly
+  hold <text or name>       touch and hold (a long press) what shows the text or has the name
   type <field>=<text>       type into an entry (by its name, placeholder or the label over it)
   pick <picker>=<item>      choose in a picker (a date as yyyy-MM-dd, a time as HH:mm)
   answer <button or text>   answer the open alert, action sheet, prompt or dialog
@@ -168,6 +169,8 @@ namespace Phone
                         return null;
                     }
                     return Finder.Tap(Need(rest, "tap <text or name>"));
+                case "hold":
+                    return Finder.Hold(Need(rest, "hold <text or name>"));
                 case "type":
                     return Finder.Type(Key(rest, "type <field>=<text>"), Value(rest));
                 case "pick":
@@ -337,11 +340,12 @@ namespace Phone
         private static string TapNotification(string rest)
         {
             var parts = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
-            if (parts.Length != 2 || parts[0] != "tap" || !int.TryParse(parts[1], out var id))
+            if (parts.Length != 2 || parts[0] != "tap" || !int.TryParse(parts[1], out var n))
                 throw new ArgumentException("notification tap <n>");
-            if (!HostDevice.Notifications.ContainsKey(id))
-                throw new ArgumentException($"No notification {id}.");
-            HostDevice.TapNotification(id);
+            var shade = HostDevice.Shade;
+            if (n < 1 || n > shade.Count)
+                throw new ArgumentException($"No notification {n}.");
+            HostDevice.TapNotification(shade[n - 1].Key);
             return null;
         }
 

@@ -485,8 +485,9 @@ namespace Phone
 
         private static void WriteNews(List<string> lines)
         {
-            foreach (var notification in HostDevice.Notifications.OrderBy(n => n.Key))
-                lines.Add($"(notification {notification.Key}) {notification.Value.Title}: {notification.Value.BigText ?? notification.Value.Text}");
+            var shade = HostDevice.Shade;
+            for (var i = 0; i < shade.Count; i++)
+                lines.Add($"(notification {i + 1}) {shade[i].Value.Title}: {shade[i].Value.BigText ?? shade[i].Value.Text}");
             foreach (var toast in Since(HostDevice.Toasts, ref toastsSeen))
                 lines.Add("(toast) " + toast);
             foreach (var request in Since(DeviceRequests.History, ref requestsSeen))

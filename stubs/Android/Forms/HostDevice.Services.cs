@@ -22,6 +22,7 @@ namespace Xamarin.Forms.Platform.Android
     public static partial class HostDevice
     {
         private static readonly Dictionary<int, Notification> notifications = new Dictionary<int, Notification>();
+        private static readonly List<int> shadeOrder = new List<int>();
         private static readonly List<PermissionRequest> permissionRequests = new List<PermissionRequest>();
         private static readonly HashSet<string> granted = new HashSet<string>
         {
@@ -68,6 +69,19 @@ namespace Xamarin.Forms.Platform.Android
             }
         }
 
+        /// <summary>The notifications as the shade lists them, newest first: a group's summary shows only
+        /// while no other notification of its group does.</summary>
+        public static IReadOnlyList<KeyValuePair<int, Notification>> Shade
+        {
+            get
+            {
+                lock (gate)
+                    return shadeOrder.Select(id => new KeyValuePair<int, Notification>(id, notifications[id]))
+                        .Where(n => !n.Value.GroupSummary || !notifications.Values.Any(o => !o.GroupSummary && o.Group == n.Value.Group))
+                        .ToList();
+            }
+        }
+
         /// <summary>The push token the app was given when it registered, or null.</summary>
         public static string PushToken { get; private set; }
 
@@ -80,7 +94,10 @@ namespace Xamarin.Forms.Platform.Android
                 if (!notifications.TryGetValue(id, out notification))
                     return;
                 if (notification.AutoCancel)
+                {
                     notifications.Remove(id);
+                    shadeOrder.Remove(id);
+                }
             }
             Run(() => notification.ContentIntent?.Send());
         }
@@ -94,7 +111,11 @@ namespace Xamarin.Forms.Platform.Android
             if (!NotificationsEnabled)
                 return;
             lock (gate)
+            {
                 notifications[id] = notification;
+                shadeOrder.Remove(id);
+                shadeOrder.Insert(0, id);
+            }
         }
 
         internal static void IssuePushToken()

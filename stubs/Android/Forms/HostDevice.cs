@@ -49,6 +49,9 @@ namespace Xamarin.Forms.Platform.Android
         /// <summary>Queues work on the UI thread.</summary>
         public static void Post(Action action) => Looper.MainLooper.Post(action);
 
+        /// <summary>A list row the user touches has its views rendered, as the list makes them for a shown row.</summary>
+        public static void RenderRow(ViewCell cell) => Platform.AttachRow(cell);
+
         /// <summary>Runs work on the UI thread and waits for it; its exception is thrown here.</summary>
         public static void Run(Action action) => Run<object>(() =>
         {

@@ -2,8 +2,8 @@
 // build of the package): the headless platform that shows the application's pages. It does what the
 // Android platform does for the app's code, without drawing: it sends Appearing and Disappearing as
 // pages come and go (main page, modal pages, popups, navigation and tab changes), makes a renderer for
-// every element of a shown page (the registered custom renderer, or a plain one) so custom renderers
-// and platform effects run, and lays root pages out on the 360 x 780 screen.
+// every element of a shown page and of a list row the user touches (the registered custom renderer, or
+// a plain one) so custom renderers and platform effects run, and lays root pages out on the 360 x 780 screen.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -135,6 +135,13 @@ namespace Xamarin.Forms.Platform.Android
                 element.PropertyChanging += OnContainerPropertyChanging;
                 element.PropertyChanged += OnContainerPropertyChanged;
             }
+        }
+
+        /// <summary>A list row's views get renderers, as the list's adapter makes them for a shown row.</summary>
+        internal static void AttachRow(ViewCell cell)
+        {
+            if (cell.View != null && GetRenderer(cell.View) == null)
+                Attach(cell.View);
         }
 
         private static void Detach(Element element)
