@@ -1,6 +1,14 @@
 // Stand-in for Mono.Android's Android.Webkit (the Android host, not available here): a web view that
-// fetches nothing. Loading a URL tells its client the page started and finished; the device follows
-// a link with ClickLink, which the client may take over.
+// loads http(s) pages (GET, or POST of the data given) and keeps what the device shows of them: the
+// page's text and its links. Loading tells its client the page started and finished (at the address
+// it ended on after redirects); other schemes load nothing. The device follows a link with
+// ClickLink, which the client may take over.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
 using Android.Content;
 using Android.Graphics;
 using Android.OS;
@@ -32,19 +40,64 @@ namespace Android.Webkit
                 LoadUrl(url);
         }
 
-        public void LoadUrl(string url)
+        /// <summary>The text of the page shown (tags dropped), or null when no page was fetched.</summary>
+        public string PageText { get; private set; }
+
+        /// <summary>The page's links: their text and the address they lead to.</summary>
+        public IReadOnlyList<KeyValuePair<string, string>> Links { get; private set; } = new KeyValuePair<string, string>[0];
+
+        public void LoadUrl(string url) => Load(url, null);
+
+        public void PostUrl(string url, byte[] postData) => Load(url, postData ?? new byte[0]);
+
+        private void Load(string url, byte[] postData)
         {
             Url = url;
             stopped = false;
             Looper.MainLooper.Post(() =>
             {
                 client?.OnPageStarted(this, url, null);
-                if (!stopped)
+                if (stopped)
+                    return;
+                if (!url.StartsWith("http://", StringComparison.OrdinalIgnoreCase) && !url.StartsWith("https://", StringComparison.OrdinalIgnoreCase))
+                {
                     client?.OnPageFinished(this, url);
+                    return;
+                }
+                Task.Run(() => Fetch(url, postData)).ContinueWith(t => Looper.MainLooper.Post(() =>
+                {
+                    var (landed, html) = t.Result;
+                    Url = landed;
+                    PageText = Regex.Replace(Regex.Replace(html, "<[^>]*>", " "), @"\s+", " ").Trim();
+                    Links = Regex.Matches(html, "<a\\s[^>]*href=\"([^\"]*)\"[^>]*>(.*?)</a>", RegexOptions.Singleline).Cast<Match>()
+                        .Select(m => new KeyValuePair<string, string>(Regex.Replace(m.Groups[2].Value, "<[^>]*>", "").Trim(), new Uri(new Uri(landed), System.Net.WebUtility.HtmlDecode(m.Groups[1].Value)).ToString()))
+                        .ToList();
+                    if (landed != url)
+                        client?.OnPageStarted(this, landed, null);
+                    if (!stopped)
+                        client?.OnPageFinished(this, landed);
+                }));
             });
         }
 
-        public void PostUrl(string url, byte[] postData) => LoadUrl(url);
+        private static readonly HttpClient http = new HttpClient();
+
+        /// <summary>The address the request ended on and the page's HTML (an error page when it fails).</summary>
+        private static (string Url, string Html) Fetch(string url, byte[] postData)
+        {
+            try
+            {
+                var request = new HttpRequestMessage(postData == null ? HttpMethod.Get : HttpMethod.Post, url);
+                if (postData != null)
+                    request.Content = new ByteArrayContent(postData) { Headers = { { "Content-Type", "application/x-www-form-urlencoded" } } };
+                using (var response = http.SendAsync(request).Result)
+                    return (response.RequestMessage.RequestUri.ToString(), response.Content.ReadAsStringAsync().Result);
+            }
+            catch (Exception e)
+            {
+                return (url, "Webpage not available: " + (e.InnerException ?? e).Message);
+            }
+        }
 
         public void SetWebChromeClient(WebChromeClient client) => WebChromeClient = client;
 

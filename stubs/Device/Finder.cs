@@ -1,7 +1,8 @@
 // Stand-in for the user's finger (part of the device stand-in): finds what the user means on the screen,
 // by the text it shows or its x:Name, and touches it as the platform would: a button is clicked, a tap
 // gesture fires, a list row is tapped, an entry is focused and typed into, a picker or date is chosen, an
-// alert or dialog is answered. A tap on a text goes to the nearest element around it that takes taps.
+// alert or dialog is answered, a web page's link is followed. A tap on a text goes to the nearest element
+// around it that takes taps.
 // Only what is visible and reachable counts: the open popup covers the page, an open alert everything.
 using System;
 using System.Collections.Generic;
@@ -200,6 +201,12 @@ namespace Phone
                 var pin = map.Pins.FirstOrDefault(p => Same(p.Label, target));
                 if (pin != null)
                     return () => map.SendPinClicked(pin);
+            }
+            foreach (var web in elements.OfType<WebView>().Select(Screen.NativeWeb).Where(w => w != null))
+            {
+                var link = web.Links.FirstOrDefault(l => Same(l.Key, target));
+                if (link.Value != null)
+                    return () => web.ClickLink(link.Value);
             }
             foreach (var label in elements.OfType<Label>().Where(l => l.FormattedText != null))
             {

@@ -1,6 +1,7 @@
 // Stand-in for the phone's screen (part of the device stand-in): what the user sees, as plain text. The
 // shown page (navigation top, current tab or modal page) and the open popup are walked, one visible
-// element a line: labels, [buttons], "entries": text, pickers, switches, list rows (- ...), map pins.
+// element a line: labels, [buttons], "entries": text, pickers, switches, list rows (- ...), map pins,
+// a fetched web page's text and [links].
 // Below come the open alert or dialog, the other app the app waits on, notifications, home-screen
 // widgets, and what happened since the last screen: toasts, links/mails/dials opened, gate unlocks,
 // permission requests and crashes.
@@ -163,6 +164,11 @@ namespace Phone
                     foreach (var pin in map.Pins)
                         lines.Add("    (pin) " + pin.Label + (string.IsNullOrEmpty(pin.Address) ? "" : " - " + pin.Address));
                     return;
+                case WebView web when NativeWeb(web)?.PageText != null:
+                    lines.Add("  (web) " + NativeWeb(web).PageText);
+                    foreach (var link in NativeWeb(web).Links)
+                        lines.Add("    [" + link.Key + "]");
+                    return;
             }
             var text = Describe(element);
             if (text != null)
@@ -315,6 +321,10 @@ namespace Phone
             }
             return children;
         }
+
+        /// <summary>The native web view showing a Forms web view's page, or null.</summary>
+        internal static Android.Webkit.WebView NativeWeb(WebView web) =>
+            (Xamarin.Forms.Platform.Android.Platform.GetRenderer(web) as Xamarin.Forms.Platform.Android.ViewRenderer<WebView, Android.Webkit.WebView>)?.Control;
 
         /// <summary>The item a collection's item view shows, or null when the view is no item view.</summary>
         internal static object ItemOf(View view) => itemOfView.TryGetValue(view, out var item) ? item : null;

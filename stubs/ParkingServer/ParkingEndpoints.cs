@@ -2,9 +2,10 @@
 // their lots and free spaces and each building's rate image; an entry through a gate starts the
 // user's one active session (a season pass must be the user's, active, for that lot, with
 // Bluetooth access, unexpired and good on the day), an exit through the lot's exit gate closes it
-// into history (a casual session must be paid and still within its time to leave, or cost
-// nothing). The fee comes from the lot's rate and the time parked. Payment data points at the
-// gateway page, which never pays; a session counts as paid once a payment of it is marked paid.
+// into the history the app lists (a casual session must be paid and still within its time to
+// leave, or cost nothing). The fee comes from the lot's rate and the time parked. Payment data
+// points at the gateway page, which never pays; a session counts as paid once a payment of it is
+// marked paid.
 // At start the server prints each gate's QR text, as the sticker at the gate would show it.
 using System.Globalization;
 using System.Net;
@@ -313,7 +314,39 @@ public static class ParkingEndpoints
         parking.TimeOut = timeOut;
         parking.ExitId = gate.Id;
         parking.DurationMinutes = minutes;
+        state.HistoryRecords.Add(HistoryOf(state, parking, lot, gate));
         return Api.Ok();
+    }
+
+    /// <summary>
+    /// The closed session as the history lists it, with what was paid for a casual parking.
+    /// </summary>
+    static HistoryRecord HistoryOf(State state, ParkingSession parking, ParkingLot lot, ParkingGate exit)
+    {
+        var building = state.BuildingOf(lot);
+        var payment = state.ParkingPayments.LastOrDefault(p => p.SessionId == parking.Id && p.Paid);
+        return new HistoryRecord
+        {
+            Id = parking.Id,
+            UserId = parking.UserId,
+            BuildingId = building.Id,
+            BuildingName = building.Name,
+            CompanyName = building.CompanyName,
+            CompanyAddress = building.Address,
+            ParkingLotId = lot.Id,
+            ParkingLotName = lot.Name,
+            EntranceDeviceName = state.FindGate(parking.EntranceId).Gate?.Name,
+            ExitDeviceName = exit.Name,
+            TimeIn = parking.TimeIn,
+            TimeOut = parking.TimeOut,
+            ParkingRateType = parking.IsSeasonPass ? 2 : 1,
+            Currency = building.CurrencySymbol,
+            Total = (double)(payment?.Amount ?? 0),
+            TaxAmount = (double)(payment?.TaxAmount ?? 0),
+            PaymentDate = payment == null ? null : parking.PaymentDate,
+            InvoiceNo = payment?.Reference,
+            ParkingEntryStatus = parking.Status,
+        };
     }
 
     /// <summary>

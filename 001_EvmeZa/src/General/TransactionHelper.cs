@@ -123,9 +123,13 @@ namespace EvmeZa.General
             return CurrentParkingDetail;
         }
 
-        public Task UpdateActiveParkingInfo()
+        /// <summary>
+        /// After a login: the active parking, and the season-pass gates kept for the widget.
+        /// </summary>
+        public async Task UpdateActiveParkingInfo()
         {
-            return GetParkingStatus();
+            await GetParkingStatus().ConfigureAwait(false);
+            await TTParkingLotHelper.Instance.GetSPGateParkingLotDataAsync(true).ConfigureAwait(false);
         }
 
         #endregion

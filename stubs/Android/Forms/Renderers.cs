@@ -86,13 +86,7 @@ namespace Xamarin.Forms.Platform.Android
         public void SetElement(TElement element)
         {
             var oldElement = Element;
-            if (oldElement != null)
-            {
-                oldElement.PropertyChanged -= OnElementPropertyChanged;
-                oldElement.FocusChangeRequested -= OnFocusChangeRequested;
-                oldElement.SizeChanged -= OnElementSizeChanged;
-                oldElement.EffectControlProvider = null;
-            }
+            Detach();
             Element = element;
             if (element != null)
             {
@@ -116,11 +110,25 @@ namespace Xamarin.Forms.Platform.Android
             }
         }
 
+        /// <summary>A renderer disposed of lets go of its element without an element change.</summary>
         protected override void Dispose(bool disposing)
         {
-            if (disposing && Element != null)
-                SetElement(null);
+            if (disposing)
+            {
+                Detach();
+                Element = null;
+            }
             base.Dispose(disposing);
+        }
+
+        private void Detach()
+        {
+            if (Element == null)
+                return;
+            Element.PropertyChanged -= OnElementPropertyChanged;
+            Element.FocusChangeRequested -= OnFocusChangeRequested;
+            Element.SizeChanged -= OnElementSizeChanged;
+            Element.EffectControlProvider = null;
         }
 
         protected virtual void OnElementChanged(ElementChangedEventArgs<TElement> e)
