@@ -1,0 +1,154 @@
+using System;
+using System.Globalization;
+using System.Linq;
+using System.Threading.Tasks;
+using Xunit;
+
+namespace EvmeZa.Tests
+{
+    // The map and parking-session jobs as a user does them on the phone, from the app's start.
+    // Nothing the app reaches opens the entry pages, so a season-pass car enters through the
+    // unlock widget, and a casual parking is made in the backend's state before the user logs in.
+    public class ParkingJobTests
+    {
+        const string EntryGate = "A4C1380F9E2B";
+        const string ExitGate = "A4C1380F9E2C";
+
+        static void LogIn(PhoneSession phone, string contact, string password)
+        {
+            phone.Do("tap Log In");
+            phone.Do("type Contact=" + contact);
+            phone.Do("type Password=" + password);
+            phone.Do("tap Log In");
+        }
+
+        /// <summary>Does the command, then looks again (by the look command) until the screen shows
+        /// what is expected, for up to 20 s.</summary>
+        static string Until(PhoneSession phone, string command, string expected, string look = "screen")
+        {
+            string seen = phone.Do(command);
+            var deadline = DateTime.UtcNow.AddSeconds(20);
+            while (!seen.Contains(expected) && DateTime.UtcNow < deadline)
+            {
+                System.Threading.Thread.Sleep(1000);
+                seen += phone.Do(look);
+            }
+            return seen;
+        }
+
+        /// <summary>A parking at Central Tower lot 11 that began minutesAgo, made in the backend.</summary>
+        static void Parked(PhoneSession phone, int userId, int minutesAgo, int seasonPassId = 0)
+        {
+            lock (phone.State.Gate)
+                phone.State.ParkingSessions.Add(new ParkingServer.ParkingSession
+                {
+                    Id = phone.State.NextParkingSessionId(),
+                    UserId = userId,
+                    LotId = 11,
+                    EntranceId = 1,
+                    SeasonPassId = seasonPassId,
+                    TimeIn = DateTime.Now.AddMinutes(-minutesAgo).ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture),
+                });
+        }
+
+        [Fact]
+        public async Task The_map_shows_the_car_parks_and_a_pins_spaces_rate_and_directions()
+        {
+            await using var phone = await PhoneSession.StartAsync();
+            LogIn(phone, "123456789", "Parking123");
+            string map = phone.Do("tap Home");
+            Assert.Contains("(pin) Central Tower Car Park", map);
+            Assert.Contains("(pin) Riverside Mall Car Park", map);
+
+            Parked(phone, 2, 30);
+            string pin = phone.Do("tap Central Tower Car Park");
+            Assert.Contains("Central Tower Management", pin);
+            Assert.Contains("Level B1 - 1/120", pin);
+            Assert.Contains("(popup) ParkingRateView", phone.Do("tap Parking Rate"));
+            phone.Do("back");
+            Assert.Contains("(opened) open geo:0,0?q=3.1478,101.6953", phone.Do("tap Get Direction"));
+        }
+
+        [Fact]
+        public async Task A_season_pass_gate_put_in_range_opens_from_the_widget_and_the_entry_shows_as_current_parking()
+        {
+            await using var phone = await PhoneSession.StartAsync();
+            LogIn(phone, "123456789", "Parking123");
+            phone.Do("widget add");
+            phone.Do("widget tap Set up");
+            Assert.Contains("- B1 Entry", Until(phone, "tap Central Tower Car Park", "- B1 Entry", "widget show"));
+            phone.Do("gate " + EntryGate + " on");
+            Assert.Contains("(gate) gate " + EntryGate + " opened", Until(phone, "widget tap B1 Entry", "- B1 Exit", "widget show"));
+            lock (phone.State.Gate)
+                Assert.Equal(1001, phone.State.ActiveSession(1).SeasonPassId);
+
+            phone.Do("back");
+            string current = phone.Do("open");
+            Assert.Contains("== CurrentParkingInfoPage ==", current);
+            Assert.Contains("B1 Entry", current);
+            Assert.Contains("[Exit]", current);
+        }
+
+        [Fact]
+        public async Task A_season_pass_exit_needs_the_gate_in_range_and_closes_the_parking_into_history()
+        {
+            await using var phone = await PhoneSession.StartAsync();
+            Parked(phone, 1, 60, seasonPassId: 1001);
+            LogIn(phone, "123456789", "Parking123");
+            Assert.Contains("B1 Exit", phone.Do("tap Exit"));
+            Assert.Contains("Failed to open the gate. Please try again.", Until(phone, "tap B1 Exit", "Failed to open"));
+            phone.Do("tap CloseButton");
+
+            phone.Do("gate " + ExitGate + " on");
+            Assert.Contains("Thank you. Have a safe journey!", Until(phone, "tap B1 Exit", "Thank you"));
+            lock (phone.State.Gate)
+                Assert.Null(phone.State.ActiveSession(1));
+            phone.Do("tap LeftHeaderIcon");
+            Assert.Contains("- Central Tower Car Park | " + DateTime.Now.AddMinutes(-60).ToString("dd/MM/yyyy", CultureInfo.InvariantCulture), phone.Do("tap History"));
+        }
+
+        [Fact]
+        public async Task A_casual_parkings_fee_is_calculated_and_paying_ends_at_the_gateways_unpaid_answer()
+        {
+            await using var phone = await PhoneSession.StartAsync();
+            Parked(phone, 2, 75);
+            phone.Do("tap Log In");
+            phone.Do("type Contact=91234567");
+            phone.Do("pick Country=Singapore (+65)");
+            phone.Do("type Password=Secret456");
+            Assert.Contains("== CurrentParkingInfoPage ==", phone.Do("tap Log In"));
+
+            string fee = phone.Do("tap Calculate");
+            Assert.Contains("RM 6.00", fee);     // first hour 4.00 + a second hour begun 2.00
+            Assert.Contains("RM 0.36", fee);     // 6% tax
+            Assert.Contains("RM 6.36", fee);
+            Assert.Contains("The payment was not completed.", phone.Do("tap Pay Now"));
+            Assert.Contains("Payment failed. Please try again.", phone.Do("tap Return to the app"));
+            lock (phone.State.Gate)
+                Assert.Equal(0, phone.State.ActiveSession(2).Status);
+        }
+
+        [Fact]
+        public async Task A_free_casual_parking_leaves_by_the_exit_gates_QR_and_a_wrong_QR_gets_the_pages_message()
+        {
+            await using var phone = await PhoneSession.StartAsync();
+            Parked(phone, 2, 5);
+            phone.Do("tap Log In");
+            phone.Do("type Contact=91234567");
+            phone.Do("pick Country=Singapore (+65)");
+            phone.Do("type Password=Secret456");
+            phone.Do("tap Log In");
+            Assert.Contains("RM 0.00", phone.Do("tap Calculate"));
+
+            phone.Do("tap Exit");
+            Assert.Contains("This QR code is not valid. Please scan the QR code at the gate.", phone.Do("scan not a gate code"));
+            phone.Do("tap CloseButton");
+            phone.Do("tap Exit");
+            phone.Do("gate " + ExitGate + " on");
+            string exitQR = "scan " + ParkingServer.ParkingEndpoints.Encrypt("PRK_101_1_11_90012_" + ExitGate);
+            Assert.Contains("Thank you. Have a safe journey!", Until(phone, exitQR, "Thank you"));
+            lock (phone.State.Gate)
+                Assert.Equal(2, phone.State.ParkingSessions.Single(s => s.UserId == 2).Status);
+        }
+    }
+}
