@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
@@ -10,7 +11,9 @@ using EvmeZa.General;
 using EvmeZa.Object;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.DependencyInjection;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using Xamarin.Essentials;
 using Xunit;
 
 namespace EvmeZa.Tests
@@ -150,6 +153,75 @@ namespace EvmeZa.Tests
             Assert.Equal(text, TTEncryption.Instance.WelbeRixDecrypt(qr).Replace("\0", string.Empty));
 
             Assert.ThrowsAny<Exception>(() => TTEncryption.Instance.WelbeRixDecrypt("not a gate code"));
+        }
+
+        [Fact]
+        public async Task An_entry_by_QR_is_refused_for_the_first_access_rule_it_breaks()
+        {
+            await using var server = await StartServerAndPhone();
+            Assert.True(await TTAuthentication.Instance.LoginAuth(PassHolder, Md5("Parking123")));
+            var found = await TTHttp.Instance.GET(TTHttpURL.urlSearchParkingLotByLocation + "?buildingId=1&companyId=101&parkingLotId=11", true);
+            ParkingLotAccessObj Lot() => JsonConvert.DeserializeObject<ParkingLotAccessObj>(found.JsonData.ToString());
+            var atGate = new Location(3.1479, 101.6954);
+            var atRiverside = new Location(3.1180, 101.6770);
+            DateTime now = DateTime.UtcNow;
+
+            Assert.Equal(ParkingLotErrorStatus.none, TTParkingLotHelper.CheckLotAccess(Lot(), 90011, atGate, now));
+            Assert.Equal(ParkingLotErrorStatus.wrongEntrance, TTParkingLotHelper.CheckLotAccess(Lot(), 90021, atGate, now));  // Riverside's entrance
+            Assert.Equal(ParkingLotErrorStatus.GPSoff, TTParkingLotHelper.CheckLotAccess(Lot(), 90011, null, now));
+            Assert.Equal(ParkingLotErrorStatus.tooFar, TTParkingLotHelper.CheckLotAccess(Lot(), 90011, atRiverside, now));
+
+            var bleOff = Lot();
+            bleOff.userSeasonPass.isBleAccess = 0;
+            Assert.Equal(ParkingLotErrorStatus.SeasonPassInactive, TTParkingLotHelper.CheckLotAccess(bleOff, 90011, atGate, now));
+            var expiry = DateTime.Parse(Lot().userSeasonPass.expiredDate, CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal);
+            Assert.Equal(ParkingLotErrorStatus.SeasonPassExpired, TTParkingLotHelper.CheckLotAccess(Lot(), 90011, atGate, expiry.AddMinutes(1)));
+            var otherDays = Lot();
+            otherDays.passRateSetting = new SPassRateSetting { effectiveOn = $"{((int)now.ToLocalTime().DayOfWeek + 1) % 7},7" };
+            Assert.Equal(ParkingLotErrorStatus.invalidAccessTime, TTParkingLotHelper.CheckLotAccess(otherDays, 90011, atGate, now));
+
+            var casual = Lot();
+            casual.userSeasonPass = null;
+            Assert.Equal(ParkingLotErrorStatus.none, TTParkingLotHelper.CheckLotAccess(casual, 90011, atGate, now));
+            casual.isSeasonPassOnly = true;
+            Assert.Equal(ParkingLotErrorStatus.SeasonPassOnly, TTParkingLotHelper.CheckLotAccess(casual, 90011, atGate, now));
+        }
+
+        [Fact]
+        public async Task A_pass_opens_its_gates_until_it_expires_and_the_widget_offers_the_entrance_then_the_exit()
+        {
+            await using var server = await StartServerAndPhone();
+            Assert.True(await TTAuthentication.Instance.LoginAuth(PassHolder, Md5("Parking123")));
+            SPassLotGateData lot = (await TTParkingLotHelper.Instance.GetSPGateParkingLotDataAsync(true)).Single();
+            var expiry = DateTime.Parse(lot.userSeasonPass.expiredDate, CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal);
+            Assert.True(TTParkingLotHelper.Instance.CheckSPGateUsable(lot, expiry.AddMinutes(-1), true, true));
+            Assert.False(TTParkingLotHelper.Instance.CheckSPGateUsable(lot, expiry.AddMinutes(1)));
+
+            lot.passRateSetting = new SPassRateSetting { effectiveOn = $"{((int)DateTime.Now.DayOfWeek + 1) % 7}" };
+            Assert.False(TTParkingLotHelper.Instance.CheckSPGateUsable(lot, DateTime.Now));
+            Assert.True(TTParkingLotHelper.Instance.CheckSPGateUsable(lot, DateTime.Now, checkSlot: false));
+            lot.userSeasonPass.isBleAccess = 0;
+            Assert.False(TTParkingLotHelper.Instance.CheckSPGateUsable(lot, DateTime.Now, checkSlot: false));
+
+            try
+            {
+                var shown = TTParkingLotHelper.Instance.GetUnlockWidgetData(11, 1001, out UnlockWidgetErrorStatus err);
+                Assert.Equal(UnlockWidgetErrorStatus.Success, err);
+                Assert.Equal("B1 Entry", shown.spGate.Single().device.name);
+
+                SPassLotGateData stored = TTParkingLotHelper.Instance.GetLocalSPGateParkingLotData().Single();
+                stored.building.currentParkingLot = stored.building.parkingLot.Single(l => l.parkingLotId == 11);
+                var entering = new SelectedParkingData { ParkingBuilding = stored.building, UserSeasonPass = stored.userSeasonPass, sChannel = stored.channels[0] };
+                Assert.True(await TransactionHelper.Instance.SendTxEntryLevel1(entering, 1));
+                Assert.Equal((int)ParkingRateType.SeasonPass, TransactionHelper.Instance.CurrentParkingDetail.parkingRateType);
+
+                shown = TTParkingLotHelper.Instance.GetUnlockWidgetData(11, 1001, out err);
+                Assert.Equal("B1 Exit", shown.spGate.Single().device.name);
+            }
+            finally
+            {
+                TransactionHelper.Instance.Reset();
+            }
         }
 
         static async Task<int> Enter(int gateId, DateTime timeIn, int seasonPassId = 0)
