@@ -1,7 +1,9 @@
 using System;
 using System.Globalization;
 using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
+using Microsoft.AspNetCore.Builder;
 using Xunit;
 
 namespace EvmeZa.Tests
@@ -19,6 +21,15 @@ namespace EvmeZa.Tests
             phone.Do("tap Log In");
             phone.Do("type Contact=" + contact);
             phone.Do("type Password=" + password);
+            phone.Do("tap Log In");
+        }
+
+        static void LogInCasual(PhoneSession phone)
+        {
+            phone.Do("tap Log In");
+            phone.Do("type Contact=91234567");
+            phone.Do("pick Country=Singapore (+65)");
+            phone.Do("type Password=Secret456");
             phone.Do("tap Log In");
         }
 
@@ -112,11 +123,8 @@ namespace EvmeZa.Tests
         {
             await using var phone = await PhoneSession.StartAsync();
             Parked(phone, 2, 75);
-            phone.Do("tap Log In");
-            phone.Do("type Contact=91234567");
-            phone.Do("pick Country=Singapore (+65)");
-            phone.Do("type Password=Secret456");
-            Assert.Contains("== CurrentParkingInfoPage ==", phone.Do("tap Log In"));
+            LogInCasual(phone);
+            Assert.Contains("== CurrentParkingInfoPage ==", phone.Do("screen"));
 
             string fee = phone.Do("tap Calculate");
             Assert.Contains("RM 6.00", fee);     // first hour 4.00 + a second hour begun 2.00
@@ -133,11 +141,7 @@ namespace EvmeZa.Tests
         {
             await using var phone = await PhoneSession.StartAsync();
             Parked(phone, 2, 5);
-            phone.Do("tap Log In");
-            phone.Do("type Contact=91234567");
-            phone.Do("pick Country=Singapore (+65)");
-            phone.Do("type Password=Secret456");
-            phone.Do("tap Log In");
+            LogInCasual(phone);
             Assert.Contains("RM 0.00", phone.Do("tap Calculate"));
 
             phone.Do("tap Exit");
@@ -149,6 +153,47 @@ namespace EvmeZa.Tests
             Assert.Contains("Thank you. Have a safe journey!", Until(phone, exitQR, "Thank you"));
             lock (phone.State.Gate)
                 Assert.Equal(2, phone.State.ParkingSessions.Single(s => s.UserId == 2).Status);
+        }
+
+        [Fact]
+        public async Task A_paid_parking_past_its_time_to_leave_starts_again_from_when_the_time_ran_out()
+        {
+            await using var phone = await PhoneSession.StartAsync();
+            Parked(phone, 2, 120);
+            DateTime paidOn = DateTime.Now.AddMinutes(-30);
+            lock (phone.State.Gate)
+            {
+                var paid = phone.State.ActiveSession(2);
+                phone.State.ParkingPayments.Add(new ParkingServer.ParkingPayment
+                {
+                    InvoiceId = phone.State.NextParkingPaymentId(), Reference = "PK-TEST", SessionId = paid.Id, Amount = 6.36m,
+                    DurationMinutes = 90, TaxAmount = 0.36m, Paid = true,
+                    PaidOn = paidOn.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture),
+                });
+            }
+            LogInCasual(phone);
+            string renewed = Until(phone, "screen", "[Calculate]");
+            Assert.True(renewed.Contains("Time In\n  " + paidOn.AddMinutes(15).ToString("HH:mm", CultureInfo.InvariantCulture)), renewed);   // paid + 15 minutes to leave
+            lock (phone.State.Gate)
+            {
+                var sessions = phone.State.ParkingSessions.Where(s => s.UserId == 2).ToList();
+                Assert.Equal(3, sessions[0].Status);
+                Assert.Equal(sessions[0].Id, phone.State.ActiveSession(2).PrevSessionId);
+            }
+        }
+
+        [Fact]
+        public async Task A_web_payment_QR_scanned_at_the_exit_opens_its_payment_page()
+        {
+            await using var phone = await PhoneSession.StartAsync();
+            var server = (WebApplication)typeof(PhoneSession).GetField("server", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(phone);
+            Parked(phone, 2, 5);
+            LogInCasual(phone);
+            phone.Do("tap Calculate");
+            phone.Do("tap Exit");
+            string page = Until(phone, "scan " + server.Urls.First() + "/web/Payment/LPR-4417", "The payment was not completed.");
+            Assert.Contains("(popup) WebViewPopupPage", page);
+            Assert.Contains("Parking payment LPR-4417.", page);
         }
     }
 }
