@@ -42,14 +42,12 @@ namespace EvmeZa.Tests
             phone.Do("tap Pay Now");
             phone.Do("tap MYR 50.00");
             phone.Do("tap MYR 30.00");
-            Assert.Contains("(popup) PaymentWebView", phone.Do("tap RightHeaderIcon"));
+            Assert.Contains("The payment was not completed.", phone.Do("tap RightHeaderIcon"));
             var invoice = LastInvoice(phone);
             Assert.Equal(new[] { 1, 2 }, invoice.PenaltyIds);
             Assert.Equal("pending", invoice.Status);
 
-            phone.Do("back");
-            string back = phone.Do("tap Yes");
-            Assert.DoesNotContain("PaymentWebView", back);
+            Assert.Contains("Payment failed. Please try again.", phone.Do("tap Return to the app"));
             Assert.Equal("cancelled", invoice.Status);
             lock (phone.State.Gate)
                 Assert.All(phone.State.Penalties.Where(p => p.Id <= 2), p => Assert.False(p.IsPaid || p.IsLocked));
