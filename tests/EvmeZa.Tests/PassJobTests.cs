@@ -82,16 +82,13 @@ namespace EvmeZa.Tests
         }
 
         [Fact]
-        public async Task Paying_online_opens_the_gateway_and_leaving_it_keeps_the_invoice_unpaid()
+        public async Task Paying_online_ends_at_the_gateways_unpaid_answer_and_keeps_the_invoice_unpaid()
         {
             await using var phone = await SignedIn();
             Do(phone, "tap Pending Payment", "[Pay Now]");
             Sees(phone, "tap Pay Now", "Online Payment");
-            Sees(phone, "tap Online Payment", "(popup) PaymentWebView");
-            Sees(phone, "back", "Are you sure you want to cancel this payment?");
-            var after = Do(phone, "tap Yes", "[Pay Now]");
-            Assert.DoesNotContain("PaymentWebView", after);
-            Assert.Contains("[Pay Now]", after);
+            Sees(phone, "tap Online Payment", "The payment was not completed.");
+            Sees(phone, "tap Return to the app", "Payment failed. Please try again.");
             lock (phone.State.Gate)
                 Assert.Equal(0, phone.State.PassInvoices.Single(i => i.Id == 3).Status);
         }
