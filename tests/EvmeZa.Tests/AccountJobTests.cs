@@ -117,11 +117,7 @@ namespace EvmeZa.Tests
         [Fact]
         public async Task A_saved_login_opens_in_one_tap_until_the_account_is_removed_from_the_phone()
         {
-            await using var phone = await PhoneSession.StartAsync();
-            phone.Do("tap Log In");
-            phone.Do("type Contact=123456789");
-            phone.Do("type Password=Parking123");
-            phone.Do("tap Log In");
+            await using var phone = await PhoneSession.SignedInAsync();
             phone.Do("tap More");
             phone.Do("tap Settings");
             phone.Do("tap LOG OUT");

@@ -13,11 +13,7 @@ namespace EvmeZa.Tests
     {
         static async Task<PhoneSession> SignedIn()
         {
-            var phone = await PhoneSession.StartAsync();
-            phone.Do("tap Log In");
-            phone.Do("type Contact=123456789");
-            phone.Do("type Password=Parking123");
-            phone.Do("tap Log In");
+            var phone = await PhoneSession.SignedInAsync();
             Assert.Contains("Pending Payment", Until(phone, "Pending Payment"));
             return phone;
         }

@@ -12,11 +12,7 @@ namespace EvmeZa.Tests
     {
         static async Task<PhoneSession> OnPenaltyPage()
         {
-            var phone = await PhoneSession.StartAsync();
-            phone.Do("tap Log In");
-            phone.Do("type Contact=123456789");
-            phone.Do("type Password=Parking123");
-            phone.Do("tap Log In");
+            var phone = await PhoneSession.SignedInAsync();
             phone.Do("tap More");
             phone.Do("page PenaltyPage");
             return phone;

@@ -57,6 +57,17 @@ namespace EvmeZa.Tests
             return session;
         }
 
+        /// <summary>Starts the phone and logs in as the seeded user 60123456789, as a user types it.</summary>
+        public static async Task<PhoneSession> SignedInAsync()
+        {
+            var session = await StartAsync();
+            session.Do("tap Log In");
+            session.Do("type Contact=123456789");
+            session.Do("type Password=Parking123");
+            session.Do("tap Log In");
+            return session;
+        }
+
         /// <summary>The screen the app opened on.</summary>
         public string First { get; private set; }
 

@@ -11,16 +11,6 @@ namespace EvmeZa.Tests
     // The receipt, e-invoice and parking-history jobs as the seeded user 1 does them on the phone.
     public class ReceiptJobTests
     {
-        static async Task<PhoneSession> SignedIn()
-        {
-            var phone = await PhoneSession.StartAsync();
-            phone.Do("tap Log In");
-            phone.Do("type Contact=123456789");
-            phone.Do("type Password=Parking123");
-            phone.Do("tap Log In");
-            return phone;
-        }
-
         /// <summary>The file behind the content link the app opened, by a part of its name.</summary>
         static string OpenedFile(string screen, string name) =>
             Regex.Match(screen, @"fileprovider(/\S*" + Regex.Escape(name) + @"\S*)").Groups[1].Value;
@@ -42,7 +32,7 @@ namespace EvmeZa.Tests
         [Fact]
         public async Task The_receipts_tab_lists_the_paid_parkings_and_explains_the_e_invoice_icons()
         {
-            await using var phone = await SignedIn();
+            await using var phone = await PhoneSession.SignedInAsync();
             string receipts = phone.Do("tap E-Invoice");
             Assert.Contains("Central Tower Car Park | Casual Parking - RM 9.00", receipts);
             Assert.Contains("Riverside Mall Car Park | Casual Parking - RM 6.00", receipts);
@@ -56,7 +46,7 @@ namespace EvmeZa.Tests
         [Fact]
         public async Task A_search_waits_for_consent_and_takes_a_card_of_10_or_16_digits_or_a_receipt_number()
         {
-            await using var phone = await SignedIn();
+            await using var phone = await PhoneSession.SignedInAsync();
             phone.Do("tap E-Invoice");
             phone.Do("tap Search");
             Assert.Contains("== TransactionReceiptPage ==", phone.Do("tap Disagree"));
@@ -81,7 +71,7 @@ namespace EvmeZa.Tests
         [Fact]
         public async Task A_transaction_found_by_car_plate_gets_an_e_invoice_for_a_company_with_a_valid_TIN()
         {
-            await using var phone = await SignedIn();
+            await using var phone = await PhoneSession.SignedInAsync();
             SearchAfterConsent(phone);
             phone.Do("type EntSearchText=VBN5678");
             Assert.Contains("Casual Parking - RM 4.00", phone.Do("tap SearchBtn"));
@@ -114,7 +104,7 @@ namespace EvmeZa.Tests
         [Fact]
         public async Task A_validated_e_invoice_opens_as_a_PDF_on_the_phone()
         {
-            await using var phone = await SignedIn();
+            await using var phone = await PhoneSession.SignedInAsync();
             phone.Do("tap E-Invoice");
             string opened = Slow(phone, "tap fenlalor_icn_downloadinv.png");
             Assert.Contains("(opened) android.intent.action.VIEW application/pdf", opened);
@@ -126,7 +116,7 @@ namespace EvmeZa.Tests
         [Fact]
         public async Task The_history_lists_the_records_and_the_filter_narrows_them_by_location_and_type()
         {
-            await using var phone = await SignedIn();
+            await using var phone = await PhoneSession.SignedInAsync();
             string all = phone.Do("tap History");
             Assert.Equal(4, Rows(all));
 
@@ -152,7 +142,7 @@ namespace EvmeZa.Tests
         [Fact]
         public async Task The_history_loads_its_next_page_when_its_last_row_shows()
         {
-            await using var phone = await SignedIn();
+            await using var phone = await PhoneSession.SignedInAsync();
             lock (phone.State.Gate)
             {
                 for (int i = 0; i < 60; i++)
@@ -173,7 +163,7 @@ namespace EvmeZa.Tests
         [Fact]
         public async Task A_history_record_opens_its_detail()
         {
-            await using var phone = await SignedIn();
+            await using var phone = await PhoneSession.SignedInAsync();
             phone.Do("tap History");
             string detail = phone.Do("tap 8:05 AM");
             Assert.Contains("== ParkingHistoryDetail ==", detail);
@@ -186,7 +176,7 @@ namespace EvmeZa.Tests
         [Fact]
         public async Task Two_public_records_export_as_one_PDF_opened_on_the_phone()
         {
-            await using var phone = await SignedIn();
+            await using var phone = await PhoneSession.SignedInAsync();
             phone.Do("tap History");
             Assert.Contains("Select All", phone.Do("tap Export"));
             phone.Do("tap 8:05 AM");
