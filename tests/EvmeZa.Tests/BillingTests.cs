@@ -28,7 +28,7 @@ namespace EvmeZa.Tests
         [Fact]
         public async Task PDFMerger_joins_the_receipts_and_the_invoices_page_by_page()
         {
-            await using var server = await StartServerAndLogin();
+            await using var server = await ProfileTests.StartServerAndLogin();
             string dir = Directory.CreateTempSubdirectory("evmeza-pdf-").FullName;
 
             byte[] receipts = await TTHttp.Instance.POSTDOWNLOAD(TTHttpURL.urlExportParkingRecordReceiptList, true,
@@ -57,7 +57,7 @@ namespace EvmeZa.Tests
         [Fact]
         public async Task Unpaid_bills_come_grouped_and_only_bills_of_one_rate_renew_together()
         {
-            await using var server = await StartServerAndLogin();
+            await using var server = await ProfileTests.StartServerAndLogin();
 
             var unpaid = await TTHttp.Instance.POST(TTHttpURL.urlUnpaidBill, true);
             var bills = JsonConvert.DeserializeObject<prBillv2>(unpaid.JsonData.ToString());
@@ -103,7 +103,7 @@ namespace EvmeZa.Tests
         [Fact]
         public async Task Paid_bills_filter_by_payment_day_and_come_newest_first()
         {
-            await using var server = await StartServerAndLogin();
+            await using var server = await ProfileTests.StartServerAndLogin();
 
             Assert.Equal(new[] { 103, 105, 104 }, (await PaidBills("", "", 0)).Select(b => b.id));
 
@@ -120,7 +120,7 @@ namespace EvmeZa.Tests
         [Fact]
         public async Task A_receipt_search_takes_a_plate_a_card_of_10_or_16_digits_or_a_receipt_number()
         {
-            await using var server = await StartServerAndLogin();
+            await using var server = await ProfileTests.StartServerAndLogin();
             var model = new TransactionReceiptModel();
 
             Assert.True(await model.GetSearchResult(Search(new ReceiptSearchRequestModel { vehicleNo = "vbn5678" })));
@@ -147,7 +147,7 @@ namespace EvmeZa.Tests
         [Fact]
         public async Task History_filters_by_day_type_and_building()
         {
-            await using var server = await StartServerAndLogin();
+            await using var server = await ProfileTests.StartServerAndLogin();
 
             Assert.Equal(new[] { 503, 501, 502, 504 }, await History("", "", "", null));
             Assert.Equal(new[] { 503, 504 }, await History("", "", "2", null));
@@ -165,7 +165,7 @@ namespace EvmeZa.Tests
         [Fact]
         public async Task An_e_invoice_request_submits_the_receipt_and_a_validated_one_downloads()
         {
-            await using var server = await StartServerAndLogin();
+            await using var server = await ProfileTests.StartServerAndLogin();
 
             byte[] document = await EInvoiceInfoModel.Instance.GetEInvoiceDocument("EINV7Q2K9X104");
             Assert.Equal("%PDF", Encoding.ASCII.GetString(document, 0, 4));
@@ -193,7 +193,7 @@ namespace EvmeZa.Tests
         [Fact]
         public async Task Renew_mode_lets_only_pass_bills_of_one_rate_go_together_and_a_group_bill_alone()
         {
-            await using var server = await StartServerAndLogin();
+            await using var server = await ProfileTests.StartServerAndLogin();
             var model = new ParkingBillModel();
             Assert.True(await model.getUnpaidBill());
             model.ToggleRenewMode(true);
@@ -227,7 +227,7 @@ namespace EvmeZa.Tests
         [Fact]
         public async Task A_renewal_invoice_is_known_to_the_payment_status_and_e_invoice_endpoints()
         {
-            await using var server = await StartServerAndLogin();
+            await using var server = await ProfileTests.StartServerAndLogin();
             var unpaid = JsonConvert.DeserializeObject<prBillv2>((await TTHttp.Instance.POST(TTHttpURL.urlUnpaidBill, true)).JsonData.ToString());
             var group = await TTHttp.Instance.POST(TTHttpURL.urlRenewSeasonPassGroup, true,
                 JsonConvert.SerializeObject(new GroupBillRenewalRequestObj { seasonPassGroup = unpaid.companyBills.Single() }));
@@ -273,16 +273,5 @@ namespace EvmeZa.Tests
         }
 
         static string Search(ReceiptSearchRequestModel request) => JsonConvert.SerializeObject(request);
-
-        static async Task<WebApplication> StartServerAndLogin()
-        {
-            var (server, address) = await ParkingServer.Program.StartAsync();
-            Environment.SetEnvironmentVariable("EVMEZA_SERVER", address);
-            Environment.SetEnvironmentVariable("EVMEZA_DEVICE_DIR", Directory.CreateTempSubdirectory("evmeza-device-").FullName);
-            SettingInfo.Refresh();
-            string password = Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes("Parking123"))).ToLowerInvariant();
-            Assert.True(await TTAuthentication.Instance.LoginAuth("60123456789", password));
-            return server;
-        }
     }
 }

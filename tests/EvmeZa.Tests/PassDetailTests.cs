@@ -29,7 +29,7 @@ namespace EvmeZa.Tests
         [Fact]
         public async Task Terminating_a_pass_ends_it_on_the_expiry_its_detail_announced()
         {
-            await using var server = await StartServerAndLogin();
+            await using var server = await ProfileTests.StartServerAndLogin();
             var announced = (await Detail(1)).seasonPassDetails.expiryDate;
             Assert.NotNull(announced);
 
@@ -48,7 +48,7 @@ namespace EvmeZa.Tests
         [Fact]
         public async Task A_lost_pass_is_charged_its_rate_fee_and_waits_for_a_new_card()
         {
-            await using var server = await StartServerAndLogin();
+            await using var server = await ProfileTests.StartServerAndLogin();
             var fee = await ReportLost(new { approvalId = 1, seasonPassId = 1, isOffline = false });
             Assert.Equal(0, fee.Code);
             int invoiceId = JsonConvert.DeserializeObject<PaymentDataReturnObj>(fee.JsonData.ToString()).invoiceId.Value;
@@ -72,7 +72,7 @@ namespace EvmeZa.Tests
         [Fact]
         public async Task Paying_online_changes_nothing_until_the_invoice_is_paid()
         {
-            await using var server = await StartServerAndLogin();
+            await using var server = await ProfileTests.StartServerAndLogin();
             string url = TTHttpURL.urlUpdatePurchasePayment.Replace("{invoiceId}", "3");
 
             var unpaid = Status(await TTHttp.Instance.PUT(url, null, true));
@@ -93,7 +93,7 @@ namespace EvmeZa.Tests
         [Fact]
         public async Task A_group_pass_is_given_to_the_user_of_a_phone_number_or_freed()
         {
-            await using var server = await StartServerAndLogin();
+            await using var server = await ProfileTests.StartServerAndLogin();
             var model = new ManagePassModel();
             Assert.True(await model.GetPassList(2, false));
             Assert.Equal(("+65", "91234567"), (model.SeasonPassList[0].CountryKey, model.SeasonPassList[0].PhoneNum));
@@ -112,7 +112,7 @@ namespace EvmeZa.Tests
         [Fact]
         public async Task A_card_number_held_in_the_building_is_refused_but_the_pass_keeps_its_own()
         {
-            await using var server = await StartServerAndLogin();
+            await using var server = await ProfileTests.StartServerAndLogin();
             var listing = await TTHttp.Instance.GET(TTHttpURL.urlGetManagePassListing, true);
             var vm = new EditMyPassVM { passData = JsonConvert.DeserializeObject<List<MyPassData>>(listing.JsonData.ToString()).Single(p => p.seasonPassId == 1) };
 
@@ -128,7 +128,7 @@ namespace EvmeZa.Tests
         [Fact]
         public async Task My_pass_allows_each_user_the_edits_of_their_part()
         {
-            await using var server = await StartServerAndLogin();
+            await using var server = await ProfileTests.StartServerAndLogin();
             var mine = await MyPasses();
             var own = mine.Single(p => p.seasonPassId == 1);
             Assert.True(own.isAllowReportLossCard);
@@ -169,20 +169,5 @@ namespace EvmeZa.Tests
         }
 
         static ParkingServer.State State(WebApplication server) => server.Services.GetRequiredService<ParkingServer.State>();
-
-        /// <summary>
-        /// A server on a free loopback port and a phone with empty storage pointed at it, signed in
-        /// as user 1.
-        /// </summary>
-        static async Task<WebApplication> StartServerAndLogin()
-        {
-            var (server, address) = await ParkingServer.Program.StartAsync();
-            Environment.SetEnvironmentVariable("EVMEZA_SERVER", address);
-            Environment.SetEnvironmentVariable("EVMEZA_DEVICE_DIR", Directory.CreateTempSubdirectory("evmeza-device-").FullName);
-            SettingInfo.Refresh();
-            string password = Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes("Parking123"))).ToLowerInvariant();
-            Assert.True(await TTAuthentication.Instance.LoginAuth("60123456789", password));
-            return server;
-        }
     }
 }

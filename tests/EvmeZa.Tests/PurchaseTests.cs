@@ -28,7 +28,7 @@ namespace EvmeZa.Tests
         [Fact]
         public async Task The_company_id_check_answers_the_group_status_and_the_buyers_role()
         {
-            await using var server = await StartServerAndLogin();
+            await using var server = await ProfileTests.StartServerAndLogin();
 
             Assert.Equal((int)HttpResultCode.NoRecordFound, (await CheckGroup("XYZ999")).Code);
             Assert.Equal(22, (await CheckGroup("CF002")).Code);
@@ -55,7 +55,7 @@ namespace EvmeZa.Tests
         [Fact]
         public async Task A_member_joins_a_company_once()
         {
-            await using var server = await StartServerAndLogin();
+            await using var server = await ProfileTests.StartServerAndLogin();
 
             Assert.Equal((int)HttpResultCode.RecordExist, (await Join()).Code);
             lock (State(server).Gate)
@@ -71,7 +71,7 @@ namespace EvmeZa.Tests
         [Fact]
         public async Task A_summary_prices_one_pass_at_its_tier_for_the_cycles_paid_within_the_bays_left()
         {
-            await using var server = await StartServerAndLogin();
+            await using var server = await ProfileTests.StartServerAndLogin();
 
             var three = await SeasonPassModel.GetPurchaseSummaryData(Pass(rateId: 1, lotId: 11, floorId: 111, quantity: 3));
             Assert.Equal(110, three.seasonPassDetails.advancedContractFee);
@@ -97,7 +97,7 @@ namespace EvmeZa.Tests
         [Fact]
         public async Task A_purchase_waits_for_its_payment_and_once_paid_the_plate_of_its_form_is_held()
         {
-            await using var server = await StartServerAndLogin();
+            await using var server = await ProfileTests.StartServerAndLogin();
 
             var summary = await SeasonPassModel.GetPurchaseSummaryData(Pass(rateId: 1, lotId: 11, floorId: 111, quantity: 1));
             var request = new PurchasePassRequestObj(summary)
@@ -152,20 +152,5 @@ namespace EvmeZa.Tests
         };
 
         static ParkingServer.State State(WebApplication server) => server.Services.GetRequiredService<ParkingServer.State>();
-
-        /// <summary>
-        /// A server on a free loopback port and a phone with empty storage pointed at it, signed in
-        /// as user 1.
-        /// </summary>
-        static async Task<WebApplication> StartServerAndLogin()
-        {
-            var (server, address) = await ParkingServer.Program.StartAsync();
-            Environment.SetEnvironmentVariable("EVMEZA_SERVER", address);
-            Environment.SetEnvironmentVariable("EVMEZA_DEVICE_DIR", Directory.CreateTempSubdirectory("evmeza-device-").FullName);
-            SettingInfo.Refresh();
-            string password = Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes("Parking123"))).ToLowerInvariant();
-            Assert.True(await TTAuthentication.Instance.LoginAuth("60123456789", password));
-            return server;
-        }
     }
 }

@@ -31,7 +31,7 @@ namespace EvmeZa.Tests
         public async Task A_search_finds_a_16_digit_card_by_the_masked_form_the_page_sends_and_a_receipt_number_without_its_dashes(
             string vehicleNo, string card, string invoiceNo, int expected)
         {
-            await using var server = await StartServerAndLogin();
+            await using var server = await ProfileTests.StartServerAndLogin();
             var model = new TransactionReceiptModel();
             var request = new ReceiptSearchRequestModel
             {
@@ -54,7 +54,7 @@ namespace EvmeZa.Tests
         [InlineData("C12345678901", "", false)]
         public async Task The_TIN_check_takes_a_companys_TIN_with_its_registration_number(string tin, string registration, bool valid)
         {
-            await using var server = await StartServerAndLogin();
+            await using var server = await ProfileTests.StartServerAndLogin();
             var check = new TINValidationRequestModel { tin = tin, idType = 0, idValue = registration };
 
             var response = await TTHttp.Instance.POST(TTHttpURL.urlValidateTaxpayerTIN, true, JsonConvert.SerializeObject(check));
@@ -65,7 +65,7 @@ namespace EvmeZa.Tests
         [Fact]
         public async Task A_record_detail_gives_its_times_as_the_page_reads_them_and_its_duration_in_seconds()
         {
-            await using var server = await StartServerAndLogin();
+            await using var server = await ProfileTests.StartServerAndLogin();
 
             var response = await TTHttp.Instance.GET(TTHttpURL.urlGetParkingRecordsDetail.Replace("{id}", "501"), true);
             var detail = JsonConvert.DeserializeObject<ParkingRecordsDetailReturnValue>(response.JsonData.ToString());
@@ -82,7 +82,7 @@ namespace EvmeZa.Tests
         [Fact]
         public async Task The_history_comes_in_pages_of_50_newest_first()
         {
-            await using var server = await StartServerAndLogin();
+            await using var server = await ProfileTests.StartServerAndLogin();
             var state = server.Services.GetRequiredService<ParkingServer.State>();
             lock (state.Gate)
             {
@@ -114,17 +114,6 @@ namespace EvmeZa.Tests
                 startDate = "", endDate = "", viewLimitOffset = offset, listBuildingID = new List<int>(), parkingRateType = ""
             }));
             return response.Code == 0 ? JsonConvert.DeserializeObject<List<ParkingRecordsReturnValue>>(response.JsonData.ToString()) : null;
-        }
-
-        static async Task<WebApplication> StartServerAndLogin()
-        {
-            var (server, address) = await ParkingServer.Program.StartAsync();
-            Environment.SetEnvironmentVariable("EVMEZA_SERVER", address);
-            Environment.SetEnvironmentVariable("EVMEZA_DEVICE_DIR", Directory.CreateTempSubdirectory("evmeza-device-").FullName);
-            SettingInfo.Refresh();
-            string password = Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes("Parking123"))).ToLowerInvariant();
-            Assert.True(await TTAuthentication.Instance.LoginAuth("60123456789", password));
-            return server;
         }
     }
 }

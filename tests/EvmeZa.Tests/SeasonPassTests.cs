@@ -31,7 +31,7 @@ namespace EvmeZa.Tests
         [Fact]
         public async Task The_summary_prices_by_charge_tier_quantity_and_advance_cycles()
         {
-            await using var server = await StartServerAndLogin();
+            await using var server = await ProfileTests.StartServerAndLogin();
 
             var two = await SeasonPassModel.GetPurchaseSummaryData(PublicPass(quantity: 2));
             Assert.Equal(0, two.responseCode);
@@ -62,7 +62,7 @@ namespace EvmeZa.Tests
         [Fact]
         public async Task A_plate_held_by_a_pass_of_the_lot_is_a_duplicate()
         {
-            await using var server = await StartServerAndLogin();
+            await using var server = await ProfileTests.StartServerAndLogin();
 
             Assert.False(await PlatesAreFree(11, "wxy 1234"));
             Assert.False(await PlatesAreFree(11, "ABC1", "SGX4821K"));
@@ -75,7 +75,7 @@ namespace EvmeZa.Tests
         [Fact]
         public async Task The_status_decides_the_buttons_of_an_application()
         {
-            await using var server = await StartServerAndLogin();
+            await using var server = await ProfileTests.StartServerAndLogin();
 
             var publicPass = await SeasonPassModel.Instance.GetPassDataWithApprovalId(1);
             Assert.Equal((int)PassApprovalStatus.Active, publicPass.approvalStatus);
@@ -126,7 +126,7 @@ namespace EvmeZa.Tests
         [Fact]
         public async Task A_free_pass_is_valid_for_its_cycle_and_a_terminated_one_to_the_end_of_the_current_cycle()
         {
-            await using var server = await StartServerAndLogin();
+            await using var server = await ProfileTests.StartServerAndLogin();
             var today = DateTime.UtcNow.Date;
 
             var post = new PurchaseInvoicePOSTObj { locationId = 2, buildingId = 2, floorId = 211, lotId = 21, parkingRateId = 4, Quantity = 1 };
@@ -189,20 +189,5 @@ namespace EvmeZa.Tests
 
         static PurchaseInvoicePOSTObj CompanyPass(int userGroupId, int quantity, int cycles) =>
             new PurchaseInvoicePOSTObj { userGroupId = userGroupId, locationId = 1, buildingId = 1, floorId = 112, lotId = 11, parkingRateId = 2, Quantity = quantity, AdvancedPaymentCycle = cycles };
-
-        /// <summary>
-        /// A server on a free loopback port and a phone with empty storage pointed at it, signed in
-        /// as user 1.
-        /// </summary>
-        static async Task<WebApplication> StartServerAndLogin()
-        {
-            var (server, address) = await ParkingServer.Program.StartAsync();
-            Environment.SetEnvironmentVariable("EVMEZA_SERVER", address);
-            Environment.SetEnvironmentVariable("EVMEZA_DEVICE_DIR", Directory.CreateTempSubdirectory("evmeza-device-").FullName);
-            SettingInfo.Refresh();
-            string password = Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes("Parking123"))).ToLowerInvariant();
-            Assert.True(await TTAuthentication.Instance.LoginAuth("60123456789", password));
-            return server;
-        }
     }
 }
