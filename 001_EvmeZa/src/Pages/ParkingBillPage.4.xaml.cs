@@ -1,15 +1,12 @@
 namespace EvmeZa.Pages
 {
     using EvmeZa;
-    using EvmeZa.CustomControl;
     using EvmeZa.Constant;
     using EvmeZa.Model;
-    using EvmeZa.Resources;
     using EvmeZa.SystemService;
     using Xamarin.Essentials;
     using Xamarin.Forms;
     using Xamarin.Forms.Internals;
-    using EvmeZa.DataAccess;
 
     public partial class ParkingBillPage : ContentPage
     {

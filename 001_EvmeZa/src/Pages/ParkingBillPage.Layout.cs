@@ -3,7 +3,7 @@
  * version needs, from the piece written for another version of the app (ParkingBillPage.3, whose
  * rest stays out of the build): the tabs, the paid and unpaid lists with their empty views, the
  * export and renew buttons and the offline view. The unpaid row is LoadDataTemplate
- * (ParkingBillPage.5); the paid row, with its e-invoice button, is PaidBillCell here.
+ * (ParkingBillPage.5); the paid row, with its e-invoice button, is BillItemTemplate (ParkingBillPage.4).
  */
 using System;
 using Xamarin.Forms;
@@ -264,7 +264,7 @@ namespace EvmeZa.Pages
             lvParkingBillPaid.SetBinding(ListView.ItemsSourceProperty, new Binding("billPaidObjects", source: ParkingBillModel.Instance));
             lvParkingBillPaid.Refreshing += billList_Refreshing;
             
-            lvParkingBillPaid.ItemTemplate = new DataTemplate(PaidBillCell);
+            lvParkingBillPaid.ItemTemplate = new DataTemplate(new BillItemTemplate { root = this }.LoadDataTemplate);
             lvParkingBillPaid.Footer = new BoxView
             {
                 BackgroundColor = ColorExt.footerDividerColor,
@@ -493,44 +493,6 @@ namespace EvmeZa.Pages
                 BackgroundColor = Color.White,
                 Content = emptyLayout
             };
-        }
-
-
-        object PaidBillCell()
-        {
-            var viewCell = new CustomViewCell { HideSelectionStyle = true };
-            var grid = new Grid { Padding = new Thickness(20, 10), ColumnSpacing = 10 };
-            grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
-            grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Star });
-            grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
-
-            var checkBox = new CheckBox { Color = ColorExt.HeaderStartColor, InputTransparent = true, WidthRequest = 30 };
-            checkBox.SetBinding(CheckBox.IsCheckedProperty, new Binding("isChecked"));
-            checkBox.SetBinding(VisualElement.IsVisibleProperty, new Binding("isEditMode"));
-            checkBox.SetBinding(VisualElement.IsEnabledProperty, new Binding("isEnable"));
-            grid.Children.Add(checkBox, 0, 0);
-
-            var texts = new StackLayout { Spacing = 2 };
-            var header = new Label { FontSize = 15, FontAttributes = FontAttributes.Bold, TextColor = ColorExt.titleTextColor };
-            header.SetBinding(Label.TextProperty, new Binding("strHeader"));
-            var desc = new Label { FontSize = 14, TextColor = ColorExt.normalTextColor };
-            desc.SetBinding(Label.TextProperty, new Binding("strDesc"));
-            var date = new Label { FontSize = 13, TextColor = ColorExt.textDescColor };
-            date.SetBinding(Label.TextProperty, new Binding("strDate"));
-            texts.Children.Add(header);
-            texts.Children.Add(desc);
-            texts.Children.Add(date);
-            grid.Children.Add(texts, 1, 0);
-
-            var eInvoice = new ImageButton { BackgroundColor = Color.Transparent, HeightRequest = 30, WidthRequest = 30, VerticalOptions = LayoutOptions.Center };
-            eInvoice.SetBinding(ImageButton.SourceProperty, new Binding("invoiceImg"));
-            eInvoice.SetBinding(ImageButton.CommandProperty, new Binding("RequestInvoiceCommand"));
-            eInvoice.SetBinding(ImageButton.CommandParameterProperty, new Binding("."));
-            eInvoice.SetBinding(VisualElement.IsVisibleProperty, new Binding("isNeedShowEInvoiceBtn"));
-            grid.Children.Add(eInvoice, 2, 0);
-
-            viewCell.View = grid;
-            return viewCell;
         }
     }
 }
