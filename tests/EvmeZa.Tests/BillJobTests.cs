@@ -68,6 +68,8 @@ namespace EvmeZa.Tests
             string paid = phone.Do("tap Riverside Mall Car Park");
             Assert.Contains("== ParkingBillDetail ==", paid);
             Assert.Contains("RM 8.00", paid);
+            Assert.DoesNotContain("Contract Fee", paid);
+            Assert.DoesNotContain("Miscellaneous Fee", paid);
             string info = phone.Do("tap icn_info.png");
             Assert.Contains("NsParkingInfoPopup", info);
             Assert.Contains("Drive Out", info);

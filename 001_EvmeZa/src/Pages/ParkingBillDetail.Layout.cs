@@ -121,6 +121,7 @@ namespace EvmeZa.Pages
             descContractFee = NewLabel(true);
             lblMiscFee = Caption("miscellaneous_fee");
             descMiscFee = NewLabel(true);
+            lblContractFee.IsVisible = descContractFee.IsVisible = lblMiscFee.IsVisible = descMiscFee.IsVisible = false;
             lblAmount = Caption("amount");
             descAmount = NewLabel(true);
             lblSST = Caption("tax");
