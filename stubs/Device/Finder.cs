@@ -61,12 +61,13 @@ namespace Phone
         }
 
         /// <summary>Types into an entry found by its name or placeholder, or by the name or label of the
-        /// field around it (tapping the field first when its entry is not showing yet).</summary>
+        /// field around it (tapping the field first when its entry is not showing yet); nth picks among
+        /// several that fit, in screen order.</summary>
         private static InputView focused;
 
-        public static string Type(string target, string text)
+        public static string Type(string target, string text, int nth = 1)
         {
-            var (input, tapFirst) = Program.OnUi(() => FindInput(target));
+            var (input, tapFirst) = Program.OnUi(() => FindInput(target, nth));
             if (tapFirst != null)
             {
                 Do(tapFirst);
@@ -86,15 +87,16 @@ namespace Phone
         }
 
         /// <summary>Chooses in a picker: a Forms picker's item, a date or time through the picker's dialog,
-        /// or else taps the field and then the item in what it opens (a popup list).</summary>
-        public static string Pick(string target, string value)
+        /// or else taps the field and then the item in what it opens (a popup list); nth picks among
+        /// several that fit, in screen order.</summary>
+        public static string Pick(string target, string value, int nth = 1)
         {
             var element = Program.OnUi(() =>
             {
                 var elements = Screen.Walk(Root()).ToList();
-                return elements.FirstOrDefault(e => (e is Picker || e is DatePicker || e is TimePicker) && Keys(e).Any(k => Same(k, target)))
-                    ?? Match(elements, target).Select(HeldPicker).FirstOrDefault(p => p != null)
-                    ?? Match(elements, target).FirstOrDefault()
+                return elements.Where(e => (e is Picker || e is DatePicker || e is TimePicker) && Keys(e).Any(k => Same(k, target))).Skip(nth - 1).FirstOrDefault()
+                    ?? Match(elements, target).Select(HeldPicker).Where(p => p != null).Skip(nth - 1).FirstOrDefault()
+                    ?? Match(elements, target).Skip(nth - 1).FirstOrDefault()
                     ?? throw NotOnScreen(target);
             });
             switch (element)
@@ -136,7 +138,7 @@ namespace Phone
                     }
                     return null;
                 default:
-                    Tap(target);
+                    Tap(target, nth);
                     Program.Settle(TimeSpan.FromSeconds(5));
                     return Tap(value);
             }
@@ -380,10 +382,10 @@ namespace Phone
             return false;
         }
 
-        private static (InputView Input, Action TapFirst) FindInput(string target)
+        private static (InputView Input, Action TapFirst) FindInput(string target, int nth = 1)
         {
             var elements = Screen.Walk(Root()).ToList();
-            var input = elements.OfType<InputView>().FirstOrDefault(i => Keys(i).Any(k => Same(k, target)));
+            var input = elements.OfType<InputView>().Where(i => Keys(i).Any(k => Same(k, target))).Skip(nth - 1).FirstOrDefault();
             if (input != null)
                 return (input, null);
             foreach (var element in Match(elements, target))
@@ -393,8 +395,10 @@ namespace Phone
                     var held = Screen.Walk(container, true).Prepend(container).OfType<InputView>().ToList();
                     if (held.Count > 1)
                         break;
-                    if (held.Count == 1)
+                    if (held.Count == 1 && --nth == 0)
                         return (held[0], IsShown(held[0]) ? null : TapAction(element, out _) ?? throw new InvalidOperationException($"The entry of '{target}' is hidden."));
+                    if (held.Count == 1)
+                        break;
                 }
             }
             throw NotOnScreen(target);

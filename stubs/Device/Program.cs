@@ -27,8 +27,9 @@ namespace Phone
   tap <text or name>        tap a button, text, row, tab, pin or toolbar item; 'tap outside' closes the popup;
                             'tap <name> x6' taps six times quickly; 'tap <name> #2' the second of that name
   hold <text or name>       touch and hold (a long press) what shows the text or has the name
-  type <field>=<text>       type into an entry (by its name, placeholder or the label over it)
-  pick <picker>=<item>      choose in a picker (a date as yyyy-MM-dd, a time as HH:mm)
+  type <field>=<text>       type into an entry (by its name, placeholder or the label over it);
+                            'type <field> #2=<text>' the second of that name
+  pick <picker>=<item>      choose in a picker (a date as yyyy-MM-dd, a time as HH:mm); 'pick <picker> #2=<item>'
   answer <button or text>   answer the open alert, action sheet, prompt or dialog
   back                      the back key
   scan <qr text>            hold a QR code up to the camera
@@ -42,6 +43,7 @@ namespace Phone
   notification tap <n>      tap notification n
   link <uri>                open a link (e.g. a deep link into the app)
   contact <name>|<phone>    add a contact to the phone's address book
+  location <lat>,<lng>      put the phone at that position (what its location reports)
   open                      start the app from the launcher
   page <class name>         a test driver's entry (like a test activity): opens a new app page of that class
                             on the current navigation, for pages no menu of the app reaches
@@ -165,6 +167,18 @@ namespace Phone
             return $"Contact added: {parts[0].Trim()} {parts[1].Trim()}";
         }
 
+        private static string Locate(string text)
+        {
+            var parts = text.Split(',');
+            var invariant = System.Globalization.CultureInfo.InvariantCulture;
+            if (parts.Length != 2 || !double.TryParse(parts[0], System.Globalization.NumberStyles.Float, invariant, out var latitude)
+                || !double.TryParse(parts[1], System.Globalization.NumberStyles.Float, invariant, out var longitude))
+                throw new ArgumentException("location <lat>,<lng>");
+            Xamarin.Essentials.Geolocation.SetDeviceLocation(new Xamarin.Essentials.Location(latitude, longitude));
+            Thread.Sleep(TimeSpan.FromSeconds(2.5));    // the app reads the position every two seconds
+            return $"The phone is at {latitude.ToString(invariant)},{longitude.ToString(invariant)}";
+        }
+
         /// <summary>Does one command; returns a line to show before the screen, or null.</summary>
         public static string Execute(string line)
         {
@@ -182,16 +196,16 @@ namespace Phone
                             Finder.Tap(repeat.Groups[1].Value.Trim());
                         return null;
                     }
-                    var nth = System.Text.RegularExpressions.Regex.Match(rest, @"^(.+) #(\d+)$");
-                    if (nth.Success)
-                        return Finder.Tap(nth.Groups[1].Value.Trim(), int.Parse(nth.Groups[2].Value));
-                    return Finder.Tap(Need(rest, "tap <text or name>"));
+                    var target = Nth(Need(rest, "tap <text or name>"));
+                    return Finder.Tap(target.Name, target.Nth);
                 case "hold":
                     return Finder.Hold(Need(rest, "hold <text or name>"));
                 case "type":
-                    return Finder.Type(Key(rest, "type <field>=<text>"), Value(rest));
+                    var field = Nth(Key(rest, "type <field>=<text>"));
+                    return Finder.Type(field.Name, Value(rest), field.Nth);
                 case "pick":
-                    return Finder.Pick(Key(rest, "pick <picker>=<item>"), Value(rest));
+                    var picker = Nth(Key(rest, "pick <picker>=<item>"));
+                    return Finder.Pick(picker.Name, Value(rest), picker.Nth);
                 case "answer":
                     return Finder.Answer(Need(rest, "answer <button or text>"));
                 case "back":
@@ -220,6 +234,8 @@ namespace Phone
                     return null;
                 case "contact":
                     return AddContact(Need(rest, "contact <name>|<phone>"));
+                case "location":
+                    return Locate(Need(rest, "location <lat>,<lng>"));
                 case "open":
                     HostDevice.Launch(app);
                     return null;
@@ -401,6 +417,13 @@ namespace Phone
         {
             var equals = rest.IndexOf('=');
             return equals > 0 ? rest.Substring(0, equals).Trim() : throw new ArgumentException(usage);
+        }
+
+        /// <summary>A name with its place among those of that name: "name #2" is the second, "name" the first.</summary>
+        private static (string Name, int Nth) Nth(string name)
+        {
+            var nth = System.Text.RegularExpressions.Regex.Match(name, @"^(.+) #(\d+)$");
+            return nth.Success ? (nth.Groups[1].Value.Trim(), int.Parse(nth.Groups[2].Value)) : (name, 1);
         }
 
         private static string Value(string rest) => rest.Substring(rest.IndexOf('=') + 1).Trim();

@@ -9,8 +9,9 @@ using Xunit;
 namespace EvmeZa.Tests
 {
     // The map and parking-session jobs as a user does them on the phone, from the app's start.
-    // Nothing the app reaches opens the entry pages, so a season-pass car enters through the
-    // unlock widget, and a casual parking is made in the backend's state before the user logs in.
+    // Nothing the app's menus reach opens the entry pages, so a season-pass car enters through the
+    // unlock widget, and a casual car through the entry scanner the phone opens (`page`) at the car
+    // park, with the gate's QR text that the server prints.
     public class ParkingJobTests
     {
         const string EntryGate = "A4C1380F9E2B";
@@ -46,6 +47,19 @@ namespace EvmeZa.Tests
             }
             return seen;
         }
+
+        /// <summary>Stands at the car park, opens the entry scanner and scans the gate's QR with the gate in range;
+        /// returns the screen once the current parking shows.</summary>
+        static string EnterByQR(PhoneSession phone, string position, string gate, string qrText)
+        {
+            phone.Do("location " + position);
+            phone.Do("page ParkingScannerPage");
+            phone.Do("gate " + gate + " on");
+            return Until(phone, "scan " + ParkingServer.ParkingEndpoints.Encrypt(qrText), "[Calculate]");
+        }
+
+        static string EnterCentralTower(PhoneSession phone) =>
+            EnterByQR(phone, "3.1478,101.6953", EntryGate, "PRK_101_1_11_90011_" + EntryGate);
 
         /// <summary>A parking at Central Tower lot 11 that began minutesAgo, made in the backend.</summary>
         static void Parked(PhoneSession phone, int userId, int minutesAgo, int seasonPassId = 0)
@@ -119,17 +133,14 @@ namespace EvmeZa.Tests
         }
 
         [Fact]
-        public async Task A_casual_parkings_fee_is_calculated_and_paying_ends_at_the_gateways_unpaid_answer()
+        public async Task A_casual_parking_entered_by_QR_at_the_car_park_is_charged_and_paying_ends_at_the_gateways_unpaid_answer()
         {
             await using var phone = await PhoneSession.StartAsync();
-            Parked(phone, 2, 75);
             LogInCasual(phone);
-            Assert.Contains("== CurrentParkingInfoPage ==", phone.Do("screen"));
+            Assert.Contains("== CurrentParkingInfoPage ==", EnterByQR(phone, "3.1180,101.6770", "A4C1380F9E3A", "PRK_102_2_21_90021_A4C1380F9E3A"));
 
             string fee = phone.Do("tap Calculate");
-            Assert.Contains("RM 6.00", fee);     // first hour 4.00 + a second hour begun 2.00
-            Assert.Contains("RM 0.36", fee);     // 6% tax
-            Assert.Contains("RM 6.36", fee);
+            Assert.Contains("Total\n  RM 3.00", fee);     // Riverside's first hour, charged from its first minute
             Assert.Contains("The payment was not completed.", phone.Do("tap Pay Now"));
             Assert.Contains("Payment failed. Please try again.", phone.Do("tap Return to the app"));
             lock (phone.State.Gate)
@@ -137,11 +148,11 @@ namespace EvmeZa.Tests
         }
 
         [Fact]
-        public async Task A_free_casual_parking_leaves_by_the_exit_gates_QR_and_a_wrong_QR_gets_the_pages_message()
+        public async Task A_free_casual_parking_leaves_by_the_exit_gates_QR_into_history_and_a_wrong_QR_gets_the_pages_message()
         {
             await using var phone = await PhoneSession.StartAsync();
-            Parked(phone, 2, 5);
             LogInCasual(phone);
+            Assert.Contains("B1 Entry", EnterCentralTower(phone));
             Assert.Contains("RM 0.00", phone.Do("tap Calculate"));
 
             phone.Do("tap Exit");
@@ -153,6 +164,8 @@ namespace EvmeZa.Tests
             Assert.Contains("Thank you. Have a safe journey!", Until(phone, exitQR, "Thank you"));
             lock (phone.State.Gate)
                 Assert.Equal(2, phone.State.ParkingSessions.Single(s => s.UserId == 2).Status);
+            phone.Do("tap LeftHeaderIcon");
+            Assert.Contains("- Central Tower Car Park | " + DateTime.Now.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture), Until(phone, "tap History", "Central Tower Car Park |", "tap History"));
         }
 
         [Fact]
@@ -187,8 +200,8 @@ namespace EvmeZa.Tests
         {
             await using var phone = await PhoneSession.StartAsync();
             var server = (WebApplication)typeof(PhoneSession).GetField("server", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(phone);
-            Parked(phone, 2, 5);
             LogInCasual(phone);
+            EnterCentralTower(phone);
             phone.Do("tap Calculate");
             phone.Do("tap Exit");
             string page = Until(phone, "scan " + server.Urls.First() + "/web/Payment/LPR-4417", "The payment was not completed.");

@@ -31,6 +31,26 @@ namespace EvmeZa.Tests
         }
 
         [Fact]
+        public async Task A_second_vehicle_is_added_beside_the_first_and_both_come_back_from_the_server()
+        {
+            await using var phone = await SignedIn();
+            phone.Do("tap View Profile");
+            phone.Do("tap imgEditVehicle");
+            phone.Do("tap fenlalor_icn_add_orange.png");
+            phone.Do("type Description #2=Work van");
+            phone.Do("type Registration No. #2=BKL 2210");
+            phone.Do("pick Type #2=MPV");
+            phone.Do("tap RightHeaderIcon");
+            lock (phone.State.Gate)
+                Assert.Equal(new[] { "WXY1234", "BKL 2210" }, Aina(phone).Vehicles.Select(v => v.RegistrationNumber));
+
+            phone.Do("back");
+            string profile = phone.Do("tap View Profile");
+            Assert.Contains("Family car\n  Car Plate Number\n  WXY1234\n  Type\n  Sedan", profile);
+            Assert.Contains("Work van\n  Car Plate Number\n  BKL 2210\n  Type\n  MPV", profile);
+        }
+
+        [Fact]
         public async Task A_changed_name_shows_and_a_changed_password_needs_the_old_one_and_is_the_next_login()
         {
             await using var phone = await SignedIn();

@@ -114,7 +114,7 @@ namespace EvmeZa.Tests
         }
 
         [Fact]
-        public async Task The_history_lists_the_records_and_the_filter_narrows_them_by_location_and_type()
+        public async Task The_history_lists_the_records_and_the_filter_narrows_them_by_period_location_and_type()
         {
             await using var phone = await PhoneSession.SignedInAsync();
             string all = phone.Do("tap History");
@@ -122,7 +122,11 @@ namespace EvmeZa.Tests
 
             phone.Do("tap RightHeaderIcon");
             phone.Do("pick datePicker=" + DateTime.UtcNow.Date.AddDays(-7).ToString("yyyy-MM-dd"));
-            Assert.Equal(3, Rows(phone.Do("tap Submit")));
+            phone.Do("pick datePicker #2=" + DateTime.UtcNow.Date.AddDays(-2).ToString("yyyy-MM-dd"));
+            string period = phone.Do("tap Submit");
+            Assert.Equal(2, Rows(period));      // the days 6 and 2 before; the day before is after the end date
+            Assert.Contains("8:05 AM", period);
+            Assert.Contains("7:10 PM", period);
 
             phone.Do("tap RightHeaderIcon");
             phone.Do("pick Location=Riverside Mall Car Park");
