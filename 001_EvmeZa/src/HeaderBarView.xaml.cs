@@ -194,8 +194,6 @@ namespace EvmeZa
                     return ImageExt.Icon_Header_Close;
                 case HeaderButtonEnum.DoneLbl:
                     return ImageExt.Icon_Header_Tick;
-                case HeaderButtonEnum.NavHelpIcon:
-                    return ImageExt.Icon_Info;
             }
 
             return null;

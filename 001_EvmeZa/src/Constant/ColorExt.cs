@@ -67,13 +67,5 @@ namespace EvmeZa.Constant
         public static readonly double f15 = 15;
         public static readonly double f17 = 17;
         public static readonly double f20 = 20;
-
-        // Labels of the season pass payment breakdown.
-        public static readonly string contractTaxRateFail = "Contract Fee Tax:";
-        public static readonly string taxAdmFail = "Admin Fee Tax:";
-        public static readonly string taxMiscFail = "Misc Fee Tax:";
-        public static readonly string taxDiscFail = "Discount Tax:";
-        public static readonly string taxRateFail = "Tax:";
-        public static readonly string cardCountLabel = "Card Fee:";
     }
 }

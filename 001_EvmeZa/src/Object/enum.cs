@@ -36,8 +36,7 @@ public enum HeaderButtonEnum
     EditBtn = 19,
     CancelImg = 20,
     DoneLbl = 21,
-    EditLblCancel = 22,
-    NavHelpIcon = 23
+    EditLblCancel = 22
 }
 }
 

@@ -13,7 +13,7 @@ namespace EvmeZa.Pages
 {
     public partial class ParkingDetailPage : ContentPage
     {
-        public static List<ParkingDetailPage> InstanceList;
+        public static List<ParkingDetailPage> InstanceList = new List<ParkingDetailPage>();
 
         private const string pKey = "PAYMENT_DATA", pClass = "PAYMENT_DETAIL";
 
