@@ -212,7 +212,7 @@ public static class PenaltyEndpoints
                     lines.Add($"Amount: {row.currencySymbol} {row.amount.ToString("0.00", CultureInfo.InvariantCulture)}");
                     lines.Add($"Paid by: {row.payBy} on {row.paymentDate}");
                 }
-                return Results.File(Pdf(lines), "application/pdf", "PenaltyReceipt.pdf");
+                return Results.File(BillingEndpoints.Pdf(new[] { lines }), "application/pdf", "PenaltyReceipt.pdf");
             }
         });
     }
@@ -247,39 +247,5 @@ public static class PenaltyEndpoints
         aes.GenerateIV();
         byte[] cipher = aes.EncryptCbc(Encoding.UTF8.GetBytes(text), aes.IV, PaddingMode.Zeros);
         return Convert.ToBase64String(aes.IV.Concat(cipher).ToArray());
-    }
-
-    /// <summary>
-    /// A one-page PDF with the lines in Helvetica.
-    /// </summary>
-    static byte[] Pdf(List<string> lines)
-    {
-        var text = new StringBuilder("BT /F1 12 Tf 50 780 Td 16 TL\n");
-        foreach (string line in lines)
-            text.Append('(').Append(line.Replace("\\", "\\\\").Replace("(", "\\(").Replace(")", "\\)")).Append(") '\n");
-        text.Append("ET");
-        string stream = text.ToString();
-
-        var objects = new[]
-        {
-            "<< /Type /Catalog /Pages 2 0 R >>",
-            "<< /Type /Pages /Kids [3 0 R] /Count 1 >>",
-            "<< /Type /Page /Parent 2 0 R /MediaBox [0 0 595 842] /Resources << /Font << /F1 4 0 R >> >> /Contents 5 0 R >>",
-            "<< /Type /Font /Subtype /Type1 /BaseFont /Helvetica >>",
-            $"<< /Length {Encoding.Latin1.GetByteCount(stream)} >>\nstream\n{stream}\nendstream"
-        };
-        var pdf = new StringBuilder("%PDF-1.4\n");
-        var offsets = new List<int>();
-        for (int i = 0; i < objects.Length; i++)
-        {
-            offsets.Add(Encoding.Latin1.GetByteCount(pdf.ToString()));
-            pdf.Append($"{i + 1} 0 obj\n{objects[i]}\nendobj\n");
-        }
-        int xref = Encoding.Latin1.GetByteCount(pdf.ToString());
-        pdf.Append($"xref\n0 {objects.Length + 1}\n0000000000 65535 f \n");
-        foreach (int offset in offsets)
-            pdf.Append($"{offset:D10} 00000 n \n");
-        pdf.Append($"trailer\n<< /Size {objects.Length + 1} /Root 1 0 R >>\nstartxref\n{xref}\n%%EOF\n");
-        return Encoding.Latin1.GetBytes(pdf.ToString());
     }
 }

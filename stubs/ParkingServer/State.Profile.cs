@@ -115,6 +115,8 @@ public class PenaltyInvoice
     public string CurrencySymbol { get; set; }
     public double Amount { get; set; }
     public string CreatedDate { get; set; }
+    /// <summary>Set only by MarkPenaltyInvoicePaid (a test); never read from a seed.</summary>
+    [System.Text.Json.Serialization.JsonIgnore]
     public bool IsPaidAtGateway { get; set; }
     /// <summary>
     /// Pending until the app reports the payment's outcome: then paid or cancelled.

@@ -73,6 +73,8 @@ namespace EvmeZa.Tests
             string info = phone.Do("tap icn_info.png");
             Assert.Contains("NsParkingInfoPopup", info);
             Assert.Contains("Drive Out", info);
+            Assert.Contains("Bypass Duration\n  01:35", info);     // 95 minutes in
+            Assert.Contains("Bypass Duration\n  01:00", info);
 
             phone.Do("tap outside");
             phone.Do("back");

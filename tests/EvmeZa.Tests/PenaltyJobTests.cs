@@ -67,6 +67,7 @@ namespace EvmeZa.Tests
             string export = phone.Do("tap Export");
             Assert.Contains("(opened) android.intent.action.VIEW application/pdf", export);
             Assert.Contains("PenaltyReceipt_1001.pdf", export);
+            Assert.Contains("page 1: Penalty receipt", export);
         }
     }
 }

@@ -70,8 +70,10 @@ namespace EvmeZa.Tests
 
             var receipt = await TTHttp.Instance.POSTDOWNLOAD(TTHttpURL.urlExportPenaltyInvoiceList, true,
                 JsonConvert.SerializeObject(new { invoiceList = new[] { second }, cultureCode = "en-gb" }));
-            string pdf = Encoding.Latin1.GetString(receipt);
-            Assert.StartsWith("%PDF-", pdf);
+            Assert.StartsWith("%PDF-", Encoding.Latin1.GetString(receipt));
+            var reader = new iTextSharp.text.pdf.PdfReader(receipt);
+            string pdf = Encoding.Latin1.GetString(reader.GetPageContent(1));
+            reader.Close();
             Assert.Contains("PEN-" + second, pdf);
             Assert.Contains("MYR 50.00", pdf);
             Assert.Contains("MYR 30.00", pdf);
