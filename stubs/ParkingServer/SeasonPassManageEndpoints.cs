@@ -188,14 +188,16 @@ public static class SeasonPassManageEndpoints
             && string.Equals(p.AccessCardNumber, number, StringComparison.OrdinalIgnoreCase));
 
     /// <summary>
-    /// Gives a pass to the user with this phone number (or, with none, frees it).
+    /// Gives a pass to the user with this phone number (or, with none, frees it). The holder's name
+    /// is the registered user's; a number no user has keeps the sent name only while it is the
+    /// pass's number already.
     /// </summary>
     static void AssignUser(State state, HeldPass pass, string phone, string name)
     {
         var holder = phone == null ? null : state.Users.FirstOrDefault(u => u.Username == phone);
+        pass.UsedByName = phone == null ? null : holder?.FullName ?? (phone == pass.UsedByPhone ? name : null);
         pass.UsedByPhone = phone;
         pass.UsedById = holder?.Id;
-        pass.UsedByName = phone == null ? null : holder?.FullName ?? name;
     }
 
     static object Detail(State state, PassApproval approval)

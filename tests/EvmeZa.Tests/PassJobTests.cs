@@ -165,18 +165,21 @@ namespace EvmeZa.Tests
         }
 
         [Fact]
-        public async Task A_group_pass_gets_a_user_picked_from_the_phone_contacts()
+        public async Task A_group_pass_given_to_a_contact_no_user_has_shows_no_former_holder()
         {
             await using var phone = await SignedIn();
             phone.Do("contact Farid Ismail|+60 12-555 7788");
             Do(phone, "tap Public Pass - Northwind Trading", "[Terminate]");
             Do(phone, "tap Manage Pass", "- 2");
             Do(phone, "tap RightHeaderIcon", "fenlalor_icon_contact_framed.png");
-            Sees(phone, "tap fenlalor_icon_contact_framed.png #2", "- Farid Ismail");
+            Sees(phone, "tap fenlalor_icon_contact_framed.png", "- Farid Ismail");
             Sees(phone, "tap Farid Ismail", "\"entry\": 125557788");
-            Sees(phone, "tap RightHeaderIcon", "- 2 | +60125557788");
+            Sees(phone, "tap RightHeaderIcon", "- 1 | +60125557788");
             lock (phone.State.Gate)
-                Assert.Equal("60125557788", phone.State.HeldPasses.Single(p => p.Id == 3).UsedByPhone);
+                Assert.Equal("60125557788", phone.State.HeldPasses.Single(p => p.Id == 2).UsedByPhone);
+            phone.Do("back");
+            phone.Do("back");
+            Sees(phone, "tap My Pass", "Season Pass ID: 2 | Card Number: 7000203 | Car Plate Number: | SGX4821K | Used By: | -");
         }
 
         [Fact]
