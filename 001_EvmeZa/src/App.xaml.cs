@@ -10,6 +10,7 @@ using EvmeZa.Constant;
 using EvmeZa.General;
 using EvmeZa.Model;
 using EvmeZa.Pages;
+using EvmeZa.SystemService;
 using Xamarin.Forms;
 
 // Every page's XAML is compiled: loaded at run time, CustomListView's bool scroll-bar properties would be
@@ -124,6 +125,8 @@ namespace EvmeZa
         async void LoginInBackground()
         {
             bool isLoggedIn = await TTAuthentication.Instance.LoginAuth(SettingInfo.UserName, SettingInfo.Password);
+            if (isLoggedIn)
+                LanguageHelper.UpdateLanguage();
             Device.BeginInvokeOnMainThread(() =>
             {
                 MessagingCenter.Send(this, Constants.APP_DONELOGIN_MSG, isLoggedIn);

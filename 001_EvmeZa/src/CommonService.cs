@@ -670,11 +670,11 @@ namespace EvmeZa
 
         public static async System.Threading.Tasks.Task ShowLoading()
         {
-            loaderView = new Pages.Views.TTLoaderView();
+            var loader = loaderView = new Pages.Views.TTLoaderView();
 
             await Device.InvokeOnMainThreadAsync(async () =>
             {
-                await PopupNavigation.Instance.PushAsync(loaderView, false);
+                await PopupNavigation.Instance.PushAsync(loader, false);
             });
         }
 

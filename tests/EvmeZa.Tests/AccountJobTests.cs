@@ -21,12 +21,18 @@ namespace EvmeZa.Tests
         }
 
         [Fact]
-        public async Task The_app_opens_on_the_welcome_page_when_nobody_is_signed_in()
+        public async Task The_app_opens_on_the_welcome_page_until_a_user_signs_in_then_on_the_tabs_with_the_users_date_format()
         {
-            await using var phone = await PhoneSession.StartAsync();
+            await using var phone = await PhoneSession.SignedInAsync();
             Assert.Contains("== WelcomePage ==", phone.First);
             Assert.Contains("[Log In]", phone.First);
             Assert.Contains("Sign Up", phone.First);
+
+            Assert.Contains("*Season Pass*", phone.Reopen());
+            phone.Do("wait 2");
+            phone.Do("tap More");
+            string settings = phone.Do("tap Settings");
+            Assert.Contains("DATE FORMAT\n  " + System.DateTime.Now.ToString("dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture), settings);
         }
 
         [Fact]

@@ -51,7 +51,7 @@ namespace EvmeZa.Tests
         }
 
         [Fact]
-        public async Task A_notification_about_an_approval_opens_the_season_pass_it_is_about()
+        public async Task A_notification_about_an_approval_or_a_bill_opens_the_pass_or_bill_it_is_about()
         {
             await using var phone = await SignedIn();
             phone.Do("tap More");
@@ -64,6 +64,13 @@ namespace EvmeZa.Tests
             var detail = Until(phone, "tap Season Pass", "PARKING BAY ID");
             Assert.Contains("== SeasonPassDetailPage ==", detail);
             Assert.Contains("Central Tower Car Park", detail);
+
+            phone.Do("tap More");
+            Until(phone, "tap fenlalor_icon_notification_white_off.png", "- New bill");
+            var bill = Until(phone, "tap New bill", "== ParkingBillDetail ==");
+            Assert.Contains("*More*", bill);        // the bills' tab shows the bill
+            Assert.Contains("(01/01/2027 - 31/01/2027)", bill);
+            Assert.Contains("RM 162.00", bill);
         }
 
         [Fact]

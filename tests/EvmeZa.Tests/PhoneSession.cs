@@ -18,15 +18,16 @@ namespace EvmeZa.Tests
     public sealed class PhoneSession : IAsyncDisposable
     {
         readonly WebApplication server;
-        readonly Process phone;
+        readonly ProcessStartInfo start;
+        Process phone;
         readonly StringBuilder output = new StringBuilder();
 
         public ParkingServer.State State { get; }
 
-        PhoneSession(WebApplication server, Process phone)
+        PhoneSession(WebApplication server, ProcessStartInfo start)
         {
             this.server = server;
-            this.phone = phone;
+            this.start = start;
             State = server.Services.GetRequiredService<ParkingServer.State>();
         }
 
@@ -48,13 +49,31 @@ namespace EvmeZa.Tests
             };
             start.Environment["EVMEZA_SERVER"] = address;
             start.Environment["EVMEZA_DEVICE_DIR"] = Path.Combine(Path.GetTempPath(), "evmeza-phone-" + Guid.NewGuid().ToString("N"));
-            var session = new PhoneSession(app, Process.Start(start));
-            session.phone.OutputDataReceived += (s, e) => { lock (session.output) session.output.AppendLine(e.Data); };
-            session.phone.ErrorDataReceived += (s, e) => { };
-            session.phone.BeginOutputReadLine();
-            session.phone.BeginErrorReadLine();
-            session.First = session.WaitForScreen(0, TimeSpan.FromSeconds(60));
+            var session = new PhoneSession(app, start);
+            session.Launch();
             return session;
+        }
+
+        /// <summary>Starts the phone's process (the app's launch) on the session's storage.</summary>
+        void Launch()
+        {
+            int from;
+            lock (output) from = output.Length;
+            phone = Process.Start(start);
+            phone.OutputDataReceived += (s, e) => { lock (output) output.AppendLine(e.Data); };
+            phone.ErrorDataReceived += (s, e) => { };
+            phone.BeginOutputReadLine();
+            phone.BeginErrorReadLine();
+            First = WaitForScreen(from, TimeSpan.FromSeconds(60));
+        }
+
+        /// <summary>Quits the app's process and starts it again on the same storage, as a user who
+        /// closed the app opens it again; returns the screen it opened on.</summary>
+        public string Reopen()
+        {
+            Quit();
+            Launch();
+            return First;
         }
 
         /// <summary>Starts the phone and logs in as the seeded user 60123456789, as a user types it.</summary>
@@ -104,7 +123,7 @@ namespace EvmeZa.Tests
             lock (output) return output.ToString(from, output.Length - from);
         }
 
-        public async ValueTask DisposeAsync()
+        void Quit()
         {
             if (!phone.HasExited)
             {
@@ -113,6 +132,11 @@ namespace EvmeZa.Tests
                     phone.Kill(true);
             }
             phone.Dispose();
+        }
+
+        public async ValueTask DisposeAsync()
+        {
+            Quit();
             await server.DisposeAsync();
         }
     }
