@@ -92,10 +92,16 @@ namespace EvmeZa
             MainPage = mainTabbedPage;
         }
 
+        /// <summary>
+        /// The parking page starts loading while the tabs are still the main page, so its loader
+        /// blocks the tabs and ends after they are left: they take touches again for when they return.
+        /// </summary>
         public void SetParkingDetailNavigationPage()
         {
             parkingDetailNavigationPage = new NavigationPage(new CurrentParkingInfoPage());
             MainPage = parkingDetailNavigationPage;
+            if (mainTabbedPage != null)
+                mainTabbedPage.IsInputTransparent = false;
         }
 
         /// <summary>

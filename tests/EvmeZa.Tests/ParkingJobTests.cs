@@ -55,7 +55,10 @@ namespace EvmeZa.Tests
             phone.Do("location " + position);
             phone.Do("page ParkingScannerPage");
             phone.Do("gate " + gate + " on");
-            return Until(phone, "scan " + ParkingServer.ParkingEndpoints.Encrypt(qrText), "[Calculate]");
+            string screen = Until(phone, "scan " + ParkingServer.ParkingEndpoints.Encrypt(qrText), "[Calculate]");
+            for (int i = 0; i < 20 && screen.Contains("(busy)"); i++)
+                screen = phone.Do("wait 0.5");
+            return screen;
         }
 
         static string EnterCentralTower(PhoneSession phone) =>
@@ -139,7 +142,7 @@ namespace EvmeZa.Tests
             LogInCasual(phone);
             Assert.Contains("== CurrentParkingInfoPage ==", EnterByQR(phone, "3.1180,101.6770", "A4C1380F9E3A", "PRK_102_2_21_90021_A4C1380F9E3A"));
 
-            string fee = phone.Do("tap Calculate");
+            string fee = Until(phone, "tap Calculate", "Total\n");
             Assert.Contains("Total\n  RM 3.00", fee);     // Riverside's first hour, charged from its first minute
             Assert.Contains("The payment was not completed.", phone.Do("tap Pay Now"));
             Assert.Contains("Payment failed. Please try again.", phone.Do("tap Return to the app"));
@@ -153,7 +156,7 @@ namespace EvmeZa.Tests
             await using var phone = await PhoneSession.StartAsync();
             LogInCasual(phone);
             Assert.Contains("B1 Entry", EnterCentralTower(phone));
-            Assert.Contains("RM 0.00", phone.Do("tap Calculate"));
+            Assert.Contains("RM 0.00", Until(phone, "tap Calculate", "Total\n"));
 
             phone.Do("tap Exit");
             Assert.Contains("This QR code is not valid. Please scan the QR code at the gate.", phone.Do("scan not a gate code"));
