@@ -395,10 +395,12 @@ namespace Phone
                     var held = Screen.Walk(container, true).Prepend(container).OfType<InputView>().ToList();
                     if (held.Count > 1)
                         break;
-                    if (held.Count == 1 && --nth == 0)
-                        return (held[0], IsShown(held[0]) ? null : TapAction(element, out _) ?? throw new InvalidOperationException($"The entry of '{target}' is hidden."));
                     if (held.Count == 1)
+                    {
+                        if (--nth == 0)
+                            return (held[0], IsShown(held[0]) ? null : TapAction(element, out _) ?? throw new InvalidOperationException($"The entry of '{target}' is hidden."));
                         break;
+                    }
                 }
             }
             throw NotOnScreen(target);
