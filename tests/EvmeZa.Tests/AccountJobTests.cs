@@ -21,15 +21,23 @@ namespace EvmeZa.Tests
         }
 
         [Fact]
-        public async Task The_app_opens_on_the_welcome_page_until_a_user_signs_in_then_on_the_tabs_with_the_users_date_format()
+        public async Task The_app_opens_on_the_welcome_page_until_a_user_signs_in_then_on_the_tabs_with_the_users_date_format_permissions_and_widget()
         {
             await using var phone = await PhoneSession.SignedInAsync();
             Assert.Contains("== WelcomePage ==", phone.First);
             Assert.Contains("[Log In]", phone.First);
             Assert.Contains("Sign Up", phone.First);
+            phone.Do("widget add");
+            phone.Do("widget tap Set up");
+            phone.Do("tap Level B1");
 
+            // The phone keeps the permissions granted at the first launch and the widget placed.
             Assert.Contains("*Season Pass*", phone.Reopen());
             phone.Do("wait 2");
+            string home = phone.Do("tap Home");
+            Assert.Contains("(pin) Central Tower Car Park", home);
+            Assert.DoesNotContain("(permission asked)", home);
+            Assert.Contains("- B1 Entry", phone.Do("widget show"));
             phone.Do("tap More");
             string settings = phone.Do("tap Settings");
             Assert.Contains("DATE FORMAT\n  " + System.DateTime.Now.ToString("dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture), settings);

@@ -158,6 +158,7 @@ namespace Xamarin.Forms.Platform.Android
                     granted.Add(permission);
                 else
                     granted.Remove(permission);
+                Save();
             }
         }
 
@@ -189,6 +190,7 @@ namespace Xamarin.Forms.Platform.Android
                         deniedOnce.Add(permission);
                 }
                 results = permissions.Select(p => granted.Contains(p) ? Permission.Granted : Permission.Denied).ToArray();
+                Save();
             }
             Post(() => activity.OnRequestPermissionsResult(requestCode, permissions, results));
         }
@@ -229,6 +231,7 @@ namespace Xamarin.Forms.Platform.Android
                 first = widgets.Values.All(w => w.Provider != providerType);
                 id = nextWidgetId++;
                 widgets[id] = new Widget(providerType);
+                Save();
             }
             if (first)
                 Deliver(new Intent(AppWidgetManager.ActionAppwidgetEnabled).SetClass(null, providerType));
@@ -248,6 +251,7 @@ namespace Xamarin.Forms.Platform.Android
                 widgets.Remove(id);
                 provider = widget.Provider;
                 last = widgets.Values.All(w => w.Provider != provider);
+                Save();
             }
             Deliver(new Intent(AppWidgetManager.ActionAppwidgetDeleted).SetClass(null, provider).PutExtra(AppWidgetManager.ExtraAppwidgetId, id));
             if (last)
@@ -335,6 +339,46 @@ namespace Xamarin.Forms.Platform.Android
             lock (gate)
                 widget.Factories[key] = factory;
             return factory;
+        }
+
+        // What the phone keeps across starts, in its storage folder: the permissions granted or denied once
+        // and the widgets placed (id and provider type).
+        private static string KeptFile
+        {
+            get
+            {
+                var folder = System.Environment.GetEnvironmentVariable("EVMEZA_DEVICE_DIR");
+                return string.IsNullOrWhiteSpace(folder) ? null : Path.Combine(folder, "android-system.txt");
+            }
+        }
+
+        private static void Save()
+        {
+            if (KeptFile != null)
+                File.WriteAllLines(KeptFile, granted.Select(p => "granted " + p).Concat(deniedOnce.Select(p => "denied " + p))
+                    .Concat(widgets.Select(w => $"widget {w.Key} {w.Value.Provider.AssemblyQualifiedName}")));
+        }
+
+        /// <summary>Reads back what the phone kept when it starts; returns the restored widgets' ids by provider.</summary>
+        private static IEnumerable<IGrouping<Type, int>> Restore()
+        {
+            lock (gate)
+            {
+                foreach (var line in KeptFile != null && File.Exists(KeptFile) ? File.ReadAllLines(KeptFile) : new string[0])
+                {
+                    var parts = line.Split(new[] { ' ' }, 3);
+                    if (parts[0] == "granted")
+                        granted.Add(parts[1]);
+                    else if (parts[0] == "denied")
+                        deniedOnce.Add(parts[1]);
+                    else if (parts[0] == "widget" && Type.GetType(parts[2]) is Type provider)
+                    {
+                        widgets[int.Parse(parts[1])] = new Widget(provider);
+                        nextWidgetId = Math.Max(nextWidgetId, int.Parse(parts[1]) + 1);
+                    }
+                }
+                return widgets.ToLookup(w => w.Value.Provider, w => w.Key);
+            }
         }
 
         private sealed class Widget

@@ -10,6 +10,7 @@ using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Threading;
 using Android.App;
+using Android.Appwidget;
 using Android.Content;
 using Android.Content.PM;
 using Android.OS;
@@ -27,6 +28,7 @@ namespace Xamarin.Forms.Platform.Android
         private static readonly List<OutsideIntent> outsideIntents = new List<OutsideIntent>();
         private static readonly List<Exception> crashes = new List<Exception>();
         private static string packageName;
+        private static bool started;
 
         /// <summary>The app's package name; by default the launched assembly's name in lower case.</summary>
         public static string PackageName
@@ -161,7 +163,13 @@ namespace Xamarin.Forms.Platform.Android
             var type = TypesOf(appAssembly).FirstOrDefault(t => typeof(Activity).IsAssignableFrom(t) && t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true)
                 ?? throw new InvalidOperationException("No [Activity(MainLauncher = true)] in " + appAssembly.GetName().Name);
             var intent = new Intent("android.intent.action.MAIN").SetClass(null, type).AddFlags(ActivityFlags.NewTask);
-            return Run(() => StartNow(null, intent, -1, type));
+            var kept = started ? Enumerable.Empty<IGrouping<Type, int>>() : Restore();
+            started = true;
+            var activity = Run(() => StartNow(null, intent, -1, type));
+            // At the phone's start the launcher asks the providers to update the widgets it kept.
+            foreach (var provider in kept)
+                Deliver(new Intent(AppWidgetManager.ActionAppwidgetUpdate).SetClass(null, provider.Key).PutExtra(AppWidgetManager.ExtraAppwidgetIds, provider.ToArray()));
+            return activity;
         }
 
         /// <summary>Delivers an intent from outside the app and waits: to the activity, service or receiver
