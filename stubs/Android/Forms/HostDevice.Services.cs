@@ -354,17 +354,19 @@ namespace Xamarin.Forms.Platform.Android
 
         private static void Save()
         {
-            if (KeptFile != null)
-                File.WriteAllLines(KeptFile, granted.Select(p => "granted " + p).Concat(deniedOnce.Select(p => "denied " + p))
+            var file = KeptFile;
+            if (file != null)
+                File.WriteAllLines(file, granted.Select(p => "granted " + p).Concat(deniedOnce.Select(p => "denied " + p))
                     .Concat(widgets.Select(w => $"widget {w.Key} {w.Value.Provider.AssemblyQualifiedName}")));
         }
 
         /// <summary>Reads back what the phone kept when it starts; returns the restored widgets' ids by provider.</summary>
         private static IEnumerable<IGrouping<Type, int>> Restore()
         {
+            var file = KeptFile;
             lock (gate)
             {
-                foreach (var line in KeptFile != null && File.Exists(KeptFile) ? File.ReadAllLines(KeptFile) : new string[0])
+                foreach (var line in file != null && File.Exists(file) ? File.ReadAllLines(file) : new string[0])
                 {
                     var parts = line.Split(new[] { ' ' }, 3);
                     if (parts[0] == "granted")
@@ -373,8 +375,9 @@ namespace Xamarin.Forms.Platform.Android
                         deniedOnce.Add(parts[1]);
                     else if (parts[0] == "widget" && Type.GetType(parts[2]) is Type provider)
                     {
-                        widgets[int.Parse(parts[1])] = new Widget(provider);
-                        nextWidgetId = Math.Max(nextWidgetId, int.Parse(parts[1]) + 1);
+                        var id = int.Parse(parts[1]);
+                        widgets[id] = new Widget(provider);
+                        nextWidgetId = Math.Max(nextWidgetId, id + 1);
                     }
                 }
                 return widgets.ToLookup(w => w.Value.Provider, w => w.Key);
