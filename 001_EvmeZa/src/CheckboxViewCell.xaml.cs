@@ -13,8 +13,7 @@ namespace EvmeZa
             get { return _isSelected; }
             set
             {
-                _isSelected = value;
-                CheckboxImg.Source = value ? selectedImg : deSelectImg;
+                SetValue(IsSelectedProperty, value);
             }
         }
 
@@ -22,7 +21,12 @@ namespace EvmeZa
             BindableProperty.Create(
                 propertyName: "IsSelected",
                 returnType: typeof(bool),
-                propertyChanging: (bindable, oldValue, newValue) => ((CheckboxViewCell)bindable).IsSelected = (bool)newValue,
+                propertyChanged: (bindable, oldValue, newValue) =>
+                {
+                    var cell = (CheckboxViewCell)bindable;
+                    cell._isSelected = (bool)newValue;
+                    cell.CheckboxImg.Source = cell._isSelected ? cell.selectedImg : cell.deSelectImg;
+                },
                 defaultValue: false,
                 defaultBindingMode: BindingMode.OneWay,
                 declaringType: typeof(CheckboxViewCell));
