@@ -145,7 +145,7 @@ namespace EvmeZa.Constant
         /// Match can be used to pull that link out. Each alternative requires a dot followed by at
         /// least two characters that are not whitespace.
         /// </summary>
-        public static readonly Regex UrlRegex = new Regex(@"(https?: \/\/(?:www\.|(?!www))[a-zA-Z0-9][a-zA-Z0-9-]+[a-zA-Z0-9]\.[^\s]{2,}|www\.[a-zA-Z0-9][a-zA-Z0-9-]+[a-zA-Z0-9]\.[^\s]{2,}|https?:\/\/(?:www\.|(?!www))[a-zA-Z0-9]+\.[^\s]{2,}|www\.[a-zA-Z0-9]+\.[^\s]{2,})");
+        public static readonly Regex UrlRegex = new Regex(@"(https?:\/\/(?:www\.|(?!www))[a-zA-Z0-9][a-zA-Z0-9-]+[a-zA-Z0-9]\.[^\s]{2,}|www\.[a-zA-Z0-9][a-zA-Z0-9-]+[a-zA-Z0-9]\.[^\s]{2,}|https?:\/\/(?:www\.|(?!www))[a-zA-Z0-9]+\.[^\s]{2,}|www\.[a-zA-Z0-9]+\.[^\s]{2,})");
         /// <summary>
         /// The three patterns below use '*' between the anchors, so they accept an empty string as
         /// well as any run of the allowed characters. A required field needs its own empty check.
