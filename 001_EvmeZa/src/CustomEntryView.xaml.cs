@@ -61,7 +61,13 @@ namespace EvmeZa
             }
         }
         public static readonly BindableProperty TextProperty =
-            BindableProperty.Create("Text", typeof(string), typeof(CustomEntryView), null);
+            BindableProperty.Create("Text", typeof(string), typeof(CustomEntryView), null,
+                propertyChanged: (bindable, oldValue, newValue) =>
+                {
+                    var view = (CustomEntryView)bindable;
+                    if (!string.IsNullOrEmpty((string)newValue) && !view.GridContent.IsVisible)
+                        view.UpdateStack(view.IsEntryFocused);
+                });
 
         public string Text
         {
