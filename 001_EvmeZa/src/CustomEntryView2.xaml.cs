@@ -99,7 +99,14 @@ public partial class CustomEntryView2 : Grid, INotifyPropertyChanged
 
     public static readonly BindableProperty TextProperty =
         BindableProperty.Create(nameof(Text), typeof(string), typeof(CustomEntryView2), default(string),
-            BindingMode.OneWay);
+            BindingMode.TwoWay, null, (bindable, oldValue, newValue) =>
+            {
+                var view = (CustomEntryView2)bindable;
+                if (!string.IsNullOrEmpty((string)newValue) && !view.GridContent.IsVisible)
+                {
+                    view.UpdateStack(view.IsEntryFocused);
+                }
+            });
 
     public string Text
     {
