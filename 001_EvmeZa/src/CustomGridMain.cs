@@ -52,7 +52,12 @@ namespace EvmeZa {
         /// Defaults to false and binds two-way unless a binding says otherwise.
         /// </summary>
         public static readonly BindableProperty IsLoadingProperty =
-    BindableProperty.Create("IsLoading", typeof(bool), typeof(CustomGridMain), false, BindingMode.TwoWay);
+    BindableProperty.Create("IsLoading", typeof(bool), typeof(CustomGridMain), false, BindingMode.TwoWay,
+        propertyChanged: (bindable, oldValue, newValue) => {
+            if (App.Instance.MainPage is CustomTabbedPage cp) {
+                cp.IsInputTransparent = (bool)newValue;
+            }
+        });
 
         #region Setup UI
         private NotificationButtonEnum _notificationButtonEnum = NotificationButtonEnum.None;
