@@ -111,7 +111,7 @@ namespace EvmeZa
                 typeof(string),
                 typeof(CustomPickerView),
                 default(string),
-                propertyChanged: null,
+                propertyChanged: (bindable, oldValue, newValue) => ((CustomPickerView)bindable).UpdateLabel(),
                 validateValue: null,
                 defaultBindingMode: BindingMode.TwoWay,
                 coerceValue: null,
