@@ -94,7 +94,10 @@ namespace EvmeZa
                 return;
 
             if (string.IsNullOrEmpty(e.NewTextValue))
+            {
+                this.UpdatePin();
                 this.Entry5.Focus();
+            }
             else if (this.Entry6.Text.Length > 0)
             {
                 // Unfocusing first means later text changes in Entry6 fail the focus check, so
