@@ -128,7 +128,8 @@ namespace EvmeZa
         private void DatePicker_Unfocused(object sender, FocusEventArgs e)
         {
             IsEditing = false;
-            GridContent.GestureRecognizers.Add(onTap);
+            if (!GridContent.GestureRecognizers.Contains(onTap))
+                GridContent.GestureRecognizers.Add(onTap);
 
         }
 
