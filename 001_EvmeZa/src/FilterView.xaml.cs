@@ -11,13 +11,15 @@ namespace EvmeZa
            BindableProperty.Create(propertyName: "FilterText",
                returnType: typeof(object),
                declaringType: typeof(FilterView),
-               defaultValue: default(object), defaultBindingMode: BindingMode.TwoWay);
+               defaultValue: default(object), defaultBindingMode: BindingMode.TwoWay,
+               propertyChanged: (bindable, oldValue, newValue) => ((FilterView)bindable).SetupUI());
 
         public static readonly BindableProperty _Filter2TextProperty =
            BindableProperty.Create(propertyName: "Filter2Text",
                returnType: typeof(object),
                declaringType: typeof(FilterView),
-               defaultValue: default(object), defaultBindingMode: BindingMode.TwoWay);
+               defaultValue: default(object), defaultBindingMode: BindingMode.TwoWay,
+               propertyChanged: (bindable, oldValue, newValue) => ((FilterView)bindable).SetupUI());
 
 
         public string FilterText
