@@ -109,6 +109,7 @@ namespace EvmeZa
             if (LeftIconVisible)
                 LeftIcon = GetImageSrc(LeftButtonType);
 
+            OnLeftBtnTapped -= ShowSearchBar;
             if (LeftButtonType == HeaderButtonEnum.SearchIcon)
                 OnLeftBtnTapped += ShowSearchBar;
             else
@@ -122,6 +123,7 @@ namespace EvmeZa
             if (RightIconVisible)
                 RightIcon = GetImageSrc(RightButtonType);
 
+            OnRightBtnTapped -= ShowSearchBar;
             if (RightButtonType == HeaderButtonEnum.SearchIcon)
                 OnRightBtnTapped += ShowSearchBar;
             else
@@ -139,6 +141,7 @@ namespace EvmeZa
             if (RightIcon1Visible)
                 RightIcon1 = GetImageSrc(RightButton1Type);
 
+            OnRightBtn1Tapped -= ShowSearchBar;
             if (RightButton1Type == HeaderButtonEnum.SearchIcon)
                 OnRightBtn1Tapped += ShowSearchBar;
         }
