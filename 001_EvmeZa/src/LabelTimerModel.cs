@@ -57,7 +57,8 @@ namespace EvmeZa
 			string str = time.ToString(@"mm\:ss");
 			LabelText = str;
 			timer = new Timer(interval * 1000);
-			timer.Elapsed += (sender, e) => this.Tick();
+			Timer current = timer;
+			timer.Elapsed += (sender, e) => Device.BeginInvokeOnMainThread(() => { if (timer == current) this.Tick(); });
 			timer.Enabled = true;
 			timer.Start();
 		}
