@@ -117,9 +117,9 @@ namespace EvmeZa.Model
             };
 
             var json = JsonConvert.SerializeObject(dictJson);
-            // ConfigureAwait(false) lets the rest of the method, including ProcessPaidBills and
-            // its collection updates, run on a thread other than the caller's.
-            HttpResponseObj obj = await TTHttp.Instance.POST(TTHttpURL.urlPaidBill, true, json).ConfigureAwait(false);
+            // The rest of the method, including ProcessPaidBills and its collection updates,
+            // resumes on the caller's context.
+            HttpResponseObj obj = await TTHttp.Instance.POST(TTHttpURL.urlPaidBill, true, json);
             if (obj.IsSuccess && obj.Code == 0)
             {
                 try
@@ -155,7 +155,7 @@ namespace EvmeZa.Model
         /// </summary>
         public async Task<bool> getUnpaidBill()
         {
-            HttpResponseObj obj = await TTHttp.Instance.POST(TTHttpURL.urlUnpaidBill, true).ConfigureAwait(false);
+            HttpResponseObj obj = await TTHttp.Instance.POST(TTHttpURL.urlUnpaidBill, true);
             if (obj.IsSuccess && obj.Code == 0)
             {
                 try
@@ -360,9 +360,10 @@ namespace EvmeZa.Model
                 // "$ 12.50 - " followed by that string.
                 string desc = obj.currencySymbol + " " + String.Format("{0:0.00}", obj.total) + " - " + invoiceType;
                 string date = ResourceLoader.Instance.GetString("received") + " " + receivedDate;
-                // The index is the count currently in the collection plus the position in this
-                // page; when appending after 20 bills, the third item of the page gets 22.
-                obj.indx = _billPaidObjects.Count + i;
+                // When appending, the index is the count currently in the collection plus the
+                // position in this page; after 20 bills, the third item of the page gets 22.
+                // When replacing, it is the position in this page.
+                obj.indx = (isLoadSubsequenceData ? _billPaidObjects.Count : 0) + i;
                 obj.strHeader = obj.IsCompanyRenewalBill ? obj.companyName : obj.buildingName;
                 obj.strShortDesc = invoiceType;
                 obj.strDesc = desc;
@@ -486,9 +487,9 @@ namespace EvmeZa.Model
                         obj.vehicleNos = String.IsNullOrEmpty(obj.vehicleNos) ? "-" : obj.vehicleNos;
                     }
 
-                    // The index counts the bills already held plus those built so far in this
-                    // call, so indexes run on from user bills into company bills.
-                    obj.indx = billUnpaidObjects.Count + unpaidBills.Count();
+                    // The index counts the bills built so far in this call, so indexes run on
+                    // from user bills into company bills.
+                    obj.indx = unpaidBills.Count();
                     obj.strHeader = obj.buildingName == null ? "" : obj.buildingName;
                     obj.strDesc = desc;
 
@@ -547,7 +548,7 @@ namespace EvmeZa.Model
                     bill.strDate = obj.IsPendingOfflinePaymentVerification ? ResourceLoader.Instance.GetString("pending_payment_verification") : ResourceLoader.Instance.GetString("pay_before") + " " + paybefore;
                     bill.strTotalPass = string.Format("{0}", totalRenewablePass);
 
-                    bill.indx = billUnpaidObjects.Count + unpaidBills.Count();
+                    bill.indx = unpaidBills.Count();
                     bill.strHeader = obj.userGroupName;
                     bill.strDesc = obj.parkingOperatorCompany.currencySymbol + " " + string.Format("{0:0.00}", obj.total) + " - " + ResourceLoader.Instance.GetString("group_pass_renewal");
 
