@@ -11,6 +11,7 @@
  */
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using EvmeZa.Constant;
@@ -260,12 +261,12 @@ namespace EvmeZa.Model.ParkingInOut
         /// </summary>
         public async Task<(PaymentDataReturnObj, int)> GetPaymentRequestBody(int parkingEntriesId, double netPay)
         {
-            // netPay is formatted with the current culture, so 12.5 becomes "12.5" under an
-            // English culture but "12,5" under a culture that uses a decimal comma.
+            // netPay is formatted with the invariant culture, so 12.5 is always sent as "12.5"
+            // whatever the device culture.
             Dictionary<string, string> requestParams = new Dictionary<string, string>()
             {
                 {"id", $"{parkingEntriesId}"},
-                {"total", $"{netPay}"},
+                {"total", netPay.ToString(CultureInfo.InvariantCulture)},
                 {"custEmail", SettingInfo.Email ?? ""},
                 {"custName", SettingInfo.UserFullName ?? ""},
                 {"custPhone", SettingInfo.UserName ?? ""},
