@@ -131,9 +131,10 @@ namespace EvmeZa.Model
         /// </summary>
         public void StartTimer(int period, double interval, bool isNeedSaveRequestOTPDateTime = false)
         {
+            StopTimer();
             RemainTime = period;
             timer = new System.Timers.Timer(interval * 1000);
-            timer.Elapsed += (sender, e) => Tick();
+            timer.Elapsed += (sender, e) => { if (sender == timer) Tick(); };
             timer.Enabled = true;
             if(isNeedSaveRequestOTPDateTime){ Xamarin.Essentials.Preferences.Set("SIGNUP_OTP_REQUESTED_DATE_TIME", DateTime.UtcNow);}
             timer.Start();
@@ -184,8 +185,9 @@ namespace EvmeZa.Model
             if (RemainTime <= 0)
             {
                 RemainTime = 0;
-                timer.Stop();
-                timer.Dispose();
+                var current = timer;
+                current?.Stop();
+                current?.Dispose();
                 UpdateBtn();
                 timer = null;
                 // Listeners subscribed to "TimerStopped" learn here that the countdown has ended
