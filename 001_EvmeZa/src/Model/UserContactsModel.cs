@@ -75,7 +75,7 @@ namespace EvmeZa.Model
         {
             if (await GetAllContactsAsync())
             {
-                UserContacts.ClearAndAddRange(_FullContacts);
+                FilterContacts();
                 foreach (var c in _FullContacts)
                 {
                     foreach (var p in c.Phones)
