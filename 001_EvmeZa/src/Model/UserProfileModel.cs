@@ -165,6 +165,8 @@ namespace EvmeZa.Model
                     cList.Add(new Item(country.Code, ti.ToTitleCase(country.Country), null));
                 }
             }
+            response.Dispose();
+            client.Dispose();
             return cList;
         }
 
@@ -191,6 +193,8 @@ namespace EvmeZa.Model
                     sList.Add(new Item(state.Code, state.State, null));
                 }
             }
+            response.Dispose();
+            client.Dispose();
             return sList;
         }
         #endregion
