@@ -583,7 +583,12 @@ namespace EvmeZa.Pages
 
             if (vehicleNos.Contains(""))
             {
-                return true;
+                vehicleNos = vehicleNos.Where(x => x != "").ToList();
+                if (vehicleNos.Count == 0)
+                {
+                    return true;
+                }
+                checkDuplicatePlate.vehicleNos = vehicleNos;
             }
 
             if (vehicleNos.Count == 0)
@@ -769,12 +774,22 @@ namespace EvmeZa.Pages
         {
             Task.Run(async () =>
             {
-                GridMain.IsLoading = true;
-                bool isSucess = await SeasonPassModel.Instance.UploadPaymentReceiptPopupForZeroFee(pData, Navigation);
-
-                if (isSucess)
+                try
                 {
-                    GridMain.IsLoading = false;
+                    Device.BeginInvokeOnMainThread(() => { GridMain.IsLoading = true; });
+                    await SeasonPassModel.Instance.UploadPaymentReceiptPopupForZeroFee(pData, Navigation);
+                }
+                catch (Exception ex)
+                {
+                    Console.WriteLine(ex);
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        TTAlertBox_Dialog.ShowMsgDialog(ResourceLoader.Instance.GetString("error"), ResourceLoader.Instance.GetString("msg_err_update"), TTAlertType.Alert);
+                    });
+                }
+                finally
+                {
+                    Device.BeginInvokeOnMainThread(() => { GridMain.IsLoading = false; });
                 }
             });
         }
