@@ -68,8 +68,21 @@ namespace EvmeZa.Pages
         {
             if (this.Navigation.ModalStack.Count > 0)
             {
+                UnsubscribeCloseMessages();
                 this.Navigation.PopModalAsync(false);
             }
+        }
+
+        protected override bool OnBackButtonPressed()
+        {
+            UnsubscribeCloseMessages();
+            return base.OnBackButtonPressed();
+        }
+
+        private void UnsubscribeCloseMessages()
+        {
+            MessagingCenter.Unsubscribe<App>(pClass, Constants.APP_SLEEP_MSG);
+            MessagingCenter.Unsubscribe<string>(pClass, Constants.APP_EMAILAPPOPEND_IOS);
         }
 
         void HeaderBar_OnRightBtnTapped(object sender, EventArgs e)
