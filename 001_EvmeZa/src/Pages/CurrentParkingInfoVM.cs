@@ -260,11 +260,12 @@ namespace EvmeZa.Pages
 
                 if (parkingDetail?.channel?.HasBLE2EntranceExit() == true)
                 {
-                    ShowPaymentWebview();
+                    if (BasicPaymentDetail != null)
+                        ShowPaymentWebview();
                 }
                 else
                 {
-                    ShowScannerPage(OnQRLPRPaymentScanned);
+                    Device.BeginInvokeOnMainThread(() => ShowScannerPage(OnQRLPRPaymentScanned));
                 }
 
                 IsBusy = false;
@@ -339,7 +340,7 @@ namespace EvmeZa.Pages
                 {
                     Device.BeginInvokeOnMainThread(() => {
 
-                        if (sParkingLot.userSeasonPass.isBleAccess == 0)
+                        if (sParkingLot?.userSeasonPass?.isBleAccess == 0)
                         {
                             TTAlertBox_Dialog.ShowMsgDialog(ResourceLoader.Instance.GetString("alert"), ResourceLoader.Instance.GetString("msg_bleaccess_disabled"), TTAlertType.Alert);
                         }
@@ -399,7 +400,7 @@ namespace EvmeZa.Pages
         {
             BasicPaymentDetail = null;
 
-            SetExitParkingMode(ParkingState.Default);
+            SetExitParkingMode(!parkingDetail.HasBLEGate ? ParkingState.NonBLEDefault : parkingDetail.IsSeasonPassParking() ? ParkingState.SeasonPassDefault : ParkingState.Default);
         }
 
         async void ShowScannerPage(Action<string> scannedAction)
