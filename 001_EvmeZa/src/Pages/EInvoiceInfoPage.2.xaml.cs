@@ -192,7 +192,7 @@ namespace EvmeZa.Pages
 
         void EntryCompanySSTId_TextComplete(object sender, EventArgs e)
         {
-            if (!Constants.AlphanumericDashRegex.IsMatch(EntSSTId.Text))
+            if (!Constants.AlphanumericDashRegex.IsMatch(EntSSTId.Text ?? string.Empty))
             {
                 isCompanySSTIdValid = false;
                 EntSSTId.ShowAlertText(SystemService.ResourceLoader.Instance.GetString("msg_only_allow_alphanumeric_char"));
@@ -555,7 +555,7 @@ namespace EvmeZa.Pages
 
             var jsonBodyVal = Newtonsoft.Json.JsonConvert.SerializeObject(requestModel);
 
-            HttpResponseObj response = await General.TTHttp.Instance.POST(TTHttpURL.urlRequestCasualParkingEInvoice, token: true, body: jsonBodyVal).ConfigureAwait(false);
+            HttpResponseObj response = await General.TTHttp.Instance.POST(TTHttpURL.urlRequestCasualParkingEInvoice, token: true, body: jsonBodyVal);
 
             GridMain.IsLoading = false;
 
@@ -619,7 +619,7 @@ namespace EvmeZa.Pages
 
             var jsonBodyVal = Newtonsoft.Json.JsonConvert.SerializeObject(requestModel);
 
-            HttpResponseObj response = await General.TTHttp.Instance.PUT(requestUrl, token: true, body: jsonBodyVal).ConfigureAwait(false);
+            HttpResponseObj response = await General.TTHttp.Instance.PUT(requestUrl, token: true, body: jsonBodyVal);
 
             GridMain.IsLoading = false;
 
@@ -668,7 +668,7 @@ namespace EvmeZa.Pages
 
             var jsonBodyVal = Newtonsoft.Json.JsonConvert.SerializeObject(requestModel);
 
-            HttpResponseObj response = await General.TTHttp.Instance.PUT(requestUrl, token: true, body: jsonBodyVal).ConfigureAwait(false);
+            HttpResponseObj response = await General.TTHttp.Instance.PUT(requestUrl, token: true, body: jsonBodyVal);
 
             GridMain.IsLoading = false;
 
@@ -717,7 +717,7 @@ namespace EvmeZa.Pages
 
             var jsonBodyVal = Newtonsoft.Json.JsonConvert.SerializeObject(requestModel);
 
-            HttpResponseObj response = await General.TTHttp.Instance.POST(requestUrl, token: true, body: jsonBodyVal).ConfigureAwait(false);
+            HttpResponseObj response = await General.TTHttp.Instance.POST(requestUrl, token: true, body: jsonBodyVal);
 
             GridMain.IsLoading = false;
 
