@@ -40,7 +40,7 @@ namespace EvmeZa.Pages
             };
 
             var jsonRequestParam = JsonConvert.SerializeObject(eInvoiceRequestModel);
-            HttpResponseObj response = await TTHttp.Instance.POST(url, true, jsonRequestParam).ConfigureAwait(false);
+            HttpResponseObj response = await TTHttp.Instance.POST(url, true, jsonRequestParam);
 
             GridMain.IsLoading = false;
 
