@@ -87,6 +87,8 @@ namespace EvmeZa.Tests
             TypePin(phone, TextedPin(phone, "60123456789"));
             phone.Do("type New Password=Fresh2026");
             phone.Do("type Retype Password=Fresh2026");
+            Assert.Contains("[Submit] (disabled)", phone.Do("type Retype Password="));
+            phone.Do("type Retype Password=Fresh2026");
             Assert.Contains("Your password has been reset successfully.", phone.Do("tap Submit"));
 
             phone.Do("tap Done");

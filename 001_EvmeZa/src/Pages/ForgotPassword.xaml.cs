@@ -191,7 +191,7 @@ namespace EvmeZa.Pages
         {
             if (String.IsNullOrEmpty(EntryRetypePass.Text))
             {
-                return;
+                isRetypeValid = false;
             }
             else if (EntryRetypePass.Text.Equals(EntryPassword.Text))
             {
