@@ -249,8 +249,8 @@ namespace EvmeZa.Pages
             }
 
 
+            IsGettingBuildingInfo = true;
             _ = Task.Run(async () => {
-                IsGettingBuildingInfo = true;
                 try
                 {
                     HttpResponseObj resultResponseObj = await TTHttp.Instance.GET(TTHttpURL.urlGetBuilding, true);
@@ -264,7 +264,7 @@ namespace EvmeZa.Pages
                         });
                         if (oldParkingBuildingData != null && parkingBuildingData != null)
                         {
-                            var hasNew = false;
+                            var hasNew = parkingBuildingData.Any(n => !oldParkingBuildingData.Any(x => x.id == n.id));
                             foreach (var building in oldParkingBuildingData)
                             {
                                 if (!parkingBuildingData.Any(x => x.id == building.id))
@@ -326,8 +326,8 @@ namespace EvmeZa.Pages
             {
                 try
                 {
-                    double lat = double.Parse(parkingBuildingData[i].latitude, NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture);
-                    double lon = double.Parse(parkingBuildingData[i].longitude, NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture);
+                    double lat = double.Parse(parkingBuildingData[i].latitude, NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture);
+                    double lon = double.Parse(parkingBuildingData[i].longitude, NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture);
 
                     var pinPosition = new Position(lat, lon);
                     var parkingPin = new Pin()
@@ -512,6 +512,10 @@ namespace EvmeZa.Pages
 
                 string[] locationLatLng = clickedPin.Address.Split(',');
                 BuildingReturnObj sBuildingReturnObj = parkingBuildingData.FirstOrDefault(x => x.latitude == locationLatLng[0] && x.longitude == locationLatLng[1]);
+                if (sBuildingReturnObj == null)
+                {
+                    return;
+                }
                 BuildingParkingSpaceInfoRequestModel obj = new BuildingParkingSpaceInfoRequestModel()
                 {
                     buildingId = sBuildingReturnObj.id,
