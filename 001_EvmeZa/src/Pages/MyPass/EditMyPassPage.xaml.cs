@@ -103,7 +103,7 @@ namespace EvmeZa.Pages.MyPass
 
         private void HeaderBar_OnRightBtnTapped(object sender, EventArgs e)
         {
-            if (EntCardNo.EntryText.Text.StartsWith("0"))
+            if ((EntCardNo.EntryText.Text ?? string.Empty).StartsWith("0"))
             {
                 return; 
             }
@@ -127,7 +127,7 @@ namespace EvmeZa.Pages.MyPass
         private async void UpdatePass()
         {
 			var phoneNo = !string.IsNullOrEmpty(EntPhoneNo.EntryContent.Text) ? EntPhoneNo.FullText?.Trim().Replace("+", "") : null;
-            var accessCardNo = EntCardNo.EntryText.Text.Trim();
+            var accessCardNo = (EntCardNo.EntryText.Text ?? string.Empty).Trim();
 
             var isAccessCardNoEmpty = await vm.CheckDuplicateCardNo(accessCardNo);
 
