@@ -288,6 +288,8 @@ namespace EvmeZa.Pages.MyPass
             {
                 foreach (var item in carPlateList)
                 {
+                    if (!item.isAllowEdit && item.plateNo == "no data -")
+                        continue;
                     vehicleNoList.Add(item.plateNo);
                 }
             }
