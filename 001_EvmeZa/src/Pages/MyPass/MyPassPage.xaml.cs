@@ -33,7 +33,7 @@ namespace EvmeZa.Pages.MyPass
             vm.showEditPassReasonDialog = showEditPassReasonDialog;
 
             // After an edit is saved, EditMyPassPage's message reloads the list.
-            MessagingCenter.Subscribe<EditMyPassPage>("MyPassPage", Constants.APP_UPDATE_MY_PASS_COMPLETE, (page) =>
+            MessagingCenter.Subscribe<EditMyPassPage>(this, Constants.APP_UPDATE_MY_PASS_COMPLETE, (page) =>
             {
                 vm.RefreshMyPass();
             });
