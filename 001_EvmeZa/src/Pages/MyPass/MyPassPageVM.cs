@@ -73,7 +73,7 @@ namespace EvmeZa.Pages.MyPass
                     try
                     {
                         IEnumerable<MyPassData> data = JsonConvert.DeserializeObject<IEnumerable<MyPassData>>(response.JsonData.ToString());
-                        ProcessMyPassData(data);
+                        await Device.InvokeOnMainThreadAsync(() => ProcessMyPassData(data));
 
                     }
                     catch (Exception ex)
@@ -190,6 +190,7 @@ namespace EvmeZa.Pages.MyPass
                         }
                     }
                 }
+                myPassModelList.RemoveAll(x => !myPassGroup.Any(g => g.userGroupId == x.userGroupId));
             }
             else
             {
