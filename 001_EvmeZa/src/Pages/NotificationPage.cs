@@ -122,10 +122,14 @@ namespace EvmeZa.Pages
             }
             else
             {
-                GridMain.IsLoading = true;
+                Device.BeginInvokeOnMainThread(() => GridMain.IsLoading = true);
                 await NotificationModel.Instance.loadNotifications(viewOffset).ConfigureAwait(false);
-                pageModel.IsShowEmptyView = !NotificationModel.Instance.NotificationList.Any();
-                GridMain.IsLoading = false;
+                bool isEmpty = !NotificationModel.Instance.NotificationList.Any();
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    pageModel.IsShowEmptyView = isEmpty;
+                    GridMain.IsLoading = false;
+                });
             }
         }
 
