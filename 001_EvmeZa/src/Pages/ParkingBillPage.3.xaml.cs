@@ -313,7 +313,7 @@ namespace EvmeZa.Pages
             {
                 for (int x = 0; x < viewModel.billUnpaidObjects.Count; ++x)
                 {
-                    viewModel.billUnpaidObjects[x].IsSelected = !viewModel.IsSelectAllToggled;
+                    viewModel.billUnpaidObjects[x].IsSelected = true;
                 }
             }
             else
@@ -455,6 +455,7 @@ namespace EvmeZa.Pages
             }
             catch (Exception ex)
             {
+                DependencyService.Get<IMessage>().LongAlert(ex.Message);
             }
             finally
             {
@@ -479,6 +480,7 @@ namespace EvmeZa.Pages
             }
             catch (Exception ex)
             {
+                DependencyService.Get<IMessage>().LongAlert(ex.Message);
             }
             finally
             {
