@@ -125,13 +125,6 @@ namespace EvmeZa.Pages
                 {   //load subsequence data
                     lvParkingBillPaid.IsEnabled = false;
                     getPaidBillList(startDate, endDate, true);
-
-                    var isAllSelected = ParkingBillModel.Instance.billPaidObjects.FirstOrDefault(x => x.isChecked == false) == null;
-                    Device.BeginInvokeOnMainThread(() =>
-                    {
-                        if (isExportMode) cbSelectAll.IsChecked = isAllSelected;
-                        lvParkingBillPaid.IsEnabled = true;
-                    });
                 }
             }
         }
@@ -176,6 +169,13 @@ namespace EvmeZa.Pages
                     }
 
                     StackPaidEmptyView.IsVisible = ParkingBillModel.Instance.billPaidObjects.Count == 0;
+
+                    if (isLoadSubsequenceDats)
+                    {
+                        var isAllSelected = ParkingBillModel.Instance.billPaidObjects.FirstOrDefault(x => x.isChecked == false) == null;
+                        if (isExportMode) cbSelectAll.IsChecked = isAllSelected;
+                        lvParkingBillPaid.IsEnabled = true;
+                    }
                 });
             });
         }
