@@ -30,7 +30,7 @@ namespace EvmeZa.Pages
 				GridMain.IsLoading = true;
 				if (await VerifyPaymentSuccess())
 				{
-					parkingDetail = await TransactionHelper.Instance.GetParkingStatus();
+					parkingDetail = await TransactionHelper.Instance.GetParkingStatus() ?? parkingDetail;
 					if (parkingDetail.parkingEntryStatus == 1 && parkingDetail.paymentDate != null)
 						paymentDetail.estimateExitTime = Convert.ToDateTime(parkingDetail.paymentDate).AddMinutes(parkingDetail.exitGracePeriod ?? 15);
 					else
@@ -594,6 +594,7 @@ namespace EvmeZa.Pages
                     if (estimateExit >= DateTime.Now)
                     {
                         if (paymentDetail == null) { await GetPaymentDetail(); }
+                        if (paymentDetail == null) { GridMain.IsLoading = false; return; }
                         paymentDetail.estimateExitTime = estimateExit;
                         StoreLocalPaymentDetail(paymentDetail);
 
