@@ -21,7 +21,7 @@ namespace EvmeZa.Pages
             string gateName = "";
             if (parkingDetail != null)
             {
-                var entrance = parkingDetail.channel.entranceExit.Where(x => x.entranceExitId == parkingDetail.GetEntranceId).FirstOrDefault();
+                var entrance = parkingDetail.channel?.entranceExit.Where(x => x.entranceExitId == parkingDetail.GetEntranceId).FirstOrDefault();
                 if (entrance != null)
                 {
                     gateName = entrance.device.name;
@@ -208,7 +208,7 @@ namespace EvmeZa.Pages
 
                 if (!isUsableGate)
                 {
-                    string errMsg = sParkingLot.userSeasonPass.isBleAccess == 0 ? ResourceLoader.Instance.GetString("msg_bleaccess_disabled") : ResourceLoader.Instance.GetString("msg_renew_expired_spass");
+                    string errMsg = sParkingLot?.userSeasonPass?.isBleAccess == 0 ? ResourceLoader.Instance.GetString("msg_bleaccess_disabled") : ResourceLoader.Instance.GetString("msg_renew_expired_spass");
                     Device.BeginInvokeOnMainThread(() =>
                     {
                         TTAlertBox_Dialog.ShowMsgDialog(ResourceLoader.Instance.GetString("alert"), errMsg, TTAlertType.Alert);
@@ -468,6 +468,7 @@ namespace EvmeZa.Pages
             }
             catch(Exception ex)
             {
+                GridMain.IsLoading = false;
                 var exceptionDialog = new TTAlertBox_Dialog("Exception caught", ex.Message + "\n" + ex.StackTrace, true, true, TTAlertType.Alert);
 
                 exceptionDialog.AddButton(new TTAlertButton(ResourceLoader.Instance.GetString("tryagain"), TTAlertButtonType.Default, () =>
