@@ -154,7 +154,10 @@ namespace EvmeZa.Pages
 
         void Calculating(bool value)
         {
-            LoadingView.Instance.Show();
+            if (value)
+                LoadingView.Instance.Show();
+            else
+                LoadingView.Instance.Dismiss();
         }
 
         private void GetSafeAreaBottomValue()
@@ -213,7 +216,7 @@ namespace EvmeZa.Pages
                                                                sendUserReturnNage.message,
                                                                ResourceLoader.Instance.GetString("back_label"),
                                                                ResourceLoader.Instance.GetString("try_again_caps"));
-                    if (confirmBackAction)
+                    if (!confirmBackAction)
                         OnBackBtnPressed(isActionBack);
                 }
             }
@@ -511,6 +514,11 @@ namespace EvmeZa.Pages
                         MVMManager.Share.RequestPaymentResource();
 
                         break;
+
+                    default:
+                        BtnPayNow.IsEnabled = true;
+
+                        break;
                 }
             }
             else
@@ -569,6 +577,7 @@ namespace EvmeZa.Pages
 
                 SwitchTab(0);
                 Calculating(false);
+                BtnPayNow.IsEnabled = true;
                 MVMManager.Share.ResetResending();
             }
             else
