@@ -39,7 +39,7 @@ namespace EvmeZa.Pages
 	        GridMain.IsLoading = true;
 	        var url = Constant.TTHttpURL.urlGetParkingRecordsDetail;
 	        url = url.Replace("{id}", buildingID + "");
-	        HttpResponseObj result = await TTHttp.Instance.GET(url, true).ConfigureAwait(false);
+	        HttpResponseObj result = await TTHttp.Instance.GET(url, true);
 	        GridMain.IsLoading = false;
 
 	        if (result.Code == 0)
