@@ -149,7 +149,7 @@ namespace EvmeZa.Tests
             await using var phone = await PhoneSession.SignedInAsync();
             lock (phone.State.Gate)
             {
-                for (int i = 0; i < 60; i++)
+                for (int i = 0; i < 110; i++)
                 {
                     string timeIn = DateTime.UtcNow.Date.AddDays(-30 - i).AddHours(9).ToString("yyyy-MM-ddTHH:mm:ss");
                     phone.State.HistoryRecords.Add(new ParkingServer.HistoryRecord
@@ -161,7 +161,7 @@ namespace EvmeZa.Tests
             }
             phone.Do("tap History");
             phone.Do("wait 2");
-            Assert.Equal(64, Rows(phone.Do("screen")));
+            Assert.Equal(114, Rows(phone.Do("screen")));
         }
 
         [Fact]

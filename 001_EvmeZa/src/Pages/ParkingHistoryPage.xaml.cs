@@ -143,7 +143,7 @@ namespace EvmeZa.Pages
         {
             if (lvParkingHistory.IsEnabled)
             {
-                if (parkingRecordsReturnValue.Count > maxDataCount)
+                if (parkingRecordsReturnValue.Count + viewLimitOffsetValue > maxDataCount)
                 {
                     var last = e.Item as ParkingRecordsReturnValue;
                     var myHist = parkingHistoryModel.historyObjects[parkingHistoryModel.historyObjects.Count-1];
@@ -197,7 +197,7 @@ namespace EvmeZa.Pages
             String sendDataStr = Newtonsoft.Json.JsonConvert.SerializeObject(parsePassDownloadObject);
             string httpUrl = TTHttpURL.urlGetParkingRecordsListing;
 
-            var httpResponse = await TTHttp.Instance.POST(httpUrl, true, sendDataStr).ConfigureAwait(false);
+            var httpResponse = await TTHttp.Instance.POST(httpUrl, true, sendDataStr);
 
             GridMain.IsLoading = false;
 
@@ -294,7 +294,7 @@ namespace EvmeZa.Pages
                     parkingHistoryModel.SelectAllPublicRecords(false);
                     String sendDataStr = Newtonsoft.Json.JsonConvert.SerializeObject(parseExportPassDownloadObject);
                     string httpUrl = TTHttpURL.urlExportParkingRecordReceiptList;
-                    var response = await TTHttp.Instance.POSTDOWNLOAD(httpUrl, true, sendDataStr).ConfigureAwait(false);
+                    var response = await TTHttp.Instance.POSTDOWNLOAD(httpUrl, true, sendDataStr);
 
                     if (response != null)
                     {
@@ -343,6 +343,7 @@ namespace EvmeZa.Pages
                     }
                     else
                     {
+                        GridMain.IsLoading = false;
                         Device.BeginInvokeOnMainThread(() =>
                         {
                             DisplayAlert("Exception", err.Message + " Trace : " + err.StackTrace, "cancel");
