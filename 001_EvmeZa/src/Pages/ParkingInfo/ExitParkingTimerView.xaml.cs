@@ -69,8 +69,9 @@ namespace EvmeZa.Pages.ParkingInfo
             // clearing OnTimerOut in StopTimer keeps it from firing again.
             if (RemainSeconds <= 0)
             {
-                OnTimerOut?.Invoke();
+                var callback = OnTimerOut;
                 StopTimer();
+                callback?.Invoke();
             }
         }
 
@@ -91,6 +92,7 @@ namespace EvmeZa.Pages.ParkingInfo
 
         public void StartCountDown(int seconds, Action timeOutCallback)
         {
+            StopTimer();
             OnTimerOut = timeOutCallback;
             RemainSeconds = seconds;
             StartTimer(seconds);
