@@ -255,7 +255,7 @@ namespace EvmeZa.Pages
             {
                 HeaderBar.RightButtonType = HeaderButtonEnum.BlockIcon;
 
-                if (FullCompanySites.Count == 0)
+                if (CompanySites.Count == 0)
                 {
                     EmptyView.IsVisible = true;
                     lvCompanySitesBlock.IsVisible = false;
@@ -272,7 +272,7 @@ namespace EvmeZa.Pages
             {
                 HeaderBar.RightButtonType = HeaderButtonEnum.ListIcon;
 
-                if (FullCompanySites.Count == 0)
+                if (CompanySites.Count == 0)
                 {
                     EmptyView.IsVisible = true;
                     lvCompanySitesBlock.IsVisible = false;
