@@ -131,13 +131,13 @@ namespace EvmeZa.Pages
                         }).OrderBy(x => x.companyName).ToList();
 
 
-                        ProcessToPairData(FullOperatorCompanies);
-
-                        if (FullOperatorCompanies != null)
-                            OperatorCompanies.ClearAndAddRange(FullOperatorCompanies);
-
                         Device.BeginInvokeOnMainThread(() =>
                         {
+                            ProcessToPairData(FullOperatorCompanies);
+
+                            if (FullOperatorCompanies != null)
+                                OperatorCompanies.ClearAndAddRange(FullOperatorCompanies);
+
                             EmptyView.IsVisible = false;
 
                             if (IsListView == true)
@@ -178,6 +178,7 @@ namespace EvmeZa.Pages
                     Console.WriteLine(msg.Message);
                     Device.BeginInvokeOnMainThread(() =>
                     {
+                        GridMain.IsLoading = false;
                         EmptyView.IsVisible = true;
                         lvOperatorCompanyBlock.IsVisible = false;
                         lvOperatorCompany.IsVisible = false;
