@@ -160,10 +160,10 @@ namespace EvmeZa.Pages
 
                     if (isHasGateData)
                     {
-                        HeaderBar.RightButtonType = HeaderButtonEnum.GateIcon;
+                        Device.BeginInvokeOnMainThread(() => HeaderBar.RightButtonType = HeaderButtonEnum.GateIcon);
                     }
                     else {
-                        HeaderBar.RightButtonType = HeaderButtonEnum.None;
+                        Device.BeginInvokeOnMainThread(() => HeaderBar.RightButtonType = HeaderButtonEnum.None);
                     }
                 }),tcsGateDataChecking.Token);
             }
@@ -186,6 +186,8 @@ namespace EvmeZa.Pages
         {
             isPageDisplaying = true;
             base.OnAppearing();
+            TTBleHelper.Instance.BLE.StateChanged -= BLE_StateChanged;
+            TTBleHelper.Instance.BLE.StateChanged += BLE_StateChanged;
 
             if (CommonService.isRequestingPermission)
                 return;
@@ -201,6 +203,7 @@ namespace EvmeZa.Pages
             IsCapturing = false;
             IsScannerVisible = false;
             tcsGateDataChecking.Cancel();
+            TTBleHelper.Instance.BLE.StateChanged -= BLE_StateChanged;
             base.OnDisappearing();
 
         }
@@ -287,7 +290,7 @@ namespace EvmeZa.Pages
                             return;
                         }
 
-                        Device.BeginInvokeOnMainThread(() => DisplayAlert("Exception", err.Message + " Trace : " + err.StackTrace, "cancel"));
+                        Device.BeginInvokeOnMainThread(async () => { await DisplayAlert("Exception", err.Message + " Trace : " + err.StackTrace, "cancel"); startScanning(); });
                     }
                 }
                 else if (IsWebUrl) // if URL
@@ -438,6 +441,7 @@ namespace EvmeZa.Pages
             catch (Exception ex)
             {
                 Console.WriteLine(ex.Message + ex.Source + ex.StackTrace);
+                Device.BeginInvokeOnMainThread(() => { GridMain.IsLoading = false; hasResult = false; startScanning(); });
             }
 
         }
