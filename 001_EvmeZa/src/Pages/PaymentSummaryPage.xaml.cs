@@ -89,7 +89,7 @@ namespace EvmeZa.Pages
             if (!isSetupted)
             {
                 GetSummaryData();
-                isSetupted = false;
+                isSetupted = true;
             }
         }
 
@@ -257,6 +257,8 @@ namespace EvmeZa.Pages
                     TTAlertBox_Dialog.ShowMsgDialog(ResourceLoader.Instance.GetString("alert"),
                         string.Format(ResourceLoader.Instance.GetString("msg_spass_exceeded_tier_setting"), tier.quantityEnd), TTAlertType.Alert);
                     SPass.Quantity = tier.quantityEnd;
+                    if (ShudShowPassCountEntry) EntPassCount.Text = SPass.Quantity.ToString();
+                    if (IsCompanyGroupPass) EntGroupPassCount.Text = SPass.Quantity.ToString();
                     return;
                 }
             }
@@ -389,15 +391,11 @@ namespace EvmeZa.Pages
         }
         private void SkipPaymentAndUpdateStatus(SeasonPassObj pData)
         {
-            Task.Run(async () =>
+            Device.BeginInvokeOnMainThread(async () =>
             {
                 GridMain.IsLoading = true;
-                var isSuccess = await SeasonPassModel.Instance.UploadPaymentReceiptPopupForZeroFee(pData, Navigation);
-
-                if (isSuccess)
-                {
-                    GridMain.IsLoading = false;
-                }
+                await SeasonPassModel.Instance.UploadPaymentReceiptPopupForZeroFee(pData, Navigation);
+                GridMain.IsLoading = false;
             });
 
         }
