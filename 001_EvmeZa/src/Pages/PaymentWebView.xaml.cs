@@ -89,7 +89,7 @@ namespace EvmeZa.Pages
             MessagingCenter.Unsubscribe<App>("PaymentWebView", Constants.APP_RESUME_MSG);
             App.Instance.IsWaitingParkingPayment = false;
 
-            Task.Run(async () =>
+            Device.BeginInvokeOnMainThread(async () =>
             {
                 if (this.IsHandleShopeeChecking)
                 {
