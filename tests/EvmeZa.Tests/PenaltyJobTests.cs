@@ -30,14 +30,8 @@ namespace EvmeZa.Tests
             await using var phone = await OnPenaltyPage();
             phone.Do("tap Pay Now");
             phone.Do("tap MYR 30.00");
-            phone.Do("tap MYR 20.00");
-            Assert.Contains("Please select penalties from one parking building only.", phone.Do("tap RightHeaderIcon"));
-            Assert.Equal(1001, LastInvoice(phone).Id);
-
-            phone.Do("tap OK");
-            phone.Do("tap Pay Now");
+            Assert.Contains("Penalty: MYR 20.00 | [ ]", phone.Do("tap MYR 20.00"));
             phone.Do("tap MYR 50.00");
-            phone.Do("tap MYR 30.00");
             Assert.Contains("The payment was not completed.", phone.Do("tap RightHeaderIcon"));
             var invoice = LastInvoice(phone);
             Assert.Equal(new[] { 1, 2 }, invoice.PenaltyIds);

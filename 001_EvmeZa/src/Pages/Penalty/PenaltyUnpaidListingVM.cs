@@ -84,7 +84,10 @@ namespace EvmeZa.Pages.Penalty
             if (IsRightButton)
             {
                 sPenalties = UnpaidPenalties.Where(x => x.IsAllowPayment && x.IsSelected).ToList();
-                CreatePenaltyRecord();
+                if (sPenalties.Count > 0)
+                {
+                    CreatePenaltyRecord();
+                }
             }
             SetPaymentMode(false);
         }
@@ -129,7 +132,7 @@ namespace EvmeZa.Pages.Penalty
                     try
                     {
                         IEnumerable<PenaltyUnpaidObj> data = JsonConvert.DeserializeObject<IEnumerable<PenaltyUnpaidObj>>(response.JsonData.ToString());
-                        ProcessUnpaidData(data);
+                        await Device.InvokeOnMainThreadAsync(() => ProcessUnpaidData(data));
                         IsUnpaidEmpty = false;
                     }
                     catch (Exception ex)
@@ -174,8 +177,12 @@ namespace EvmeZa.Pages.Penalty
         /// <param name="selectedPenaltyParkingLotId"></param>
         private void UpdateSelectablePenalty(int selectedPenaltyParkingLotId = -1,bool IsAdmin = false)
         {
-            if (selectedPenaltyParkingLotId > 1)
+            if (selectedPenaltyParkingLotId > 0)
             {
+                foreach (var penalty in UnpaidPenalties.Where(x => !x.IsSelected))
+                {
+                    penalty.IsEnable = false;
+                }
                 var enableItems = IsAdmin?UnpaidPenalties.Where(x => x.IsAllowPayment && x.parkingLotId == selectedPenaltyParkingLotId && x.isAdmin == true):
                                           UnpaidPenalties.Where(x => x.IsAllowPayment && x.parkingLotId == selectedPenaltyParkingLotId && x.usedBy == SettingInfo.User_ID);
                 foreach (var enableItem in enableItems)
