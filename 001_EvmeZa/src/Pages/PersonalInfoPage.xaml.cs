@@ -192,7 +192,7 @@ namespace EvmeZa.Pages
 
             var url = TTHttpURL.urlUpdateProfile;
 
-            HttpResponseObj resObj = await TTHttp.Instance.PUT(url, true, body).ConfigureAwait(false);
+            HttpResponseObj resObj = await TTHttp.Instance.PUT(url, true, body);
             GridMain.IsLoading = false;
             if (resObj.IsSuccess && resObj.Code == 0)
             {
