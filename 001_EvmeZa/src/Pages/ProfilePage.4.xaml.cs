@@ -43,7 +43,7 @@ namespace EvmeZa.Pages
 
                     var response = await TTHttp.Instance.PUT(url, true, reqBody).ConfigureAwait(false);
 
-                    GridMain.IsLoading = false;
+                    Device.BeginInvokeOnMainThread(() => GridMain.IsLoading = false);
                     if (response.IsSuccess && response.Code == 0)
                     {
                         SettingInfo.ProfilePhoto = photo.FileName ?? "";
@@ -71,16 +71,16 @@ namespace EvmeZa.Pages
                     });
                 }
 
-                GridMain.IsLoading = false;
+                Device.BeginInvokeOnMainThread(() => GridMain.IsLoading = false);
                 isSelectingProfileImg = false;
             }
             catch (Exception ex)
             {
                 Console.WriteLine(ex.StackTrace);
                 isSelectingProfileImg = false;
-                GridMain.IsLoading = false;
 
                 Device.BeginInvokeOnMainThread(() => {
+                    GridMain.IsLoading = false;
                     ProfileImg.IsVisible = false;
                     lblAlias.IsVisible = true;
                     TTAlertBox_Dialog.ShowMsgDialog(ResourceLoader.Instance.GetString("error"), ResourceLoader.Instance.GetString("msg_err_update"));
