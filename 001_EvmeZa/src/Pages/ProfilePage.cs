@@ -581,7 +581,7 @@ namespace EvmeZa.Pages
             string apiPath = EvmeZa.Constant.TTHttpURL.urlUpdateProfile;
             var rsp = await EvmeZa.General.TTHttp.Instance.PUT(apiPath, true, param).ConfigureAwait(false);
 
-            GridMain.IsLoading = false;
+            Device.BeginInvokeOnMainThread(() => GridMain.IsLoading = false);
             if (rsp.IsSuccess && rsp.Code == 0)
             {
                 // delete photo successfully
