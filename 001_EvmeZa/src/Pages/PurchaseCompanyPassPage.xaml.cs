@@ -120,7 +120,7 @@ namespace EvmeZa.Pages {
         private async void SearchCompanyWithID() {
             string urlCheckUserGroup = TTHttpURL.urlCheckUserGroup.Replace("{userGroupId}", EntCompanyID.Text.Trim());
             GridMain.IsLoading = true;
-            var response = await TTHttp.Instance.POST(urlCheckUserGroup).ConfigureAwait(false);
+            var response = await TTHttp.Instance.POST(urlCheckUserGroup);
             bool wasSuccessful = response.Code == 0;
             GridMain.IsLoading = false;
             if (wasSuccessful) {
@@ -142,6 +142,11 @@ namespace EvmeZa.Pages {
                 } catch {
                     Console.WriteLine("Failed to deserilize SPassCompany object");
                     resetCompanyData();
+                    await Device.InvokeOnMainThreadAsync(() => {
+                        TTAlertBox_Dialog.ShowMsgDialog(ResourceLoader.Instance.GetString("cannot_proceed"), ResourceLoader.Instance.GetString("msg_company_invalid_id") + "\n\n" + ResourceLoader.Instance.GetString("msg_contact_parking_office"), TTAlertType.Alert);
+                        StackSearchResult.IsVisible = false;
+                        UpdateButtonState();
+                    });
                 }
             } else {
                 resetCompanyData();
@@ -395,7 +400,7 @@ namespace EvmeZa.Pages {
                 if (response.Code == 0) {
                     await Device.InvokeOnMainThreadAsync(async () => {
                         await Navigation.PopToRootAsync();
-                        ShowRegCompleteAlert(passCompany.locations[0].name, passCompany.workingCompanyName);
+                        ShowRegCompleteAlert(sLocation.name, passCompany.workingCompanyName);
                     });
                 } else if (response.Code == 5) {
                     resetListViewSelection();
