@@ -107,7 +107,7 @@ namespace EvmeZa.Pages
                 {
                     var lot = SPass.settings.Where(x => x.isPublic && x.lotId == sLotId).FirstOrDefault();
 
-                    if (lot == null || lot.floors == null)
+                    if (lot == null || lot.floors == null || lot.floors.Count == 0)
                     {
                         if (lot == null || !lot.floorId.HasValue)
                         {
