@@ -15,7 +15,7 @@ namespace EvmeZa.Pages
             publicPassView.SetBinding(Expander.CommandProperty, new Binding("publicPassModel.ExpandedCommand", source: this));
             publicPassView.SetBinding(Expander.IsExpandedProperty, new Binding("publicPassModel.IsExpand", source: this));
             publicPassView.SetBinding(VisualElement.IsVisibleProperty, new Binding("publicPassModel.IsVisible", source: this));
-            publicPassView.SetBinding(VisualElement.BackgroundColorProperty, new Binding("parkingSiteModel.ContentColor", source: this));
+            publicPassView.SetBinding(VisualElement.BackgroundColorProperty, new Binding("publicPassModel.ContentColor", source: this));
         }
     }
 }
