@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using EvmeZa.Constant;
 using EvmeZa.General;
@@ -129,6 +130,8 @@ namespace EvmeZa.Pages
 
         void SetupMapPins()
         {
+            if (LocationList == null) return;
+
             if (!IsMapPinUpdated)
             {
                 IsMapPinUpdated = true;
@@ -154,7 +157,7 @@ namespace EvmeZa.Pages
                                 Type = PinType.Place,
                                 Position = mMapPosition,
                                 Label = SourceData[i].buildingName,
-                                Address = lat + "," + lng,
+                                Address = lat.ToString(CultureInfo.InvariantCulture) + "," + lng.ToString(CultureInfo.InvariantCulture),
                                 Icon = BitmapDescriptorFactory.FromBundle("gray_pin")                                
                             };
                             PinList.Add(pin);
@@ -268,7 +271,7 @@ namespace EvmeZa.Pages
 
                 //Query here
                 var locationLatLng = Pin.Address.Split(',');
-                var getLocationData = LocationList.FirstOrDefault(x => (x.gpsInfo.latitude.ToString() == locationLatLng[0]) && (x.gpsInfo.longitude.ToString() == locationLatLng[1]));
+                var getLocationData = LocationList.FirstOrDefault(x => (x.gpsInfo.latitude.ToString(CultureInfo.InvariantCulture) == locationLatLng[0]) && (x.gpsInfo.longitude.ToString(CultureInfo.InvariantCulture) == locationLatLng[1]));
                 if(getLocationData != null)
                 {
                     sPassLocation = getLocationData;
@@ -306,13 +309,15 @@ namespace EvmeZa.Pages
 
         void GetSPassLocationData()
         {
+            GridMain.IsLoading = true;
             System.Threading.Tasks.Task.Run(async () =>
             {
-                GridMain.IsLoading = true;
                 LocationList = await Model.SeasonPassModel.Instance.GetSPassLocations();
-                GridMain.IsLoading = false;
                 Device.BeginInvokeOnMainThread(() =>
                 {
+                    GridMain.IsLoading = false;
+                    IsListDataUpdated = false;
+                    IsMapPinUpdated = false;
                     SetListView();
                 });
             });
@@ -518,7 +523,7 @@ namespace EvmeZa.Pages
 
         private void BtnRemoveFilter_Clicked(object sender, EventArgs e)
         {
-            foreach (var item in LocationList)
+            foreach (var item in LocationList ?? new List<SPassLocationObj>())
             {
                 item.IsExpand = false;
             }
