@@ -106,6 +106,7 @@ namespace EvmeZa.Pages
                 else
                 {
                     LblTurnOnBLE.SetBinding(Label.TextProperty, new Binding("[aicb_msg_turnon_bluetooth]", BindingMode.OneWay, null, null, null, ResourceLoader.Instance));
+                    IsStackBluetoothVisible = true;
                 }
             }
             
@@ -115,6 +116,8 @@ namespace EvmeZa.Pages
         {
             base.OnAppearing();
 
+            TTBleHelper.Instance.BLE.StateChanged -= BLE_StateChanged;
+            TTBleHelper.Instance.BLE.StateChanged += BLE_StateChanged;
             OnAppearingFunc();
         }
 
@@ -122,6 +125,7 @@ namespace EvmeZa.Pages
         {
             base.OnDisappearing();
 
+            TTBleHelper.Instance.BLE.StateChanged -= BLE_StateChanged;
         }
 
         private void SetParkingLot()
@@ -197,7 +201,7 @@ namespace EvmeZa.Pages
                 }
                 else
                 {
-                    currentUtcTime = DateTime.Now;
+                    currentUtcTime = DateTime.UtcNow;
                 }
 
                 IsPassInactive = !TTParkingLotHelper.Instance.CheckSPGateUsable(_sParkingLot, currentUtcTime, true, true);
@@ -220,7 +224,7 @@ namespace EvmeZa.Pages
                         buildingName = _sParkingLot.building.buildingName,
                         passName = _sParkingLot.userSeasonPass.parkingRateName,
                         expiredDate = sParkingLot.userSeasonPass.expiredDate,
-                        passExpiredDate = (!string.IsNullOrEmpty(sParkingLot.userSeasonPass.expiredDate)) ? (TTDateTime.getFullDate(sParkingLot.userSeasonPass.expiredDate, false) ?? "") : "-",
+                        passExpiredDate = (!string.IsNullOrEmpty(sParkingLot.userSeasonPass.expiredDate)) ? (TTDateTime.getFullDate(TTDateTime.UTCtoLocal(sParkingLot.userSeasonPass.expiredDate), false) ?? "") : "-",
                     };
                     if (sParkingLot.passRateSetting != null)
                     {
