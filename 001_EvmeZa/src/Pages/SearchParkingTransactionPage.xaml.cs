@@ -204,7 +204,7 @@ namespace EvmeZa.Pages
                 EntSearchText.Text = oriSearchText;
             }
 
-            if (string.IsNullOrWhiteSpace(EntSearchText.Text) && validation)
+            if (string.IsNullOrWhiteSpace(EntSearchText.Text))
             {
                 SearchBtn.IsSetDisabled = true;
             }
