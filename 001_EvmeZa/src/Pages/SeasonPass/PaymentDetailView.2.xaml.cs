@@ -294,6 +294,7 @@ namespace EvmeZa.Pages.SeasonPass
             var contractFee = Math.Round(setting.contract_fee, 2, MidpointRounding.AwayFromZero);
             var contractFeeString = string.Format("RM {0:n2}", contractFee);
             lblPContractFee.Text = contractFeeString;
+            lblTotalContractFee.Text = contractFeeString;
             // Contract tax
             var contractTax = Math.Round(contractFee * (setting.contract_tax / 100), 2, MidpointRounding.AwayFromZero);
             var contractTaxString = String.Format("RM {0:n2}", contractTax);
@@ -306,6 +307,7 @@ namespace EvmeZa.Pages.SeasonPass
             var adminFee = Math.Round(setting.admin_fee, 2, MidpointRounding.AwayFromZero);
             var adminFeeString = string.Format("RM {0:n2}", adminFee);
             lblPAdminFee.Text = adminFeeString;
+            lblTotalAdminFee.Text = adminFeeString;
             // Admin tax
             var adminFeeTax = Math.Round(adminFee * (setting.admin_tax / 100), 2, MidpointRounding.AwayFromZero);
             var adminTaxString = String.Format("RM {0:n2}", adminFeeTax);
@@ -319,11 +321,13 @@ namespace EvmeZa.Pages.SeasonPass
             var cardDepFeeString = string.Format("RM {0:n2}", cardFee);
             lblCardCount.Text = $"{ColorExt.cardCountLabel}";
             lblPCardFee.Text = cardDepFeeString;
+            lblTotalCardFee.Text = cardDepFeeString;
 
             // Product Misc Fee
             var miscFees = Math.Round(setting.miscellaneous_fee, 2, MidpointRounding.AwayFromZero);
             var miscFeesString = string.Format("RM {0:n2}", miscFees);
             lblPMiscFee.Text = miscFeesString;
+            lblTotalMiscFee.Text = miscFeesString;
             // Product Misc Fee tax
             var miscFeeTax = Math.Round(miscFees * (setting.misc_tax / 100), 2, MidpointRounding.AwayFromZero);
             var miscTotalTaxString = string.Format("RM {0:n2}", miscFeeTax);
@@ -336,6 +340,7 @@ namespace EvmeZa.Pages.SeasonPass
             var discountFee = Math.Round(setting.discount, 2, MidpointRounding.AwayFromZero);
             var discountFeeString = string.Format("RM {0:n2}", discountFee);
             lblPDiscountFee.Text = discountFeeString;
+            lblTotalDiscountFee.Text = discountFeeString;
             // Discount tax
             var discountFeeTax = Math.Round(discountFee * (setting.discount_tax / 100), 2, MidpointRounding.AwayFromZero);
             var discTotalTaxString = String.Format("RM {0:n2}", discountFeeTax);
