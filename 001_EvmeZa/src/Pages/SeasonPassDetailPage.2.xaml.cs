@@ -444,7 +444,7 @@ namespace EvmeZa.Pages
             Task.Run(async () =>
             {
                 //shows loading indicator
-                GridMain.IsLoading = true;
+                Device.BeginInvokeOnMainThread(() => GridMain.IsLoading = true);
 
                 using (MultipartFormDataContent formData = new MultipartFormDataContent())
                 {
@@ -460,7 +460,7 @@ namespace EvmeZa.Pages
 
                     HttpResponseObj httpResponse = await TTHttp.Instance.PUT(urlReq, formData);
                 
-                    GridMain.IsLoading = false;
+                    Device.BeginInvokeOnMainThread(() => GridMain.IsLoading = false);
 
                     if (httpResponse.Code == 0)
                     {
@@ -495,6 +495,16 @@ namespace EvmeZa.Pages
                         });
                     }
 
+                }
+            }).ContinueWith(t =>
+            {
+                if (t.Exception != null)
+                {
+                    Device.BeginInvokeOnMainThread(() =>
+                    {
+                        GridMain.IsLoading = false;
+                        TTAlertBox_Dialog.ShowMsgDialog(ResourceLoader.Instance.GetString("error"), ResourceLoader.Instance.GetString("msg_err_update"), TTAlertType.Alert);
+                    });
                 }
             });
         }
@@ -603,7 +613,7 @@ namespace EvmeZa.Pages
             {
                 cancelPassDialog.Dismiss();
 
-                Task.Run(() => CancelPass());
+                Device.BeginInvokeOnMainThread(() => CancelPass());
             }));
 
             await cancelPassDialog.ShowAsync(false);
