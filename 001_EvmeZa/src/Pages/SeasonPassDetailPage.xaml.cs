@@ -408,11 +408,14 @@ namespace EvmeZa.Pages
 
         private void SkipPaymentAndUpdateStatus(SeasonPassObj pData) 
         {
-            Task.Run(async () =>
+            Device.BeginInvokeOnMainThread(async () =>
             {
                 GridMain.IsLoading = true;
-                bool isSuccess = await SeasonPassModel.Instance.UploadPaymentReceiptPopupForZeroFee(pData, Navigation);
-                if (isSuccess)
+                try
+                {
+                    await SeasonPassModel.Instance.UploadPaymentReceiptPopupForZeroFee(pData, Navigation);
+                }
+                finally
                 {
                     GridMain.IsLoading = false;
                 }
