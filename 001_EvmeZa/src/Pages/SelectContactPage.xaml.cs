@@ -39,7 +39,7 @@ namespace EvmeZa.Pages {
 			Task.Run(async ()=>
 			{
 				await contactsModel.LoadContactAsync();
-				GridMain.IsLoading = false;
+				Device.BeginInvokeOnMainThread(() => GridMain.IsLoading = false);
 			});
 		}
 		protected override bool OnBackButtonPressed()
@@ -117,7 +117,7 @@ namespace EvmeZa.Pages {
 			if (Navigation.NavigationStack.Count > 3) {
 				Navigation.PopAsync();
 			}
-			lvUserContacts.SelectedItem = null;
+			lvContactNumber.SelectedItem = null;
 		}
 	}
 }
