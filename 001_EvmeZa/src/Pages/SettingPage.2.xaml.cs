@@ -56,6 +56,7 @@ namespace EvmeZa.Pages
         {
             if(!GetSecurityTime)
             {
+                CheckTimerOnOff();
                 await Global.HideAfterSecondAsync(LocalizationResourceManager.Current["generalerr"],2);
                 return;
             }
@@ -149,7 +150,7 @@ namespace EvmeZa.Pages
             }
             else
             {
-                Navigation.InsertPageBefore(new LoginPage(), Application.Current.MainPage);
+                Application.Current.MainPage = new LoginPage();
             }
         }
 
@@ -228,13 +229,14 @@ namespace EvmeZa.Pages
 
             if (AppSetting.DebugMode == "False" || AppSetting.DebugMode == "false")
             {
-                MessagingCenter.Unsubscribe<ContentView>(this, Constant.MessagingCenterName.DebuggerSelectedMessage);
+                MessagingCenter.Unsubscribe<ContentView>(ContentView, Constant.MessagingCenterName.DebuggerSelectedMessage);
                 Global.IsDebugger = false;
             }
             else
             {
                 if (Global.IsDebugger)
                 {
+                    MessagingCenter.Unsubscribe<ContentView>(ContentView, Constant.MessagingCenterName.DebuggerSelectedMessage);
                     MessagingCenter.Subscribe<ContentView>(ContentView, Constant.MessagingCenterName.DebuggerSelectedMessage,
                     (sender) =>
                     {
@@ -357,11 +359,11 @@ namespace EvmeZa.Pages
                 var userTimeFormatResponse = await UserService.PutUserDetail("15", null);
                 if (userTimeFormatResponse.status == "success")
                 {
-                    setTimeFormatText(AppTimeFormat.TimeFormatTwelveHour);
+                    Device.BeginInvokeOnMainThread(() => setTimeFormatText(AppTimeFormat.TimeFormatTwelveHour));
                 }
                 else
                 {
-                    Toast.ShowErr(userTimeFormatResponse.message);
+                    Device.BeginInvokeOnMainThread(() => Toast.ShowErr(userTimeFormatResponse.message));
                 }
             }).Forget(t);
         }
@@ -377,12 +379,12 @@ namespace EvmeZa.Pages
                 var userTimeFormatResponse = await UserService.PutUserDetail("14", null);
                 if (userTimeFormatResponse.status == "success")
                 {
-                    setTimeFormatText(AppTimeFormat.TimeFormatTwentyFourHour);
+                    Device.BeginInvokeOnMainThread(() => setTimeFormatText(AppTimeFormat.TimeFormatTwentyFourHour));
                     AddOrUpdateAppSetting(AppSettingKey.TimeFormat, AppTimeFormat.TimeFormatTwentyFourHour);
                 }
                 else
                 {
-                    Toast.ShowErr(userTimeFormatResponse.message);
+                    Device.BeginInvokeOnMainThread(() => Toast.ShowErr(userTimeFormatResponse.message));
                 }
             }).Forget(t);
         }
@@ -395,12 +397,12 @@ namespace EvmeZa.Pages
                 var userDateFormatResponse = await UserService.PutUserDetail(null, (int)DateFormatEnum.AppDateFormatDDMMYY);
                 if (userDateFormatResponse.status == "success")
                 {
-                    setDateFormatText(AppDateFormat.DateFormatDDMMM);
+                    Device.BeginInvokeOnMainThread(() => setDateFormatText(AppDateFormat.DateFormatDDMMM));
                     AddOrUpdateAppSetting(AppSettingKey.DateFormat, AppDateFormat.DateFormatDDMMM);
                 }
                 else
                 {
-                    Toast.ShowErr(userDateFormatResponse.message);
+                    Device.BeginInvokeOnMainThread(() => Toast.ShowErr(userDateFormatResponse.message));
                 }
             }).Forget(t);
         }
@@ -413,12 +415,12 @@ namespace EvmeZa.Pages
                 var userDateFormatResponse = await UserService.PutUserDetail(null, (int)DateFormatEnum.AppDateFormatMMDDYYYY);
                 if (userDateFormatResponse.status == "success")
                 {
-                    setDateFormatText(AppDateFormat.DateFormatMMDDYY);
+                    Device.BeginInvokeOnMainThread(() => setDateFormatText(AppDateFormat.DateFormatMMDDYY));
                     AddOrUpdateAppSetting(AppSettingKey.DateFormat, AppDateFormat.DateFormatMMDDYY);
                 }
                 else
                 {
-                    Toast.ShowErr(userDateFormatResponse.message);
+                    Device.BeginInvokeOnMainThread(() => Toast.ShowErr(userDateFormatResponse.message));
                 }
             }).Forget(t);
         }
@@ -561,11 +563,14 @@ namespace EvmeZa.Pages
                     if (userLanguageResponse.status == "success")
                     {
                         AddOrUpdateAppSetting(AppSettingKey.Language, type);
-                        setLanguageText(type);
-                        MessagingCenter.Send(this, MessagingCenterName.ChangeLanguage);
-                        this.PageDispose();
-                        var NewPage = new SettingPage() { Title = LocalizationResourceManager.Current["setting"] };
-                        PageHelper.NavigatePageAsync(NewPage, false, NavigationBarVisibility.Visible, MenuNavigationPage, ResetPage);
+                        Device.BeginInvokeOnMainThread(() =>
+                        {
+                            setLanguageText(type);
+                            MessagingCenter.Send(this, MessagingCenterName.ChangeLanguage);
+                            this.PageDispose();
+                            var NewPage = new SettingPage() { Title = LocalizationResourceManager.Current["setting"] };
+                            PageHelper.NavigatePageAsync(NewPage, false, NavigationBarVisibility.Visible, MenuNavigationPage, ResetPage);
+                        });
                     }
                 }).Forget(t);
             }
