@@ -162,6 +162,8 @@ namespace EvmeZa.Pages
         {
             if (string.IsNullOrEmpty(EntryRetypePassword.Text))
             {
+                isRetypeValid = false;
+                ValidateFields();
                 return;
             }
 
