@@ -49,7 +49,7 @@ namespace EvmeZa.Pages
 
 		protected override bool OnBackButtonPressed()
 		{
-			if(btnOTPModel.IsOTPSent)
+			if(btnOTPModel != null && btnOTPModel.IsOTPSent)
 			{
 				btnOTPModel.StopTimer();
 			}
@@ -81,7 +81,7 @@ namespace EvmeZa.Pages
 				DateTime prefDateTime = Preferences.Get("SIGNUP_OTP_REQUESTED_DATE_TIME", DateTime.UtcNow);
 				TimeSpan currentSpanTime = DateTime.UtcNow - prefDateTime;
 				
-				if (currentSpanTime.TotalMinutes > 5d || currentSpanTime.Seconds <= 0)
+				if (currentSpanTime.TotalMinutes > 5d || currentSpanTime.TotalSeconds <= 0)
 				{
 					ResetOTPConstants();
 
@@ -182,6 +182,13 @@ namespace EvmeZa.Pages
 					var returnObj = JsonConvert.DeserializeObject<VerificationReturnObj>(Prefer_Verfier);
 					Verifier = returnObj;
 				}
+			}
+
+			if (Verifier == null)
+			{
+				TTAlertBox_Dialog.ShowMsgDialog(ResourceLoader.Instance.GetString("verification_failed"), ResourceLoader.Instance.GetString("err_otp_expired"), TTAlertType.Alert);
+				StackPinEntry.ResetPin();
+				return;
 			}
 
 			var expiredDate = DateTime.ParseExact(Verifier.expiredDate, "M/d/yyyy h:mm:ss tt", CultureInfo.InvariantCulture);
