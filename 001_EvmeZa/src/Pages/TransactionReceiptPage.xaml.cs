@@ -79,7 +79,7 @@ namespace EvmeZa.Pages
             StackEmptyView.SetBinding(VisualElement.IsVisibleProperty, new Binding
             {
                 Path = nameof(TransactionReceiptModel.Instance.pReceiptData),
-                Converter = new Xamarin.CommunityToolkit.Converters.ListIsNotNullOrEmptyConverter(),
+                Converter = new Xamarin.CommunityToolkit.Converters.ListIsNullOrEmptyConverter(),
                 Source = TransactionReceiptModel.Instance
             });
             lvTransactionReceipt.SetBinding(ItemsView<Cell>.ItemsSourceProperty, nameof(TransactionReceiptModel.Instance.pReceiptData));
