@@ -142,8 +142,7 @@ namespace EvmeZa.Pages
             };
 
             var apiReturn = await TTHttp.Instance
-                .POST(TTHttpURL.urlPhoneVerification, parameter, true)
-                .ConfigureAwait(false);
+                .POST(TTHttpURL.urlPhoneVerification, parameter, true);
 
             GridMain.IsLoading = false;
 
