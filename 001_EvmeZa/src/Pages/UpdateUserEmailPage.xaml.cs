@@ -74,7 +74,7 @@ namespace EvmeZa.Pages
             var contentStr = CommonService.SerializeDict(param);
             var url = TTHttpURL.urlUpdateProfile;
 
-            var response = await EvmeZa.General.TTHttp.Instance.PUT(url, true, contentStr).ConfigureAwait(false);
+            var response = await EvmeZa.General.TTHttp.Instance.PUT(url, true, contentStr);
             GridMain.IsLoading = false;
             if (response.IsSuccess && response.Code == 0)
             {
