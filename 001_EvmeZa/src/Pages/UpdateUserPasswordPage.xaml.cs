@@ -53,7 +53,7 @@ namespace EvmeZa.Pages
 
             EntryNewPass.EntryText.Completed += (s, e) =>
             {
-                if (!string.IsNullOrEmpty(EntryCurrentPass.Text) && !isRetypePassValid)
+                if (!string.IsNullOrEmpty(EntryNewPass.Text) && !isRetypePassValid)
                     EntryRetypePass.Focus();
             };
             EntryCurrentPass.EntryText.TextChanged += EntryCurrentPass_TextChanged;
@@ -129,7 +129,7 @@ namespace EvmeZa.Pages
 
             string url = TTHttpURL.urlUpdateProfile;
             HttpResponseObj result = await TTHttp.Instance.PUT(url, true, json).ConfigureAwait(false);
-            this.GridMain.IsLoading = false;
+            Device.BeginInvokeOnMainThread(() => this.GridMain.IsLoading = false);
             if (result.IsSuccess && result.Code == 0)
             {
                 SettingInfo.Password = md5NewPass;
