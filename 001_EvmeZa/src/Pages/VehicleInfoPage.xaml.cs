@@ -92,7 +92,7 @@ namespace EvmeZa.Pages
             string jSONString2 = CommonService.SerializeDict(postObj);
 
 			// Fire Update
-			HttpResponseObj response = await TTHttp.Instance.PUT(TTHttpURL.urlUpdateProfile, true, jSONString2).ConfigureAwait(false);
+			HttpResponseObj response = await TTHttp.Instance.PUT(TTHttpURL.urlUpdateProfile, true, jSONString2);
 
 			GridMain.IsLoading = false;
 
