@@ -36,7 +36,10 @@ namespace EvmeZa.Pages
             base.OnAppearing();
             if(CommonService.IsOnline == false)
             {
-                Navigation.PopAsync();
+                Device.BeginInvokeOnMainThread(async () =>
+                {
+                    await Rg.Plugins.Popup.Services.PopupNavigation.Instance.RemovePageAsync(this);
+                });
                 return;
             }
 
