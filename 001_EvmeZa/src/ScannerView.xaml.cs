@@ -15,6 +15,8 @@ namespace EvmeZa
         string TitleText, DescText;
         Action CloseAction;
         Action<string> OnScanned;
+        Action SavedCloseAction;
+        Action<string> SavedOnScanned;
 
 
         public ScannerView(string title, Action<string> scannedAction, string desc = null, Action BackBtnClicked = null)
@@ -23,6 +25,8 @@ namespace EvmeZa
             this.DescText = desc;
             this.CloseAction = BackBtnClicked;
             this.OnScanned = scannedAction;
+            this.SavedCloseAction = BackBtnClicked;
+            this.SavedOnScanned = scannedAction;
             InitializeComponent();
             SetupUI();
         }
@@ -37,6 +41,8 @@ namespace EvmeZa
         protected override void OnAppearing()
         {
             base.OnAppearing();
+            CloseAction = SavedCloseAction;
+            OnScanned = SavedOnScanned;
             startScanner();
         }
 
