@@ -118,7 +118,7 @@ namespace EvmeZa.SystemService
                 {
                     return new System.IO.MemoryStream(resizedByte);
                 },
-                _fileName = this._fileName + "." + FileExtension
+                _fileName = this._fileName
             };
 
             return FileData;
@@ -193,13 +193,13 @@ namespace EvmeZa.SystemService
                     {
                         // The hash input includes the current UTC time, so calls made at different
                         // seconds give different names.
-                        string uidRename = SettingInfo.User_ID + DateTime.UtcNow.ToString("yyyy-mm-dd HH:mm:ss");
+                        string uidRename = SettingInfo.User_ID + DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss");
 
                         return SettingInfo.User_ID + "-" + CommonService.MD5Hash(uidRename);
                     }
                 case NameFormat.Attachment:
                     {
-                        string uidRename = SettingInfo.User_ID + DateTime.UtcNow.ToString("yyyy-mm-dd HH:mm:ss");
+                        string uidRename = SettingInfo.User_ID + DateTime.UtcNow.ToString("yyyy-MM-dd HH:mm:ss");
                         // A device name longer than 15 characters is cut, so
                         // "receipt_from_parking.pdf" becomes "receipt_from_pa_"; a null device
                         // name adds nothing.
