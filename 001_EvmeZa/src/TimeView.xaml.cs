@@ -27,6 +27,7 @@ namespace EvmeZa {
         // Any assignment marks the field as set, even one that repeats the default, so
         // SetLabelText shows valueStr from then on instead of the title.
         this.isValueSet = true;
+        this.valueStr = value.ToString(_format, TTDateTime.ci);
         this.SetLabelText();
       }
     }
