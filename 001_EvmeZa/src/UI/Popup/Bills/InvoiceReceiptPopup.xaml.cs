@@ -59,12 +59,11 @@ namespace EvmeZa.UI.Popup.Bills
             {
                 CommonService.RequestAppPermission(AppPermission.Storage, (bool isAllowed) =>
                 {
-                    Device.BeginInvokeOnMainThread(async () =>
+                    Device.BeginInvokeOnMainThread(() =>
                     {
                         if (isAllowed)
                         {
                             ExportSeasonPassInvoice(selectedData);
-                            await PopupNavigation.Instance.PopAsync(false);
                         }
                     });
                 });
@@ -192,12 +191,11 @@ namespace EvmeZa.UI.Popup.Bills
             {
                 CommonService.RequestAppPermission(AppPermission.Storage, (bool isAllowed) =>
                 {
-                    Device.BeginInvokeOnMainThread(async () =>
+                    Device.BeginInvokeOnMainThread(() =>
                     {
                         if (isAllowed)
                         {
                             ExportSeasonPassReceipt(selectedData);
-                            await PopupNavigation.Instance.PopAsync(false);
                         }
                     });
                 });
