@@ -39,7 +39,7 @@ namespace EvmeZa.UI.Popup.SeasonPass
             if (!isMatched)
                 return;
 
-            BtnConfirm.IsSetDisabled = (string.IsNullOrEmpty(EntCardNum.Text) || string.IsNullOrWhiteSpace(EntCardNum.Text) );
+            BtnConfirm.IsSetDisabled = (string.IsNullOrWhiteSpace(EntCardNum.Text) && string.IsNullOrWhiteSpace(EntCarPlateNum.Text));
             EntCardNum.HideAlertText();
         }
 
@@ -52,7 +52,7 @@ namespace EvmeZa.UI.Popup.SeasonPass
                 return;
             }
 
-            BtnConfirm.IsSetDisabled = (string.IsNullOrEmpty(EntCarPlateNum.Text) || string.IsNullOrWhiteSpace(EntCarPlateNum.Text));
+            BtnConfirm.IsSetDisabled = (string.IsNullOrWhiteSpace(EntCardNum.Text) && string.IsNullOrWhiteSpace(EntCarPlateNum.Text));
         }
 
         private void ConfirmTapped(object sender, EventArgs e)
