@@ -18,25 +18,38 @@ namespace EvmeZa.Utils
             Document sourceDocument = null;
             PdfCopy pdfCopyProvider = null;
 
+            System.IO.FileStream outputStream = null;
+            try
+            {
             sourceDocument = new Document();
-            pdfCopyProvider = new PdfCopy(sourceDocument, new System.IO.FileStream(output, System.IO.FileMode.Create));
+            outputStream = new System.IO.FileStream(output, System.IO.FileMode.Create);
+            pdfCopyProvider = new PdfCopy(sourceDocument, outputStream);
 
             sourceDocument.Open();
 
             for (int f = 0; f < files.Length-1; f++)
             {
-                int pages = TotalPageCount(files[f]);
-
                 reader = new PdfReader(files[f]);
+                int pages = reader.NumberOfPages;
+
                 for (int i = 1; i <= pages; i++)
                 {
                     var importedPage = pdfCopyProvider.GetImportedPage(reader, i);
                     pdfCopyProvider.AddPage(importedPage);
                 }
                 reader.Close();
+                reader = null;
             }
 
             sourceDocument.Close();
+            }
+            finally
+            {
+                if (reader != null)
+                    reader.Close();
+                if (outputStream != null)
+                    outputStream.Dispose();
+            }
         }
 
         private static int TotalPageCount(string file)
