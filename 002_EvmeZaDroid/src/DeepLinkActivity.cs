@@ -30,6 +30,10 @@ namespace EvmeZa.Droid
                 }
                 else
                 {
+                    Intent.AddFlags(ActivityFlags.ReorderToFront);
+
+                    Intent.SetClass(this, typeof(MainActivity));
+                    StartActivity(Intent);
                     this.Finish();
                 }
             }
