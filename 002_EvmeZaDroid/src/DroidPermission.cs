@@ -48,7 +48,7 @@ namespace EvmeZa.Droid
 
         public static string[] GetAllPermission()
         {
-            if(Build.VERSION.SdkInt >= BuildVersionCodes.S)
+            if(Build.VERSION.SdkInt >= BuildVersionCodes.Tiramisu)
             {
                 return ALL_PERMISSIONS_API33;
             }
