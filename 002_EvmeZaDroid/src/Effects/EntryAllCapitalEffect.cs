@@ -18,7 +18,7 @@ namespace EvmeZa.Droid.Effects
                 if (!(Control is EditText editText))
                     return;
 
-                editText.InputType = InputTypes.TextFlagCapCharacters;
+                editText.InputType = InputTypes.ClassText | InputTypes.TextFlagCapCharacters;
 
                 var filters = new List<IInputFilter>(editText.GetFilters());
                 filters.Add(new InputFilterAllCaps());
