@@ -66,7 +66,6 @@ namespace EvmeZa.Droid.Effects
                     if (Element is Xamarin.Forms.Layout)
                     {
                         var element = (Xamarin.Forms.Layout)Element;
-                        _padding = element.Padding;
 
                         if (safeInsets.Top > 0)
                         {
@@ -76,7 +75,6 @@ namespace EvmeZa.Droid.Effects
                     else if (Element is Xamarin.Forms.ImageButton)
                     {
                         var element = (Xamarin.Forms.ImageButton)Element;
-                        _padding = element.Margin;
 
                         if (safeInsets.Top > 0)
                         {
