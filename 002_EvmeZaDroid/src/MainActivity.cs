@@ -269,7 +269,6 @@ namespace EvmeZa.Droid
                 {
                     if (SettingInfo.IsDebug)
                     {
-                        FilePickCancelled?.Invoke(null, System.EventArgs.Empty);
                         System.Console.Write(ex);
                         AlertDialog.Builder dialog = new AlertDialog.Builder(this);
                         dialog.SetTitle("File Pick Lang Exception");
@@ -285,7 +284,6 @@ namespace EvmeZa.Droid
                     if (SettingInfo.IsDebug)
                     {
 
-                        FilePickCancelled?.Invoke(null, System.EventArgs.Empty);
                         System.Console.Write(ex);
                         AlertDialog.Builder dialog = new AlertDialog.Builder(this);
                         dialog.SetTitle("File Pick Exception");
