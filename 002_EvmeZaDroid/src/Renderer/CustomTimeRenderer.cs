@@ -24,6 +24,8 @@ namespace EvmeZa.Droid.Renderer
         {
             if (Element == null) return base.CreateTimePickerDialog(hours, minutes);
 
+            hr = hours;
+            min = minutes;
             TimePickerDialog dialog = new TimePickerDialg(context, null, hours, minutes, false, OnTimeSelected);
 
             dialog.ShowEvent += Dialog_ShowEvent;
