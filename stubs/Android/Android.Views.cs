@@ -137,6 +137,17 @@ namespace Android.Views
             child.Parent = this;
         }
 
+        public void AddView(View child, LayoutParams @params) => AddView(child);
+
+        public class LayoutParams : Java.Lang.Object
+        {
+            public const int MatchParent = -1;
+
+            public LayoutParams(int width, int height)
+            {
+            }
+        }
+
         public override View FindViewById(int id) =>
             base.FindViewById(id) ?? children.Select(child => child.FindViewById(id)).FirstOrDefault(view => view != null);
 

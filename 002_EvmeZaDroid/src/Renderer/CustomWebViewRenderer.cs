@@ -49,6 +49,8 @@ namespace EvmeZa.Droid.Renderer
             var tempWebView = new WebView(view.Context);
             tempWebView.Settings.JavaScriptEnabled = true;
             tempWebView.Settings.SetSupportMultipleWindows(true);
+            tempWebView.SetWebViewClient(new PopupWebViewClient(tempWebView, view));
+            view.AddView(tempWebView, new ViewGroup.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent));
 
             WebView.WebViewTransport transport = (WebView.WebViewTransport)resultMsg.Obj;
 
