@@ -99,14 +99,14 @@ namespace EvmeZa.Droid
             var inputManager = Application.Context.GetSystemService(Context.InputMethodService);
             if (inputManager != null)
             {
-                if (Application.Context is Android.App.Activity)
+                var activity = MainActivity.getInstance() as Android.App.Activity;
+                if (activity != null)
                 {
-                    var activity = Application.Context as Android.App.Activity;
                     var v = activity.CurrentFocus;
                     var windowToken = (v == null) ? null : v.WindowToken;
                     if (Build.VERSION.SdkInt >= BuildVersionCodes.P)
                     {
-                        ((InputMethodService)inputManager).RequestHideSelf(0);
+                        ((InputMethodManager)inputManager).HideSoftInputFromWindow(windowToken, HideSoftInputFlags.None);
                     }
                     else
                     {
@@ -208,6 +208,10 @@ namespace EvmeZa.Droid
             {
                 return null;
             }
+            finally
+            {
+                webClient.Dispose();
+            }
 
             webClient.DownloadDataCompleted += (s, e) => {
 
@@ -286,7 +290,7 @@ namespace EvmeZa.Droid
                 }
                 catch (Exception e)
                 {
-
+                    Android.Widget.Toast.MakeText(Android.App.Application.Context, e.Message, Android.Widget.ToastLength.Short).Show();
                 }
             }
 
@@ -307,7 +311,7 @@ namespace EvmeZa.Droid
 
             if (extension.Substring(1).ToLower().Equals("pdf") || extension.Substring(1).ToLower().Equals("apk"))
             {
-                request.SetMimeType("application/" + extension.Substring(1));
+                request.SetMimeType(extension.Substring(1).ToLower().Equals("apk") ? "application/vnd.android.package-archive" : "application/" + extension.Substring(1));
             }
             else if (extension.Substring(1).ToLower().Equals("doc"))
             {
@@ -354,7 +358,7 @@ namespace EvmeZa.Droid
             sendIntent.SetType("text/plain");
             sendIntent.AddFlags(ActivityFlags.NewDocument);
             sendIntent.PutExtra(Intent.ExtraText, url);
-            Application.Context.StartActivity(Android.Content.Intent.CreateChooser(sendIntent, ""));
+            Application.Context.StartActivity(Android.Content.Intent.CreateChooser(sendIntent, "").AddFlags(ActivityFlags.NewTask));
         }
 
         public string GetDownloadPath(string folder = null, bool isAppGroupFolder = false)
