@@ -40,6 +40,7 @@ namespace EvmeZa.Droid
             if (appWidgetId == 0)
             {
                 Finish();
+                return;
             }
             try
             {
