@@ -70,7 +70,7 @@ namespace EvmeZa.Droid.Views
 
         public void StopCapture()
         {
-            if (_cameraCaptureSession != null)
+            if (_cameraCaptureSession != null || mBackgroundThread != null)
             {
                 closeCamera();
             }
@@ -93,12 +93,12 @@ namespace EvmeZa.Droid.Views
         {
             try
             {
-                StartBackgroundThread();
                 _cameraID = manager.GetCameraIdList()[0];
                 if (ContextCompat.CheckSelfPermission(MainActivity.getInstance(), Manifest.Permission.Camera) != Permission.Granted)
                 {
                     return;
                 }
+                StartBackgroundThread();
                 SetCameraOutput();
 
                 try
@@ -158,6 +158,7 @@ namespace EvmeZa.Droid.Views
                     }
                 }
             }
+            texture = textureView.SurfaceTexture;
 
             var options = new BarcodeScannerOptions.Builder()
                 .SetBarcodeFormats(Barcode.FormatQrCode)
@@ -234,7 +235,7 @@ namespace EvmeZa.Droid.Views
                 var bigEnough = new List<Android.Util.Size>();
                 double w = textureViewWidth, h = textureViewHeight;
                 double minRatio = 9999;
-                int idx = 0;
+                int idx = -1;
                 for (int i = 0; i < choices.Length; i++)
                 {
                     var option = choices[i];
@@ -249,7 +250,7 @@ namespace EvmeZa.Droid.Views
                         }
                     }
                 }
-                if (idx == 0)
+                if (idx == -1)
                 {
                     var hdPreview = choices.FirstOrDefault(x => x.Height == 1280);
                     if (hdPreview != null) 
@@ -317,7 +318,7 @@ namespace EvmeZa.Droid.Views
             public bool OnSurfaceTextureDestroyed(SurfaceTexture surface)
             {
                 cameraPreview.closeCamera();
-                return false;
+                return true;
             }
 
             public void OnSurfaceTextureSizeChanged(SurfaceTexture surface, int width, int height)
@@ -348,11 +349,17 @@ namespace EvmeZa.Droid.Views
 
             public override void OnError(CameraDevice camera, [GeneratedEnum] CameraError error)
             {
-                cameraPreview._cameraDevice.Close();
+                camera.Close();
+                cameraPreview._cameraDevice = null;
             }
 
             public override void OnOpened(CameraDevice camera)
             {
+                if (cameraPreview.mBackgroundThread == null)
+                {
+                    camera.Close();
+                    return;
+                }
                 cameraPreview.isCapturing = true;
                 cameraPreview._cameraDevice = camera;
                 cameraPreview.createCameraPreview();
@@ -392,7 +399,7 @@ namespace EvmeZa.Droid.Views
         {
             var image = reader.AcquireLatestImage();
             if (image == null) return;
-            if (!IsProcessingImg)
+            if (!IsProcessingImg && isScanning)
             {
                 ScanWithBarCodeDetector(image);
             }
