@@ -421,7 +421,7 @@ namespace EvmeZa.Pages
                             {"discount", "0"},
                             {"promoCode", ""},
                             {"taxAmount", string.Format("{0}", this.billData.taxAmount)},
-                            {"total", string.Format("{0}",this.billData.total)},
+                            {"total", this.billData.total.ToString(System.Globalization.CultureInfo.InvariantCulture)},
                             {"timezone", CommonService.GetDeviceTimeZone() ?? ""},
                             {"companyId", string.Format("{0}", this.billData.companyId)},
                             {"parkingEntryStatus", "4"},

@@ -489,7 +489,7 @@ namespace EvmeZa.Pages
                 {"taxAmount", string.Format("{0}", paymentDetail.taxAmount) },
                 {"taxType", string.Format("{0}", paymentDetail.taxType) },
                 {"amount", string.Format("{0}", paymentDetail.totalPay) },
-                {"total", string.Format("{0}", paymentDetail.netPay) },
+                {"total", paymentDetail.netPay.ToString(System.Globalization.CultureInfo.InvariantCulture) },
                 {"timezone", CommonService.GetDeviceTimeZone() ?? "" },
 
                 {"companyId", string.Format("{0}", parkingDetail.company.companyId) },

@@ -63,7 +63,7 @@ namespace EvmeZa.Pages
             Dictionary<string, string> body = new Dictionary<string, string>()
             {
                 { "id", $"{parkingDetail.parkingEntriesId}" },
-                { "total", $"{paymentDetail.netPay}" },
+                { "total", paymentDetail.netPay.ToString(System.Globalization.CultureInfo.InvariantCulture) },
                 { "custEmail", SettingInfo.Email??"" },
                 { "custName", SettingInfo.UserFullName??"" },
                 { "custPhone", SettingInfo.UserName??"" },

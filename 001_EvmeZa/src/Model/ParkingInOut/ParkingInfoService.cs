@@ -356,7 +356,7 @@ namespace EvmeZa.Model.ParkingInOut
                 {"taxAmount", $"{paymentDetail.taxAmount}"},
                 {"taxType", $"{paymentDetail.taxType}"},
                 {"amount", $"{paymentDetail.totalPay}"},
-                {"total", $"{paymentDetail.netPay}"},
+                {"total", paymentDetail.netPay.ToString(CultureInfo.InvariantCulture)},
                 {"timezone", CommonService.GetDeviceTimeZone() ?? ""},
                 {"companyId", $"{parkingDetail.company.companyId}"},
                 {"parkingGroupType", isSeasonPass?"1":"0" },
