@@ -526,7 +526,7 @@ namespace EvmeZa.Pages
 
                 if (isVerified)
                 {
-                    parkingDetail = await TransactionHelper.Instance.GetParkingStatus();
+                    parkingDetail = await TransactionHelper.Instance.GetParkingStatus() ?? parkingDetail;
 
                     SetExitParkingMode(ParkingState.BasicEntryCountdown);
                 }
