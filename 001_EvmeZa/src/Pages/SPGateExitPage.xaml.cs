@@ -241,7 +241,7 @@ namespace EvmeZa.Pages
                     };
                     // A non-empty expiry string is formatted as a full date, or shown as "" if the
                     // formatter returns null. A null or empty expiry is shown as "-".
-                    passInfo.passExpiredDate = !string.IsNullOrEmpty(sParkingLot.userSeasonPass.expiredDate) ? TTDateTime.getFullDate(sParkingLot.userSeasonPass.expiredDate, false) ?? "" : "-";
+                    passInfo.passExpiredDate = !string.IsNullOrEmpty(sParkingLot.userSeasonPass.expiredDate) ? TTDateTime.getFullDate(TTDateTime.UTCtoLocal(sParkingLot.userSeasonPass.expiredDate), false) ?? "" : "-";
 
                     if (sParkingLot.passRateSetting != null)
                     {

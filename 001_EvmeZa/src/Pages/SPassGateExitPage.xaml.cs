@@ -116,7 +116,7 @@ namespace EvmeZa.Pages
                         buildingName = _sParkingLot.building.buildingName,
                         passName = ParkingDetail.userSeasonPass.parkingRateName,
                         expiredDate = sParkingLot.userSeasonPass.expiredDate,
-                        passExpiredDate = string.IsNullOrEmpty(sParkingLot.userSeasonPass.expiredDate) ? "-" : (TTDateTime.getFullDate(sParkingLot.userSeasonPass.expiredDate, false) ?? string.Empty)
+                        passExpiredDate = string.IsNullOrEmpty(sParkingLot.userSeasonPass.expiredDate) ? "-" : (TTDateTime.getFullDate(TTDateTime.UTCtoLocal(sParkingLot.userSeasonPass.expiredDate), false) ?? string.Empty)
                     };
                     if (sParkingLot.passRateSetting != null)
                     {
