@@ -1,6 +1,6 @@
 /*
- * The controls of the company group bill page, which ParkingBillGroupDetailPage.2 lays out in
- * code (its XAML is missing), and the page the rate rows (fh, ParkingBillGroupDetailPage.3) report
+ * The controls of the company group bill page, which ParkingBillGroupDetailPage.Layout lays out in
+ * code (its XAML is missing), and the page the rate rows (fh, ParkingBillGroupDetailPage.RateRow) report
  * their height to.
  */
 using Xamarin.Forms;

@@ -1,9 +1,10 @@
 /*
  * The bills page's layout, built in code: its XAML is missing. Moved here, with the mends this
- * version needs, from the piece written for another version of the app (ParkingBillPage.3, whose
- * rest stays out of the build): the tabs, the paid and unpaid lists with their empty views, the
+ * version needs, from the piece written for another version of the app (ParkingBillPage.OtherVersion,
+ * whose rest stays out of the build): the tabs, the paid and unpaid lists with their empty views, the
  * export and renew buttons and the offline view. The unpaid row is LoadDataTemplate
- * (ParkingBillPage.5); the paid row, with its e-invoice button, is BillItemTemplate (ParkingBillPage.4).
+ * (ParkingBillPage.UnpaidRow); the paid row, with its e-invoice button, is BillItemTemplate
+ * (ParkingBillPage.PaidRow).
  */
 using System;
 using Xamarin.Forms;

@@ -1,6 +1,6 @@
 /*
  * The views of SeasonPassDetailPage, as its XAML would declare them. The page has no XAML: its
- * InitializeComponent (SeasonPassDetailPage.3.xaml.cs) builds these in code.
+ * InitializeComponent (SeasonPassDetailPage.Layout.cs) builds these in code.
  */
 using EvmeZa.Pages.SeasonPass;
 using Xamarin.Forms;
