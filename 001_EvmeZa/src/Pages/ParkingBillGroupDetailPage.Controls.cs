@@ -1,7 +1,7 @@
 /*
  * The controls of the company group bill page, which ParkingBillGroupDetailPage.Layout lays out in
- * code (its XAML is missing), and the page the rate rows (fh, ParkingBillGroupDetailPage.RateRow) report
- * their height to.
+ * code (its XAML is missing), and the page the rate rows (RateRowTemplate, in
+ * ParkingBillGroupDetailPage.RateRow) report their height to.
  */
 using Xamarin.Forms;
 
@@ -21,7 +21,7 @@ namespace EvmeZa.Pages
         FlexLayout flButton;
         ButtonBorder InvoiceBtn, PayNowBtn;
 
-        private sealed partial class fh
+        private sealed partial class RateRowTemplate
         {
             internal ParkingBillGroupDetailPage root;
         }

@@ -309,7 +309,7 @@ namespace EvmeZa.Pages
             lvCompanyGroupPass.SeparatorVisibility = SeparatorVisibility.None;
             lvCompanyGroupPass.SetValue(CustomListView.VerticalScrollBarVisibilityProperty, false);
 
-            fh templateLoader = new fh();
+            RateRowTemplate templateLoader = new RateRowTemplate();
             templateLoader.root = this;
             lvCompanyGroupPass.ItemTemplate = new DataTemplate(templateLoader.LoadDataTemplate);
 

@@ -10,7 +10,7 @@ namespace EvmeZa.Pages
 {
     public partial class ParkingBillGroupDetailPage : ContentPage
     {
-        private sealed partial class fh
+        private sealed partial class RateRowTemplate
         {
             internal object LoadDataTemplate()
             {
