@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using iTextSharp.text;
 using iTextSharp.text.pdf;
-using System.Text.RegularExpressions;
 
 namespace EvmeZa.Utils
 {
@@ -21,27 +20,27 @@ namespace EvmeZa.Utils
             System.IO.FileStream outputStream = null;
             try
             {
-            sourceDocument = new Document();
-            outputStream = new System.IO.FileStream(output, System.IO.FileMode.Create);
-            pdfCopyProvider = new PdfCopy(sourceDocument, outputStream);
+                sourceDocument = new Document();
+                outputStream = new System.IO.FileStream(output, System.IO.FileMode.Create);
+                pdfCopyProvider = new PdfCopy(sourceDocument, outputStream);
 
-            sourceDocument.Open();
+                sourceDocument.Open();
 
-            for (int f = 0; f < files.Length-1; f++)
-            {
-                reader = new PdfReader(files[f]);
-                int pages = reader.NumberOfPages;
-
-                for (int i = 1; i <= pages; i++)
+                for (int f = 0; f < files.Length-1; f++)
                 {
-                    var importedPage = pdfCopyProvider.GetImportedPage(reader, i);
-                    pdfCopyProvider.AddPage(importedPage);
-                }
-                reader.Close();
-                reader = null;
-            }
+                    reader = new PdfReader(files[f]);
+                    int pages = reader.NumberOfPages;
 
-            sourceDocument.Close();
+                    for (int i = 1; i <= pages; i++)
+                    {
+                        var importedPage = pdfCopyProvider.GetImportedPage(reader, i);
+                        pdfCopyProvider.AddPage(importedPage);
+                    }
+                    reader.Close();
+                    reader = null;
+                }
+
+                sourceDocument.Close();
             }
             finally
             {
@@ -49,16 +48,6 @@ namespace EvmeZa.Utils
                     reader.Close();
                 if (outputStream != null)
                     outputStream.Dispose();
-            }
-        }
-
-        private static int TotalPageCount(string file)
-        {
-            using (StreamReader sr = new StreamReader(System.IO.File.OpenRead(file)))
-            {
-                Regex regex = new Regex(@"/Type\s*/Page[^s]");
-                MatchCollection matches = regex.Matches(sr.ReadToEnd());
-                return matches.Count;
             }
         }
     }
