@@ -93,6 +93,53 @@ namespace EvmeZa.Tests
         }
 
         [Fact]
+        public async Task The_upload_queue_waits_for_the_bucket_ends_its_run_on_a_failed_file_and_runs_later_batches()
+        {
+            await using var server = await StartServerAndLogin();
+            var state = server.Services.GetRequiredService<ParkingServer.State>();
+            string photo = Path.GetTempFileName();
+            File.WriteAllText(photo, "photo");
+            int uploaded = 0;
+            S3Uploads Batch(string path) => new S3Uploads { s3Files = { new S3File("queued.jpg", TTHttp.S3_USERPHOTO_FOLDER, path) }, uploadedHandler = () => uploaded++ };
+
+            // An upload asked for at once waits for the bucket the uploader creates on first use.
+            lock (state.Gate)
+                state.Buckets.Clear();
+            Assert.True(await AWSUploader.Instance.UploadFile(new S3File("first.jpg", TTHttp.S3_USERPHOTO_FOLDER, photo)));
+
+            // A refused file ends the run; starting again uploads it and runs the batch's callback.
+            lock (state.Gate)
+                state.Buckets.Clear();
+            AWSUploader.Instance.AddToUploadQueue(Batch(photo));
+            AWSUploader.Instance.StartUploadQueue();
+            await UploadQueueEnds();
+            Assert.Equal(0, uploaded);
+            lock (state.Gate)
+                state.Buckets.Add("parking-files");
+            AWSUploader.Instance.StartUploadQueue();
+            await UploadQueueEnds();
+            Assert.Equal(1, uploaded);
+
+            // A file missing on the phone ends the run too, and a batch queued after runs.
+            var missing = Batch(photo + ".gone");
+            AWSUploader.Instance.AddToUploadQueue(missing);
+            AWSUploader.Instance.StartUploadQueue();
+            await UploadQueueEnds();
+            AWSUploader.Instance.RemoveFromUploadQueue(missing);
+            AWSUploader.Instance.AddToUploadQueue(Batch(photo));
+            AWSUploader.Instance.StartUploadQueue();
+            await UploadQueueEnds();
+            Assert.Equal(2, uploaded);
+        }
+
+        static async Task UploadQueueEnds()
+        {
+            for (int i = 0; i < 100 && AWSUploader.Instance.IsUploading; i++)
+                await Task.Delay(100);
+            Assert.False(AWSUploader.Instance.IsUploading);
+        }
+
+        [Fact]
         public async Task Vehicles_are_added_changed_and_deleted_with_unique_plates()
         {
             await using var server = await StartServerAndLogin();

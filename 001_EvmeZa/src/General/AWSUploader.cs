@@ -53,6 +53,8 @@ namespace EvmeZa.General
         private static AWSUploader _instance;
         private List<S3Uploads> S3Queues;
         private S3Uploads currentQueue;
+        private Task initConnection;
+        private Task uploadChain;
 
         private bool _IsUploading;
 
@@ -72,17 +74,24 @@ namespace EvmeZa.General
 
         private AWSUploader()
         {
-            // InitConnection is async void, so the constructor returns before the bucket check or
-            // creation has finished.
-            InitConnection();
+            // The constructor returns before the bucket check or creation has finished, and each
+            // upload waits for it.
+            initConnection = InitConnection();
             S3Client = AWSUtils.S3Client;
             S3Queues = new List<S3Uploads>();
         }
 
-        private async void InitConnection()
+        private async Task InitConnection()
         {
-            var isExist = await AWSUtils.BucketExist();
-            if (!isExist) await AWSUtils.CreateBucket(null);
+            try
+            {
+                var isExist = await AWSUtils.BucketExist();
+                if (!isExist) await AWSUtils.CreateBucket(null);
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine(e.StackTrace);
+            }
         }
 
         public bool IsUploading
@@ -102,21 +111,27 @@ namespace EvmeZa.General
 
         public void StartUploadQueue()
         {
-            // A call while uploading is already flagged does nothing, which keeps a second chain
-            // from running on the same batch.
-            if (!_IsUploading)
+            // A call while uploading is already flagged, or while a stopped chain is still on its
+            // file, does nothing, which keeps a second chain from running on the same batch.
+            if (!_IsUploading && (uploadChain == null || uploadChain.IsCompleted))
             {
-                _IsUploading = true;
-
                 if (S3Queues.Count > 0)
                 {
+                    _IsUploading = true;
                     currentQueue = S3Queues[0];
                     
                     // The upload chain runs on the thread pool, and the call returns at once
-                    // without waiting for it.
-                    Task.Run(async ()=>{
-                        
-                        await UploadQueuedFile();
+                    // without waiting for it. An error ends the chain and clears the flag.
+                    uploadChain = Task.Run(async ()=>{
+                        try
+                        {
+                            await UploadQueuedFile();
+                        }
+                        catch (Exception e)
+                        {
+                            _IsUploading = false;
+                            Console.WriteLine(e.StackTrace);
+                        }
                     });
                 }
             }
@@ -148,9 +163,14 @@ namespace EvmeZa.General
             if (s3File != null)
             {
                 var uploadedResult = await UploadToS3(s3File);
-                // A failed upload leaves IsUploaded false, so the same file is chosen again on the
-                // next pass.
+                // A failed upload leaves IsUploaded false and ends the chain, so the same file is
+                // chosen again when the queue is next started.
                 s3File.IsUploaded = uploadedResult;
+                if (!uploadedResult)
+                {
+                    _IsUploading = false;
+                    return;
+                }
                 await UploadQueuedFile(); //Recursively call
             }
             else
@@ -164,6 +184,10 @@ namespace EvmeZa.General
                     currentQueue = S3Queues[0];
                     await UploadQueuedFile(); //Recursively call
                 }
+                else
+                {
+                    _IsUploading = false;
+                }
             }
         }
 
@@ -175,6 +199,7 @@ namespace EvmeZa.General
                 // in a slash, for example "photos/" and "a.jpg" give "photos/a.jpg". Objects get
                 // the PublicRead canned ACL. Only AmazonS3Exception is caught and turned into
                 // false, and any other exception propagates.
+                await initConnection;
                 var response = await S3Client.PutObjectAsync(new PutObjectRequest()
                 {
                     BucketName = TTHttp.BUCKET_NAME,
