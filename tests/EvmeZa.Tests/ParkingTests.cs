@@ -156,6 +156,18 @@ namespace EvmeZa.Tests
         }
 
         [Fact]
+        public async Task An_unlock_asked_while_one_is_starting_is_answered_busy_and_the_first_still_reports()
+        {
+            var first = new TaskCompletionSource<ConnectStatus>();
+            var second = new List<ConnectStatus>();
+            TTBleHelper.Instance.UnlockBleDevice(TTDeviceType.GlobalSiTek, "A4:C1:38:0F:9E:2B", (_, status) => first.TrySetResult(status), true);
+            TTBleHelper.Instance.UnlockBleDevice(TTDeviceType.GlobalSiTek, "A4:C1:38:0F:9E:2B", (_, status) => second.Add(status), true);
+
+            Assert.Equal(new[] { ConnectStatus.bleBusy }, second);
+            await first.Task.WaitAsync(TimeSpan.FromSeconds(30));   // no gate in range: the scan times out
+        }
+
+        [Fact]
         public async Task An_entry_by_QR_is_refused_for_the_first_access_rule_it_breaks()
         {
             await using var server = await StartServerAndPhone();

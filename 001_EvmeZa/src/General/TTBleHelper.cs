@@ -60,7 +60,7 @@ namespace EvmeZa.General
         ICharacteristic readingChar;
 
         /// <summary>
-        /// IsBusy is raised when an unlock task starts and lowered only by ReleaseBLE; IsUnlocking
+        /// IsBusy is raised when an unlock is accepted and lowered only by ReleaseBLE; IsUnlocking
         /// lets only the first of success or failure be reported per attempt.
         /// </summary>
         bool IsBusy;
@@ -181,13 +181,13 @@ namespace EvmeZa.General
                     CompletionHandler?.Invoke(false, ConnectStatus.bleBusy);
                     return;
                 }
+                IsBusy = true;
                 CompletedHandler = CompletionHandler;
                 
                 // The unlock runs off the calling thread, so the completion callback is invoked
                 // from a background task.
                 Task.Run(async () =>
                 {
-                    IsBusy = true;
                     IsUnlocking = true;
                     // Colons and dots are removed, e.g. "AA:BB:CC:DD:EE:FF" becomes
                     // "AABBCCDDEEFF", the form the handler compares with advertised device names.
