@@ -36,7 +36,7 @@ namespace EvmeZa.Droid
         public const string WIDGET_TAPPED_GATEINFO = "com.welberix.parking.WIDGET_TAPPED_GATEINFO";
         public const string WIDGET_DATA_KEY = "WIDGET_DATA_KEY";
 
-        private bool IsBusy;
+        private static bool IsBusy;
 
         #region Overrided Methods
 
