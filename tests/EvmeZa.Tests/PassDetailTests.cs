@@ -107,6 +107,14 @@ namespace EvmeZa.Tests
             Assert.Null(passes.Single(p => p.Id == 2).UsedById);
             var given = passes.Single(p => p.Id == 3);
             Assert.Equal((2, "Daniel Tan", "6591234567"), (given.UsedById.Value, given.UsedByName, given.UsedByPhone));
+
+            // A stored phone that no country key splits stays as it is when its row is left alone.
+            lock (State(server).Gate)
+                given.UsedByPhone = "8881234567";
+            Assert.True(await model.GetPassList(2, false));
+            Assert.Null(model.SeasonPassList[1].PhoneNum);
+            Assert.True(await model.UpdatePassData());
+            Assert.Equal("8881234567", given.UsedByPhone);
         }
 
         [Fact]

@@ -76,7 +76,7 @@ namespace EvmeZa.Model
             // list and returns false.
             SeasonPassList = new RangeObservableCollection<ManagePassListData>();
             string url = TTHttpURL.urlGetManagePass.Replace("{approvalId}", string.Format("{0}", approvalId));
-            HttpResponseObj httpRet = await TTHttp.Instance.GET(url).ConfigureAwait(false);
+            HttpResponseObj httpRet = await TTHttp.Instance.GET(url);
             if (httpRet.Code == 0)
             {
                 SeasonPassFullList = Newtonsoft.Json.JsonConvert.DeserializeObject<GroupPassObj>(httpRet.JsonData.ToString());
@@ -163,11 +163,13 @@ namespace EvmeZa.Model
         public async Task<bool> UpdatePassData()
         {
             // Row n is written to seasonPasses[n], which relies on processData having built
-            // SeasonPassList in the same order. An empty PhoneNum sends null; otherwise CountryKey
-            // is placed directly before PhoneNum with no separator.
+            // SeasonPassList in the same order. An empty PhoneNum sends null, unless the loaded
+            // phone matched no key and was left as it is; otherwise CountryKey without its first
+            // character, the form processData splits, is placed directly before PhoneNum.
             for (int n = 0; n < SeasonPassList.Count; n++)
             {
-                SeasonPassFullList.seasonPasses[n].usedByPhone = string.IsNullOrEmpty(SeasonPassList[n].PhoneNum) ? null : SeasonPassList[n].CountryKey + SeasonPassList[n].PhoneNum;
+                if (!string.IsNullOrEmpty(SeasonPassList[n].PhoneNum) || SeasonPassList[n].cPhone != null)
+                    SeasonPassFullList.seasonPasses[n].usedByPhone = string.IsNullOrEmpty(SeasonPassList[n].PhoneNum) ? null : SeasonPassList[n].CountryKey.Substring(1) + SeasonPassList[n].PhoneNum;
             }
             try
             {
@@ -274,7 +276,7 @@ namespace EvmeZa.Model
             get
             {
                 // Empty when there is no local number, even if a country key is set; otherwise key
-                // and number are joined, the same form UpdatePassData sends.
+                // and number are joined.
                 return string.IsNullOrEmpty(PhoneNum) ? "" : CountryKey + PhoneNum;
             }
         }
