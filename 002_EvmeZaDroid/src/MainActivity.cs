@@ -556,8 +556,9 @@ namespace EvmeZa.Droid
         }
 
         /// <summary>
-        /// The first denied permission decides the result: if the rationale should be shown it is
-        /// Restricted, otherwise NotDetermined. All granted, or an empty list, gives Authorized.
+        /// The first denied permission decides the result: if the rationale should be shown (denied
+        /// once, so it can be asked again) it is NotDetermined, otherwise Restricted, as every
+        /// permission was asked at the first launch. All granted, or an empty list, gives Authorized.
         /// </summary>
         private sPermissionStatus CheckAllPermission(string[] permissionList)
         {
@@ -568,10 +569,10 @@ namespace EvmeZa.Droid
                 {
                     if (ShouldShowRequestPermissionRationale(permission))
                     {
-                        return sPermissionStatus.Restricted;
+                        return sPermissionStatus.NotDetermined;
                     }
 
-                    return sPermissionStatus.NotDetermined;
+                    return sPermissionStatus.Restricted;
                 }
             }
 
