@@ -13,7 +13,7 @@ namespace EvmeZa.Droid.Renderer
         {
             if (descriptor.Id.Equals("red_pin"))
             {
-                int resourceId = 2131165591;
+                int resourceId = Resource.Drawable.red_pin;
                 if (bitmap_red == null)
                 {
                     Android.Graphics.Drawables.Drawable drawable = ContextCompat.GetDrawable(MainActivity.getInstance(), resourceId);
@@ -27,7 +27,7 @@ namespace EvmeZa.Droid.Renderer
             }
             else
             {
-                int resourceId = 2131165590;
+                int resourceId = Resource.Drawable.gray_pin;
                 if (bitmap_gray == null)
                 {
                     Android.Graphics.Drawables.Drawable drawable = ContextCompat.GetDrawable(MainActivity.getInstance(), resourceId);
