@@ -55,13 +55,13 @@ namespace EvmeZa.Pages
             SetEntryData();
 
 
-            MessagingCenter.Subscribe<ParkingEventData>(this, null, ConsumeParkingData);
+            MessagingCenter.Subscribe<ParkingEventData>(this, nameof(ParkingEventData), ConsumeParkingData);
         }
 
         protected override void OnDisappearing()
         {
             base.OnDisappearing();
-            MessagingCenter.Unsubscribe<ParkingEventData>(this, null);
+            MessagingCenter.Unsubscribe<ParkingEventData>(this, nameof(ParkingEventData));
         }
 
         #region UI Related
