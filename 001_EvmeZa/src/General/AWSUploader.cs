@@ -195,11 +195,11 @@ namespace EvmeZa.General
         {
             try
             {
+                await initConnection;
                 // The key joins FolderPath and FileName with no separator, so the folder must end
                 // in a slash, for example "photos/" and "a.jpg" give "photos/a.jpg". Objects get
                 // the PublicRead canned ACL. Only AmazonS3Exception is caught and turned into
                 // false, and any other exception propagates.
-                await initConnection;
                 var response = await S3Client.PutObjectAsync(new PutObjectRequest()
                 {
                     BucketName = TTHttp.BUCKET_NAME,
